@@ -1,0 +1,6 @@
+using GalaSoft.MvvmLight;
+using System.Xml.Serialization;
+
+namespace TorteVo.Core.ViewModel
+{
+}
