@@ -79,7 +79,7 @@ namespace TorteVo.History
                     return false;
                 }
 
-                XmlSerializerHelper<BackupData>.DeSerialize(strItemPath, ref backupDataList);
+                XmlSerializerHelper<BackupData>.DeSerialize(strItemPath, out backupDataList);
 
                 if (null == backupDataList)
                 {

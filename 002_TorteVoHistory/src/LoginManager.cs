@@ -56,7 +56,7 @@ namespace TorteVo.History
 
                 // If the file exists but deserializes to null, the outputs stay null/false yet the
                 // method still returns true.
-                XmlSerializerHelper<LoginSetting>.DeSerialize(strLoginSettingFilePath, ref loginSet);
+                XmlSerializerHelper<LoginSetting>.DeSerialize(strLoginSettingFilePath, out loginSet);
 
                 if (null != loginSet)
                 {

@@ -347,7 +347,7 @@ namespace TorteVo.History
                 }
 
                 // MessageBox.Show below blocks, and it must run on a thread that can show UI.
-                XmlSerializerHelper<PaperScanInfoData>.DeSerialize(configFile, ref psiData);
+                XmlSerializerHelper<PaperScanInfoData>.DeSerialize(configFile, out psiData);
                 if (psiData == null)
                     return false;
             }
@@ -372,7 +372,7 @@ namespace TorteVo.History
                     return false;
                 }
 
-                XmlSerializerHelper<PaperImageDateAll>.DeSerialize(ImageFile, ref paperImageDateAll);
+                XmlSerializerHelper<PaperImageDateAll>.DeSerialize(ImageFile, out paperImageDateAll);
                 if (paperImageDateAll == null)
                     return false;
             }
@@ -548,7 +548,7 @@ namespace TorteVo.History
                             PaperScanInfoData psiData = new PaperScanInfoData();
                             // One unreadable XML throws and aborts the whole listing with false,
                             // discarding what was already collected.
-                            XmlSerializerHelper<PaperScanInfoData>.DeSerialize(nextFile.FullName, ref psiData);
+                            XmlSerializerHelper<PaperScanInfoData>.DeSerialize(nextFile.FullName, out psiData);
                             if (psiData != null)
                             {
                                 paperDataList.Add(psiData);
@@ -589,7 +589,7 @@ namespace TorteVo.History
                         if (nextFile.Name == "ScanResult.xml")
                         {
                             PaperScanInfoData psiData = new PaperScanInfoData();
-                            XmlSerializerHelper<PaperScanInfoData>.DeSerialize(nextFile.FullName, ref psiData);
+                            XmlSerializerHelper<PaperScanInfoData>.DeSerialize(nextFile.FullName, out psiData);
                             if (psiData != null)
                             {
                                 paperDataList.Add(psiData);

@@ -1,4 +1,3 @@
-using TorteVo.Core.Common.Messenger;
 using TorteVo.Core.Config;
 using TorteVo.Core.Data;
 using System;

@@ -2,8 +2,6 @@ using GalaSoft.MvvmLight;
 using System.Collections.Concurrent;
 using System.Windows;
 using System.Security.Cryptography;
-using Emgu.CV;
-using Emgu.CV.Structure;
 using System.Windows.Interop;
 using TorteVo.Core.Common;
 using System.Windows.Controls;

@@ -1,0 +1,95 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using TorteVo.Core;
+using TorteVo.Core.Common;
+using TorteVo.Core.Config;
+using TorteVo.Core.Data;
+using TorteVo.Core.Helper;
+using TorteVo.History;
+using Xunit;
+
+namespace TorteVo.Tests
+{
+    public class CoreTests
+    {
+        public CoreTests()
+        {
+            Assert.NotNull(TestEnv.AppData);
+        }
+
+        [Fact]
+        public void LoginSettingsAreKeptAndThePasswordOnlyWithAutoLogin()
+        {
+            LoginManager manager = new LoginManager();
+            Assert.True(manager.SaveLoginConfig("teacher1", "secret", true));
+            string user, password;
+            bool auto;
+            Assert.True(new LoginManager().GetLoginConfig(out user, out password, out auto));
+            Assert.Equal("teacher1", user);
+            Assert.Equal("secret", password);
+            Assert.True(auto);
+            Assert.DoesNotContain("teacher1", File.ReadAllText(Path.Combine(TestEnv.TorteVoDir, "LoginSetting.xml")));
+
+            Assert.True(manager.SaveLoginConfig("teacher1", "secret", false));
+            Assert.True(new LoginManager().GetLoginConfig(out user, out password, out auto));
+            Assert.Equal("teacher1", user);
+            Assert.Equal("", password);
+            Assert.False(auto);
+        }
+
+        [Fact]
+        public void ConfigurationIsReadFromConfigDataXml()
+        {
+            ConfigData saved = new ConfigData();
+            MainConstantConfig.SetConfigData(saved);
+            try
+            {
+                ConfigData cfg = new ConfigData();
+                MainConstantConfig.SetConfigData(cfg);
+                cfg.HttpServerIP = "localhost";
+                cfg.HttpServerPort = "9123";
+                cfg.SERVER_CONTEXTPATH = "scoring";
+                Assert.True(XmlSerializerHelper<ConfigData>.Serialize(Path.Combine(TestEnv.TorteVoDir, "ConfigData.xml"), cfg));
+
+                MainConstantConfig.InitConfig();
+                Assert.Equal("http://localhost:9123", MainConstantConfig.Server);
+                Assert.Equal("http://localhost:9123/scoring", MainConstantConfig.SERVER_CONTEXTPATH);
+                Assert.StartsWith("http://localhost:9123/scoring/", MainConstantConfig.ScoringSystemLogin);
+            }
+            finally
+            {
+                MainConstantConfig.GetConfigData(saved);
+                XmlSerializerHelper<ConfigData>.Serialize(Path.Combine(TestEnv.TorteVoDir, "ConfigData.xml"), saved);
+            }
+        }
+
+        [Fact]
+        public void HttpHelperGivesANonOkResultWhenNothingListens()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            HttpHelper helper = new HttpHelper();
+            HttpItem item = new HttpItem();
+            string url = "http://127.0.0.1:" + port + "/x.do";
+            HttpResult get = helper.GetHtml(url, item);
+            HttpResult post = helper.PostHtml(url, item, new Hashtable { { "a", "b" } });
+            Assert.NotEqual(HttpStatusCode.OK, get.StatusCode);
+            Assert.NotEqual(HttpStatusCode.OK, post.StatusCode);
+        }
+
+        [Fact]
+        public void CryptUtilRoundTripsAndKeepsTheEmptyString()
+        {
+            string hex = CryptUtil.ThreeDesEncryptHEX("考试 abc");
+            Assert.Matches("^[0-9A-F]+$", hex);
+            Assert.Equal("考试 abc", CryptUtil.ThreeDesDecryptHEX(hex));
+            Assert.Equal("", CryptUtil.ThreeDesDecryptHEX(""));
+        }
+    }
+}
