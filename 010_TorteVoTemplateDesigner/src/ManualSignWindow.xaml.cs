@@ -11,7 +11,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.Drawing;
-using TorteVo.TemplateDesigner.Model;
 using System.IO;
 using System.Windows.Media.Media3D;
 

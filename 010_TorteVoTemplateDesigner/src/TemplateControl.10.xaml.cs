@@ -6,16 +6,12 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 
-using TorteVo.TemplateDesigner.Common;
-using TorteVo.TemplateDesigner.MarkPointControl;
 using TorteVo.TemplateDesigner.ViewModel;
-using TorteVo.TemplateDesigner.Manager;
 using TorteVo.Core.ViewModel;
 using Emgu.CV;
 using Emgu.CV.Structure;
 using Emgu.CV.CvEnum;
 using System.Drawing;
-using TorteVo.TemplateDesigner.Setting;
 namespace TorteVo.TemplateDesigner
 {
     /// <summary>
@@ -24,7 +20,6 @@ namespace TorteVo.TemplateDesigner
     public partial class TemplateControl : UserControl
     {
         #region 属性
-        public List<TemplateControlViewModel> TemplateControlVMList;
         #endregion
         #region 检查函数
         /// <summary>

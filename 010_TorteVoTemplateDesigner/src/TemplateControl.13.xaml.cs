@@ -10,7 +10,6 @@ using AForge.Math.Geometry;
 using AForge;
 using System.Windows.Media;
 using TorteVo.TemplateDesigner.ViewModel;
-using TorteVo.Core.Model;
 using TorteVo.Core.Common;
 
 namespace TorteVo.TemplateDesigner

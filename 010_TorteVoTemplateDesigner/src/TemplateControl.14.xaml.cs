@@ -1,7 +1,6 @@
 using TorteVo.Core;
 using TorteVo.Core.Common;
 using TorteVo.Core.Data;
-using TorteVo.Core.Tools;
 using TorteVo.Core.ViewModel;
 using TorteVo.TemplateDesigner.ViewModel;
 using System;
@@ -20,8 +19,6 @@ using Emgu.CV;
 using Emgu.CV.Structure;
 using System.Xml;
 using System.Windows.Automation.Peers;
-using TorteVo.Core.AttrConfig;
-using TorteVo.UserControls;
 using AForge.Imaging;
 using Winform = System.Windows.Forms;
 using TorteVo.TemplateDesigner.UserControls;

@@ -15,7 +15,6 @@ using TorteVo.Core.Common;
 using Emgu.CV.Structure;
 using Emgu.CV;
 using System.Runtime.InteropServices;
-using TorteVo.Core.Base;
 using Point = System.Drawing.Point;
 
 namespace TorteVo.TemplateDesigner

@@ -8,9 +8,7 @@ namespace TorteVo.TemplateDesigner
     using System.Windows.Threading;
     using Telerik.Windows.Controls;
     using TorteVo.TemplateDesigner.ViewModel;
-    using TorteVo.TemplateDesigner.Design;
     using TorteVo.Core.ViewModel;
-    using TorteVo.Core.Model;
     using TorteVo.Core.Common;
     using TorteVo.Core;
     using Emgu.CV.Structure;

@@ -4,12 +4,9 @@ namespace TorteVo.TemplateDesigner
     using Emgu.CV.ML;
     using TorteVo.Core;
     using TorteVo.Core.Common;
-    using TorteVo.Core.FormHelper;
     using TorteVo.Core.Imaging;
-    using TorteVo.Core.Log;
     using TorteVo.Core.ViewModel;
     using TorteVo.TemplateDesigner.ViewModel;
-    using TorteVo.TemplateDesigner.Windows;
     using System;
     using System.Collections.Generic;
     using System.Windows;

@@ -7,10 +7,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 
-using TorteVo.Core.OperationModel;
 using TorteVo.Core.ViewModel;
 using TorteVo.Core.Common;
-using TorteVo.Core.ViewModel.Common;
 using TorteVo.TemplateDesigner.ViewModel;
 using System.IO;
 using AForge.Imaging.Filters;
@@ -18,7 +16,6 @@ using Emgu.CV;
 using Emgu.CV.CvEnum;
 using Emgu.CV.Structure;
 using Emgu.CV.Util;
-using TorteVo.Core.ViewModel.PaperReading;
 using Rectangle = System.Drawing.Rectangle;
 
 
@@ -476,7 +473,7 @@ namespace TorteVo.TemplateDesigner
                 //识别准考证号
                 List<Rect> result2 = new List<Rect>();
                 // The admission search uses the third anchor as its reference.
-                result = imageOcrHelper.GetAdmissionRecList(anchorRectangles[2], ref result2);
+                result = imageOcrHelper.GetAdmissionRecList(anchorRectangles[2], out result2);
                 if (result != 0)
                 {
                     isSusscess = false;
@@ -530,7 +527,7 @@ namespace TorteVo.TemplateDesigner
                     findTop = ((TemplateControlViewModel)DataContext).TemplateFile.AnchorImagePoints[2].Y;
                     finRight = ((TemplateControlViewModel)DataContext).TemplateFile.AnchorImagePoints[2].X;
                 }));
-                result = imageOcrHelper.GetViolationRec(anchorRectangles[2], findTop, finRight, ref rec);
+                result = imageOcrHelper.GetViolationRec(anchorRectangles[2], findTop, finRight, out rec);
                 if (result != 0)
                 {
                     isSusscess = false;
@@ -585,7 +582,7 @@ namespace TorteVo.TemplateDesigner
                 if (result == 0)
                 {
                     Rectangle lackTestRec = new Rectangle();
-                    result = imageOcrHelper.GetLackTestRec(anchorRectangles[2], rec, ref lackTestRec);
+                    result = imageOcrHelper.GetLackTestRec(anchorRectangles[2], rec, out lackTestRec);
                     if (result != 0)
                     {
                         isSusscess = false;

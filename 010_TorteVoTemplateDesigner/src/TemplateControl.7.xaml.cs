@@ -12,7 +12,7 @@ namespace TorteVo.TemplateDesigner {
     /// <summary>
     /// TemplateControl
     /// </summary>
-    public partial class TemplateControl : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
+    public partial class TemplateControl : System.Windows.Controls.UserControl {
         
         /// <summary>
         /// Validates the templates of every exam sheet in order: all sheets edited, back images

@@ -23,10 +23,6 @@ namespace TorteVo.TemplateDesigner
     public partial class TemplateControl : UserControl
     {
         #region 成员变量
-        /// <summary>
-        /// 模版数据操作控件
-        /// </summary>
-        public List<TemplateControlViewModel> TemplateControlVMList;
         #endregion
 
         #region 检查方法

@@ -21,11 +21,6 @@ namespace TorteVo.TemplateDesigner
     /// </summary>
     public partial class TemplateControl : UserControl
     {
-        /// <summary>
-        /// The list is indexed by zero-based page number. Each checker shows the page to the user
-        /// as index plus one.
-        /// </summary>
-        public List<TemplateControlViewModel> TemplateControlVMList;
 
         /// <summary>
         /// This method validates the front side only, which is slot 0 of pageImageSource,

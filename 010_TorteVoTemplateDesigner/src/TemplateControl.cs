@@ -12,7 +12,6 @@ using System.IO;
 using TorteVo.Core;
 using System.Windows.Threading;
 using System.Drawing;
-using TorteVo.Core.Controls;
 using TorteVo.TemplateDesigner.ViewModel;
 using Point = System.Drawing.Point;
 

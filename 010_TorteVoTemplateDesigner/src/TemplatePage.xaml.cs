@@ -31,10 +31,6 @@ namespace TorteVo.TemplateDesigner
     /// </summary>
     public partial class TemplateControl : UserControl
     {
-        /// <summary>
-        /// 模板列表(已根据（试卷页数）进行分页，每张试卷单独存放在这个列表中)
-        /// </summary>
-        public List<TemplateControlViewModel> TemplateControlVMList;
 
         #region 保存模板
         /// <summary>

@@ -11,17 +11,14 @@ using GalaSoft.MvvmLight.Command;
 using System.Xml.Serialization;
 
 using Telerik.Windows.Controls;
-using TorteVo.Core.Methods;
 using System.Drawing;
 using AForge.Imaging.Filters;
 
 using System.Drawing.Imaging;
 using TorteVo.Core.ViewModel;
-using TorteVo.Core.Common.DataModel;
 using TorteVo.Core.Common;
 using System.Windows.Threading;
 using System.Windows.Media;
-using TorteVo.Core.Common.Enum;
 using Emgu.CV;
 
 
@@ -1612,7 +1609,7 @@ namespace TorteVo.TemplateDesigner.ViewModel
                         // A subjective number must not reuse any objective number on either side.
                         // The objective lists built above must therefore already be filled before
                         // this check runs.
-                        var result = from item in ObjectQuestionList[0] where item.QuestionNum == questionNum select item;
+                        var result = from question in ObjectQuestionList[0] where question.QuestionNum == questionNum select question;
                         if (result != null && result.Count() != 0)
                         {
                             MessageBox.Show(sm.MarkPointName + "区域的题号与客观题重复");
@@ -1620,7 +1617,7 @@ namespace TorteVo.TemplateDesigner.ViewModel
 
                         }
 
-                        var result1 = from item in ObjectQuestionList[1] where item.QuestionNum == questionNum select item;
+                        var result1 = from question in ObjectQuestionList[1] where question.QuestionNum == questionNum select question;
                         if (result1 != null && result1.Count() != 0)
                         {
                             MessageBox.Show(sm.MarkPointName + "区域的题号与客观题重复");
@@ -1667,7 +1664,7 @@ namespace TorteVo.TemplateDesigner.ViewModel
                     foreach (SubjectViewModel sm in SubjectSignList[1])
                     {
                         int questionNum = int.Parse(sm.QuestionNum);
-                        var result = from item in ObjectQuestionList[0] where item.QuestionNum == questionNum select item;
+                        var result = from question in ObjectQuestionList[0] where question.QuestionNum == questionNum select question;
                         if (result != null && result.Count() != 0)
                         {
                             MessageBox.Show(sm.MarkPointName + "区域的题号与客观题重复");
@@ -1675,7 +1672,7 @@ namespace TorteVo.TemplateDesigner.ViewModel
 
                         }
 
-                        var result1 = from item in ObjectQuestionList[1] where item.QuestionNum == questionNum select item;
+                        var result1 = from question in ObjectQuestionList[1] where question.QuestionNum == questionNum select question;
                         if (result1 != null && result1.Count() != 0)
                         {
                             MessageBox.Show(sm.MarkPointName + "区域的题号与客观题重复");
@@ -1987,7 +1984,7 @@ namespace TorteVo.TemplateDesigner.ViewModel
                     foreach (SubjectViewModel sm in SubjectSignList[0])
                     {
                         int questionNum = int.Parse(sm.QuestionNum);
-                        var result = from item in objectQuestionAll where item.QuestionNum == questionNum select item;
+                        var result = from question in objectQuestionAll where question.QuestionNum == questionNum select question;
                         if (result != null && result.Count() != 0)
                         {
                             MessageBox.Show("第" + templateFile.ExamCurrentPageCount + "张试卷的" + sm.MarkPointName + "区域的题号与客观题重复");
@@ -2029,7 +2026,7 @@ namespace TorteVo.TemplateDesigner.ViewModel
                     foreach (SubjectViewModel sm in SubjectSignList[1])
                     {
                         int questionNum = int.Parse(sm.QuestionNum);
-                        var result = from item in objectQuestionAll where item.QuestionNum == questionNum select item;
+                        var result = from question in objectQuestionAll where question.QuestionNum == questionNum select question;
                         if (result != null && result.Count() != 0)
                         {
                             MessageBox.Show("第" + templateFile.ExamCurrentPageCount + "张试卷的" + sm.MarkPointName + "区域的题号与客观题重复");
