@@ -175,6 +175,65 @@ namespace TorteVo.TemplateDesigner
         }
 
         /// <summary>
+        /// Finds, on the current page of a sheet from exam composition, the three anchors and the
+        /// block frames that IdentifyMarkPoint recognises from. Each anchor is the square mark
+        /// nearest the page edge in its quarter of the page: [2] top left (the reference of the
+        /// admission, violation and absence marks), [0] bottom left, [1] bottom right. The blocks
+        /// are the closed rectangular frames between the top anchor and the bottom ones, top to
+        /// bottom, each counted once (a frame line gives an outer and an inner contour). Runs off
+        /// the UI thread; returns 0 when all three anchors are found.
+        /// </summary>
+        private int GetRefRec(out Rectangle[] anchorRectangles, out List<Rectangle> objectBlokRecList)
+        {
+            anchorRectangles = new Rectangle[3];
+            objectBlokRecList = new List<Rectangle>();
+            Bitmap page = null;
+            this.Dispatcher.Invoke(new Action(delegate
+            {
+                page = ((TemplateControlViewModel)DataContext).PageImageSource;
+            }));
+            if (page == null)
+            {
+                return 1;
+            }
+            Bitmap grayImage = TorteVo.Core.Imaging.SelfUnmanagedImage.ConvertToGray(page, true, false);
+            int width = page.Width / 2, height = page.Height / 4;
+            System.Drawing.Point[] origins = { new System.Drawing.Point(0, page.Height - height), new System.Drawing.Point(page.Width - width, page.Height - height), new System.Drawing.Point(0, 0) };
+            string[] sides = { "Bottom", "Bottom", "Top" };
+            for (int i = 0; i < 3; i++)
+            {
+                List<IntPoint> corners;
+                if (!FindAnchorPoint(grayImage, origins[i].X, origins[i].Y, width, height, sides[i], out anchorRectangles[i], out corners))
+                {
+                    return 1;
+                }
+                anchorRectangles[i].Offset(origins[i]);
+            }
+
+            Emgu.CV.Image<Emgu.CV.Structure.Gray, byte> binaryImage = new Emgu.CV.Image<Emgu.CV.Structure.Bgr, byte>(page).Convert<Emgu.CV.Structure.Gray, byte>().ThresholdBinaryInv(new Emgu.CV.Structure.Gray(128), new Emgu.CV.Structure.Gray(255));
+            List<Rectangle> frames = new List<Rectangle>();
+            for (Emgu.CV.Contour<System.Drawing.Point> contour = binaryImage.FindContours(Emgu.CV.CvEnum.CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, Emgu.CV.CvEnum.RETR_TYPE.CV_RETR_LIST); contour != null; contour = contour.HNext)
+            {
+                Rectangle box = contour.BoundingRectangle;
+                if (box.Width > 100 && box.Height > 45 && box.Width < page.Width * 9 / 10
+                    && box.Top > anchorRectangles[2].Bottom && box.Bottom < anchorRectangles[0].Top
+                    && contour.Area > 0.9 * box.Width * box.Height)
+                {
+                    frames.Add(box);
+                }
+            }
+            foreach (Rectangle box in frames.OrderByDescending(frame => frame.Width * frame.Height))
+            {
+                if (!objectBlokRecList.Exists(frame => frame.Contains(box)))
+                {
+                    objectBlokRecList.Add(box);
+                }
+            }
+            objectBlokRecList = objectBlokRecList.OrderBy(frame => frame.Top).ThenBy(frame => frame.Left).ToList();
+            return 0;
+        }
+
+        /// <summary>
         /// 定位点扫描失败时手动查找
         /// </summary>
         private bool FindAnchorPointManual(Bitmap bm, Rectangle parentRec, out Rectangle rec, out List<IntPoint> findCorners)

@@ -5,7 +5,6 @@ using System.Windows.Media;
 using System.Xml;
 using Emgu.CV;
 using Emgu.CV.Structure;
-using Emgu.CV.Util;
 using System.Drawing;
 using TorteVo.TemplateDesigner.ViewModel;
 using System.Windows;

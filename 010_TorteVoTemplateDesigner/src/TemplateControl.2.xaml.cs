@@ -11,7 +11,6 @@ using TorteVo.Core.ViewModel;
 using System.Windows.Interop;
 using TwainLib;
 using System.Windows.Forms;
-using AForge.Imaging.Filters;
 using System.Drawing;
 using System.Drawing.Imaging;
 

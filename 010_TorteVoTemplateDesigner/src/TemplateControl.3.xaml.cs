@@ -280,9 +280,9 @@ namespace TorteVo.TemplateDesigner
             // mark as the one being drawn.
             _tc.CurrentLabel = null;
 
-            // A new label is created only in the Default state with the left button pressed. Its
-            // starting corner is the pointer position relative to CurrentGrid.
-            if ((_tc.CurrentWorkState == TemplateControlViewModel.WorkState.Default) && (e.LeftButton == MouseButtonState.Pressed))
+            // A new label is created only while a mark tool is chosen (CreateMarkPoint) and the left
+            // button is pressed. Its starting corner is the pointer position relative to CurrentGrid.
+            if ((_tc.CurrentWorkState == TemplateControlViewModel.WorkState.CreateMarkPoint) && (e.LeftButton == MouseButtonState.Pressed))
             {
                 _tc.MouseDownPoint = Mouse.GetPosition(_tc.CurrentGrid);
                 _tc.CurrentLabel = LabelFactory.CreatLabel(_tc, TemplateControlVMList, _tc.MouseDownPoint);
@@ -353,7 +353,7 @@ namespace TorteVo.TemplateDesigner
                 return;
             }
 
-            if (_tc.CurrentWorkState == TemplateControlViewModel.WorkState.Default && _tc.CurrentLabel != null)
+            if (_tc.CurrentWorkState == TemplateControlViewModel.WorkState.CreateMarkPoint && _tc.CurrentLabel != null)
             {
                 // Size is divided by the scale so the 10-unit minimum applies in unscaled units.
                 // Example: at scale 2, a label 24 wide is 12 and passes, but one 18 wide is 9 and
@@ -394,8 +394,8 @@ namespace TorteVo.TemplateDesigner
                         _tc.CurrentLabel.MouseMove += NormalLabel_MouseMove;
                     }
 
-                    // Clearing CurrentLabel marks the creation as finished, so the Default-state
-                    // early return in imagePage_MouseMove stops applying.
+                    // Clearing CurrentLabel marks the creation as finished, so the early return in
+                    // imagePage_MouseMove stops applying.
                     _tc.CurrentLabel = null;
 
                     btnAnchorPoint.IsChecked = false;
@@ -440,14 +440,14 @@ namespace TorteVo.TemplateDesigner
         private void imagePage_MouseMove(object sender, MouseEventArgs e)
         {
             // Reacts only to a left-button drag without the right button. A drag while a new label
-            // is being made in the Default state is left to the creation logic.
+            // is being made (CreateMarkPoint) is left to gridImagePage_MouseMove.
             TemplateControlViewModel _tc = this.DataContext as TemplateControlViewModel;
 
             bool _flag = e.LeftButton == MouseButtonState.Pressed;
 
             if ( _flag && _tc != null && e.RightButton!=MouseButtonState.Pressed)
             {
-                if (_tc.CurrentLabel != null && _tc.CurrentWorkState == TemplateControlViewModel.WorkState.Default)
+                if (_tc.CurrentLabel != null && _tc.CurrentWorkState == TemplateControlViewModel.WorkState.CreateMarkPoint)
                 {
                     return;
                 }
@@ -474,6 +474,25 @@ namespace TorteVo.TemplateDesigner
                     _tc.CurrentWorkState = TemplateControlViewModel.WorkState.Default;
                 }
             }
+        }
+
+        /// <summary>
+        /// Grows the label that gridImagePage_MouseDown has just created while the left button is
+        /// held. The press point is the fixed corner, as for the item labels, and the unscaled
+        /// geometry follows, so the mark is saved where it is drawn.
+        /// </summary>
+        private void gridImagePage_MouseMove(object sender, MouseEventArgs e)
+        {
+            TemplateControlViewModel _tc = this.DataContext as TemplateControlViewModel;
+            if (_tc == null || _tc.CurrentLabel == null || _tc.CurrentWorkState != TemplateControlViewModel.WorkState.CreateMarkPoint || e.LeftButton != MouseButtonState.Pressed)
+            {
+                return;
+            }
+            Point pos = Mouse.GetPosition(_tc.CurrentGrid);
+            _tc.CurrentLabel.Margin = new Thickness(System.Math.Min(pos.X, _tc.MouseDownPoint.X), System.Math.Min(pos.Y, _tc.MouseDownPoint.Y), 0, 0);
+            _tc.CurrentLabel.Width = System.Math.Abs(pos.X - _tc.MouseDownPoint.X);
+            _tc.CurrentLabel.Height = System.Math.Abs(pos.Y - _tc.MouseDownPoint.Y);
+            (_tc.CurrentLabel.DataContext as MarkPointViewModel).SetLabelOriginalMarginAndWH(_tc.CurrentLabel.Margin.Left, _tc.CurrentLabel.Margin.Top, _tc.CurrentLabel.Width, _tc.CurrentLabel.Height);
         }
         #endregion
     }

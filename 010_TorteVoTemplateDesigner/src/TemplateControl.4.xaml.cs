@@ -1,7 +1,6 @@
 namespace TorteVo.TemplateDesigner
 {
     using AForge.Imaging;
-    using Emgu.CV.ML;
     using TorteVo.Core;
     using TorteVo.Core.Common;
     using TorteVo.Core.Imaging;

@@ -18,7 +18,6 @@ using Emgu.CV.Structure;
 using Emgu.CV.CvEnum;
 using AForge.Imaging;
 using AForge;
-using AForge.Imaging.Filters;
 using Rectangle = System.Drawing.Rectangle;
 using Image = System.Windows.Controls.Image;
 using Point = System.Windows.Point;

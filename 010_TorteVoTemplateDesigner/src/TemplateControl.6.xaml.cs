@@ -11,11 +11,9 @@ using TorteVo.Core.ViewModel;
 using TorteVo.Core.Common;
 using TorteVo.TemplateDesigner.ViewModel;
 using System.IO;
-using AForge.Imaging.Filters;
 using Emgu.CV;
 using Emgu.CV.CvEnum;
 using Emgu.CV.Structure;
-using Emgu.CV.Util;
 using Rectangle = System.Drawing.Rectangle;
 
 
@@ -245,7 +243,7 @@ namespace TorteVo.TemplateDesigner
                 gridNormalSign.DataContext = sourceLabelSign;
 
                 if (e.LeftButton == MouseButtonState.Pressed &&
-                    ((vm.CurrentWorkState != TemplateControlViewModel.WorkState.Default &&
+                    ((vm.CurrentWorkState != TemplateControlViewModel.WorkState.CreateMarkPoint &&
                     vm.CurrentMarkPointType != TemplateControlViewModel.MarkPointType.Admission) ||
                     (sourceLabelSign.AdmissionItemList != null && sourceLabelSign.AdmissionItemList.Count != 0)))
                 {
@@ -266,7 +264,7 @@ namespace TorteVo.TemplateDesigner
                     }
                 }
                 else if (e.LeftButton == MouseButtonState.Pressed &&
-                    vm.CurrentWorkState == TemplateControlViewModel.WorkState.Default &&
+                    vm.CurrentWorkState == TemplateControlViewModel.WorkState.CreateMarkPoint &&
                     vm.CurrentMarkPointType == TemplateControlViewModel.MarkPointType.Admission)
                 {
                     vm.CurrentWorkState = TemplateControlViewModel.WorkState.CreateItemMarkPoint;
@@ -494,7 +492,7 @@ namespace TorteVo.TemplateDesigner
                             // the UI thread reads it.
                             this.Dispatcher.Invoke(new Action(delegate
                             {
-                                ((TemplateControlViewModel)DataContext).AddMarkPoints(TemplateControlViewModel.MarkPointType.Admission, result2);
+                                AddMarkPoints(TemplateControlViewModel.MarkPointType.Admission, result2);
                             }));
                         }
                         else
@@ -523,9 +521,9 @@ namespace TorteVo.TemplateDesigner
                 rec = new Rectangle();
                 this.Dispatcher.Invoke(new Action(delegate
                 {
-                    // The search starts from the third anchor's stored image point.
-                    findTop = ((TemplateControlViewModel)DataContext).TemplateFile.AnchorImagePoints[2].Y;
-                    finRight = ((TemplateControlViewModel)DataContext).TemplateFile.AnchorImagePoints[2].X;
+                    // The search starts from the third anchor.
+                    findTop = anchorRectangles[2].Y;
+                    finRight = anchorRectangles[2].X;
                 }));
                 result = imageOcrHelper.GetViolationRec(anchorRectangles[2], findTop, finRight, out rec);
                 if (result != 0)
@@ -547,27 +545,8 @@ namespace TorteVo.TemplateDesigner
 
                     this.Dispatcher.BeginInvoke(new Action(delegate
                     {
-                        // Only one violation mark is kept. An existing one is updated, otherwise
-                        // one is added.
-                        OperationMarkPointViewModel markPoint = ((TemplateControlViewModel)DataContext).TemplateFile.MarkPoints.Where(mp =>
-                            mp.MarkPointType == TemplateControlViewModel.MarkPointType.Violation).FirstOrDefault();
-                        if (markPoint == null)
-                        {
-                            OperationMarkPointViewModel tmepVM = new OperationMarkPointViewModel(TemplateControlViewModel.MarkPointType.Violation);
-
-                            tmepVM.MarkPointX = violationRecX.ToString();
-                            tmepVM.MarkPointY = violationRecY.ToString();
-                            tmepVM.Width = violationRecWidth.ToString();
-                            tmepVM.Height = violationRecHeight.ToString();
-                            ((TemplateControlViewModel)DataContext).TemplateFile.MarkPoints.Add(tmepVM);
-                        }
-                        else
-                        {
-                            markPoint.MarkPointX = violationRecX.ToString();
-                            markPoint.MarkPointY = violationRecY.ToString();
-                            markPoint.Width = violationRecWidth.ToString();
-                            markPoint.Height = violationRecHeight.ToString();
-                        }
+                        // Only one violation mark is kept: it replaces an earlier one.
+                        AddMarkPoints(TemplateControlViewModel.MarkPointType.Violation, new List<Rect> { new Rect(violationRecX, violationRecY, violationRecWidth, violationRecHeight) });
 
                         ((TemplateControlViewModel)DataContext).PageImageSource = BitmapHelper.AddRectOnImage(((TemplateControlViewModel)DataContext).PageImageSource, new Rectangle(violationRecX, violationRecY, violationRecWidth, violationRecHeight), System.Drawing.Color.Blue);
                     }));
@@ -593,25 +572,7 @@ namespace TorteVo.TemplateDesigner
                         this.Dispatcher.BeginInvoke(new Action(delegate
                         {
                             // Only one absent mark is kept, as for the violation mark.
-                            OperationMarkPointViewModel markPoint = ((TemplateControlViewModel)DataContext).TemplateFile.MarkPoints.Where(mp =>
-                                mp.MarkPointType == TemplateControlViewModel.MarkPointType.LackTest).FirstOrDefault();
-                            if (markPoint == null)
-                            {
-                                OperationMarkPointViewModel tmepVM = new OperationMarkPointViewModel(TemplateControlViewModel.MarkPointType.LackTest);
-
-                                tmepVM.MarkPointX = lackTestRec.X.ToString();
-                                tmepVM.MarkPointY = lackTestRec.Y.ToString();
-                                tmepVM.Width = lackTestRec.Width.ToString();
-                                tmepVM.Height = lackTestRec.Height.ToString();
-                                ((TemplateControlViewModel)DataContext).TemplateFile.MarkPoints.Add(tmepVM);
-                            }
-                            else
-                            {
-                                markPoint.MarkPointX = lackTestRec.X.ToString();
-                                markPoint.MarkPointY = lackTestRec.Y.ToString();
-                                markPoint.Width = lackTestRec.Width.ToString();
-                                markPoint.Height = lackTestRec.Height.ToString();
-                            }
+                            AddMarkPoints(TemplateControlViewModel.MarkPointType.LackTest, new List<Rect> { new Rect(lackTestRec.X, lackTestRec.Y, lackTestRec.Width, lackTestRec.Height) });
 
                             ((TemplateControlViewModel)DataContext).PageImageSource = BitmapHelper.AddRectOnImage(((TemplateControlViewModel)DataContext).PageImageSource, lackTestRec, System.Drawing.Color.Blue);
                         }));
@@ -644,7 +605,7 @@ namespace TorteVo.TemplateDesigner
                                 // next pass.
                                 this.Dispatcher.Invoke(new Action(delegate
                                 {
-                                    ((TemplateControlViewModel)DataContext).AddMarkPoints(TemplateControlViewModel.MarkPointType.ObjectiveItem, result2);
+                                    AddMarkPoints(TemplateControlViewModel.MarkPointType.ObjectItem, result2, objectBlokRec, columCount);
                                 }));
                             }
                             result2 = null;
@@ -694,6 +655,91 @@ namespace TorteVo.TemplateDesigner
                     this.IsEnabled = true;
                     MessageBox.Show(tipStr);
                 }));
+            }
+        }
+
+        /// <summary>
+        /// Turns what IdentifyMarkPoint recognised on the current page (page pixels) into marks on
+        /// the page grid, through LabelFactory like the marks drawn by hand. Admission: the digit
+        /// boxes, row by row with 10 rows, give one column mark per column with its 10 digits.
+        /// ObjectItem: the option boxes, relative to block, give one objective mark with columCount
+        /// options a row. Violation and LackTest: one mark each, replacing an earlier one.
+        /// </summary>
+        public void AddMarkPoints(TemplateControlViewModel.MarkPointType type, List<Rect> rects, Rectangle block = default(Rectangle), int columCount = 0)
+        {
+            TemplateControlViewModel vm = DataContext as TemplateControlViewModel;
+            double scale = MarkPointViewModel.scale;
+            if (type == TemplateControlViewModel.MarkPointType.ObjectItem)
+            {
+                new ColumnBuildContext(this, vm, rects, block, columCount).CreateObjectLabels();
+            }
+            else if (type == TemplateControlViewModel.MarkPointType.Admission)
+            {
+                int columns = rects.Count / 10;
+                for (int i = 0; i < columns; i++)
+                {
+                    vm.CurrentMarkPointType = type;
+                    Label admissionLabel = LabelFactory.CreatLabel(vm, TemplateControlVMList, new Point((rects[i].Left - 3) * scale, (rects[i].Top - 3) * scale));
+                    AdmissionViewModel admissionVM = admissionLabel.DataContext as AdmissionViewModel;
+                    admissionVM.IsClearButtonVisible = Visibility.Visible;
+                    admissionVM.MarkPointWidth = ((rects[i].Width + 3 * 2) * scale).ToString();
+                    admissionVM.MarkPointHeight = ((rects[i + columns * 9].Bottom - rects[i].Top + 3 * 2 + 1) * scale).ToString();
+                    admissionLabel.MouseDown += AdmissionLabel_MouseDown;
+                    admissionLabel.MouseMove += AdmissionLabel_MouseMove;
+                    for (int j = 0; j < 10; j++)
+                    {
+                        Rect digit = rects[i + j * columns];
+                        Label digitLabel = LabelFactory.CreatLabel(admissionLabel, vm, new Point((digit.Left - 1) * scale, (digit.Top - 1) * scale));
+                        MarkPointViewModel digitVM = digitLabel.DataContext as MarkPointViewModel;
+                        digitVM.MarkPointWidth = ((digit.Width + 3) * scale).ToString();
+                        digitVM.MarkPointHeight = ((digit.Height + 3) * scale).ToString();
+                        vm.CurrentGrid.Children.Add(digitLabel);
+                    }
+                    vm.CurrentGrid.Children.Add(admissionLabel);
+                    admissionVM.IsCloneButtonVisible = Visibility.Visible;
+                }
+            }
+            else
+            {
+                MarkPointViewModel earlier = type == TemplateControlViewModel.MarkPointType.Violation ? (MarkPointViewModel)vm.ViolationSign : vm.LackTestSign;
+                if (earlier != null)
+                {
+                    vm.CurrentGrid.Children.Remove(earlier.LabelControl);
+                }
+                vm.CurrentMarkPointType = type;
+                Label label = LabelFactory.CreatLabel(vm, TemplateControlVMList, new Point(rects[0].X * scale, rects[0].Y * scale));
+                MarkPointViewModel markVM = label.DataContext as MarkPointViewModel;
+                markVM.MarkPointWidth = (rects[0].Width * scale).ToString();
+                markVM.MarkPointHeight = (rects[0].Height * scale).ToString();
+                label.MouseDown += NormalLabel_MouseDown;
+                label.MouseMove += NormalLabel_MouseMove;
+                vm.CurrentGrid.Children.Add(label);
+            }
+            vm.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.Default;
+        }
+
+        /// <summary>
+        /// The other half of ColumnBuildContext: what CreateObjectLabels builds one objective block's
+        /// labels from. Context holds the page's view model and the recognised option boxes, Owner
+        /// the control whose handlers the labels get, Block the block's rectangle on the page.
+        /// </summary>
+        private sealed partial class ColumnBuildContext
+        {
+            public ColumnBuildContext Context, Owner, Block;
+            public TemplateControlViewModel ViewModel;
+            public List<Rect> result;
+            public TemplateControl Control;
+            public Rectangle objectBlokRec;
+            public int columCount;
+
+            public ColumnBuildContext(TemplateControl control, TemplateControlViewModel viewModel, List<Rect> result, Rectangle objectBlokRec, int columCount)
+            {
+                Context = Owner = Block = this;
+                Control = control;
+                ViewModel = viewModel;
+                this.result = result;
+                this.objectBlokRec = objectBlokRec;
+                this.columCount = columCount;
             }
         }
 
@@ -778,11 +824,11 @@ namespace TorteVo.TemplateDesigner
             {
                 return false;
             }
-            if (!CheckQuestionNumber())
+            if (!vm.GetQuestionNumber())
             {
                 return false;
             }
-            if (!CheckMarkSignBoundary())
+            if (!vm.CheckMarkSignBoundary())
             {
                 return false;
             }

@@ -146,6 +146,134 @@ namespace TorteVo.TemplateDesigner {
             return true;
         }
         /// <summary>
+        /// A sheet counts as edited once it holds any mark, on either side.
+        /// </summary>
+        private bool CheckIsEdited(int examPage)
+        {
+            TemplateControlViewModel vm = TemplateControlVMList[examPage];
+            for (int page = 0; page < 2; page++)
+            {
+                if (vm.AnchorSignList[page].Count + vm.ObjectSignList[page].Count + vm.SubjectSignList[page].Count != 0)
+                {
+                    return true;
+                }
+            }
+            return vm.SignAreaSign != null || vm.LackTestSign != null || vm.ViolationSign != null || vm.AdmissionSignList.Count != 0;
+        }
+
+        /// <summary>
+        /// Automatic anchoring: the sign area of the sheet's front is the largest of the marks
+        /// FindSpecialSignsFace found there (ContourList[0], paired with AnchorSignList[0]). It must
+        /// have a positive area and fill most of its bounding box; it becomes the sheet's SignAreaSign
+        /// with its contour in SignAreaContour.
+        /// </summary>
+        private bool FindSignArea(int examPage, List<Core.ViewModel.AnchorViewModel> anchors)
+        {
+            TemplateControlViewModel vm = TemplateControlVMList[examPage];
+            int best = -1;
+            for (int i = 0; i < vm.ContourList[0].Count && i < vm.AnchorSignList[0].Count; i++)
+            {
+                if (best < 0 || vm.ContourList[0][best].Area < vm.ContourList[0][i].Area)
+                {
+                    best = i;
+                }
+            }
+            if (best < 0)
+            {
+                MessageBox.Show("第" + (examPage + 1) + "张试卷正面未找到标识区域");
+                return false;
+            }
+            Emgu.CV.Contour<System.Drawing.Point> contour = vm.ContourList[0][best];
+            System.Drawing.Rectangle box = contour.BoundingRectangle;
+            if (contour.Area <= 0 || box.Width <= 0 || box.Height <= 0)
+            {
+                MessageBox.Show("第" + (examPage + 1) + "张试卷正面标识区域形状为负");
+                return false;
+            }
+            if (contour.Area < 180 || contour.Area < 0.5 * box.Width * box.Height)
+            {
+                MessageBox.Show("第" + (examPage + 1) + "张试卷正面标识区域的填充参数不达标");
+                return false;
+            }
+            Core.ViewModel.AnchorViewModel anchor = vm.AnchorSignList[0][best];
+            vm.CurrentPage = 0;
+            vm.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.SignArea;
+            LabelFactory.CreatLabel(vm, TemplateControlVMList);
+            vm.SignAreaSign.MarkPointX = anchor.MarkPointX;
+            vm.SignAreaSign.MarkPointY = anchor.MarkPointY;
+            vm.SignAreaSign.MarkPointWidth = anchor.MarkPointWidth;
+            vm.SignAreaSign.MarkPointHeight = anchor.MarkPointHeight;
+            vm.SignAreaContour = contour;
+            return true;
+        }
+
+        /// <summary>
+        /// Puts the automatically found anchors of both sides of the sheet in reading order (top to
+        /// bottom, then left to right), each contour staying at the index of its anchor.
+        /// </summary>
+        private void SortSpecialSign(int examPage)
+        {
+            TemplateControlViewModel vm = TemplateControlVMList[examPage];
+            for (int page = 0; page < 2; page++)
+            {
+                List<Core.ViewModel.AnchorViewModel> anchors = vm.AnchorSignList[page];
+                List<Emgu.CV.Contour<System.Drawing.Point>> contours = vm.ContourList[page];
+                if (anchors.Count != contours.Count)
+                {
+                    continue;
+                }
+                List<int> order = Enumerable.Range(0, anchors.Count).OrderBy(i => int.Parse(anchors[i].OriginalMarkPointY)).ThenBy(i => int.Parse(anchors[i].OriginalMarkPointX)).ToList();
+                vm.AnchorSignList[page] = order.Select(i => anchors[i]).ToList();
+                vm.ContourList[page] = order.Select(i => contours[i]).ToList();
+            }
+        }
+
+        /// <summary>
+        /// Collects the objective questions of every sheet into objectQuestionAll (each sheet's
+        /// numbers checked against the sheets before it), then every sheet's subjective numbers
+        /// against all of them, and requires the objective numbers to run without a gap.
+        /// </summary>
+        private bool CheckAllQuestionNumber(List<Core.ViewModel.ObjectQuestionViewModel> objectQuestionAll)
+        {
+            int examPageCount = int.Parse(TemplateControlVMList[0].TemplateFile.ExamPageCount);
+            for (int examPage = 0; examPage < examPageCount; examPage++)
+            {
+                if (!TemplateControlVMList[examPage].GetObjectQuestionNumberWithCount(objectQuestionAll))
+                {
+                    return false;
+                }
+            }
+            for (int examPage = 0; examPage < examPageCount; examPage++)
+            {
+                if (!TemplateControlVMList[examPage].GetSubjectQuestionNumberWithCount(objectQuestionAll))
+                {
+                    return false;
+                }
+            }
+            List<int> numbers = objectQuestionAll.Select(question => question.QuestionNum).Distinct().OrderBy(number => number).ToList();
+            for (int i = 1; i < numbers.Count; i++)
+            {
+                if (numbers[i] != numbers[i - 1] + 1)
+                {
+                    MessageBox.Show("客观题题号定义不完全，缺少第" + (numbers[i - 1] + 1) + "题");
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The objective question numbers of the template must be exactly those the exam sets for
+        /// the subject (ObjectNumberList, single and multiple choice together).
+        /// </summary>
+        private bool CheckObjectNumMatch(List<Core.ViewModel.ObjectQuestionViewModel> objectQuestionAll)
+        {
+            HashSet<string> templateNumbers = new HashSet<string>(objectQuestionAll.Select(question => question.QuestionNum.ToString()));
+            HashSet<string> examNumbers = new HashSet<string>(TemplateControlVMList[0].mainVM.SelectGrade.SelectDiscipline.ObjectNumberList.Select(number => number.Trim()));
+            return templateNumbers.SetEquals(examNumbers);
+        }
+
+        /// <summary>
         /// Validates the back-side anchors of the page bound to DataContext. Manual mode needs two
         /// anchors whose crops contain blobs and whose surroundings have a large enough contour.
         /// Automatic mode needs no anchors defined. Each failure shows a message and returns false.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
@@ -356,6 +357,80 @@ namespace TorteVo.TemplateDesigner
             // Restores the zoom saved at the start. Images and mark points were built at scale 1,
             // so this zoom is applied to them afresh.
             imagezoomctrl.SetValue(mark);
+        }
+
+        /// <summary>
+        /// Empties both page grids down to their image and unbinds the mark lists. The marks of the
+        /// DataContext sheet go as well, with the numbering, because the template loaders only add
+        /// to them.
+        /// </summary>
+        private void PageAllDataClear()
+        {
+            gridImagePage1.Children.RemoveRange(1, gridImagePage1.Children.Count - 1);
+            gridImagePage2.Children.RemoveRange(1, gridImagePage2.Children.Count - 1);
+            foreach (ListBox listBox in new[] { lbxAnchorList, lbxSignAreaSignList, lbxLackTestList, lbxViolationList, lbxAdmissionList, lbxObjectList, lbxSubjectList })
+            {
+                listBox.ItemsSource = null;
+            }
+            TemplateControlViewModel vm = DataContext as TemplateControlViewModel;
+            if (vm == null)
+            {
+                return;
+            }
+            for (int page = 0; page < 2; page++)
+            {
+                vm.AnchorSignList[page].Clear();
+                vm.ObjectSignList[page].Clear();
+                vm.SubjectSignList[page].Clear();
+                vm.ContourList[page].Clear();
+                vm.ContourInfoList[page].Clear();
+            }
+            vm.SignAreaSign = null;
+            vm.SignAreaSignList.Clear();
+            vm.SignAreaContour = null;
+            vm.LackTestSign = null;
+            vm.LackTestSignList.Clear();
+            vm.ViolationSign = null;
+            vm.ViolationSignList.Clear();
+            vm.AdmissionSignList.Clear();
+            AnchorViewModel.AddCountTemp = AdmissionViewModel.AddCountTemp = ObjectViewModel.AddCountTemp = SubjectViewModel.AddCountTemp = 1;
+        }
+
+        /// <summary>
+        /// Puts the marks of the DataContext sheet on the page grids, which the loaders without
+        /// labels leave off: on the front the anchors, sign area, absence, violation, admission,
+        /// objective and subjective marks, on the back the anchors, objective and subjective marks,
+        /// each region's items before it. Every sheet shares the two grids, so they are emptied first
+        /// (down to the image), and the marks take the current zoom.
+        /// </summary>
+        private void PageAllDateCreat()
+        {
+            TemplateControlViewModel vm = DataContext as TemplateControlViewModel;
+            vm.PageGrid[0] = gridImagePage1;
+            vm.PageGrid[1] = gridImagePage2;
+            List<MarkPointViewModel>[] marks = { new List<MarkPointViewModel>(), new List<MarkPointViewModel>() };
+            marks[0].AddRange(new MarkPointViewModel[] { vm.SignAreaSign, vm.LackTestSign, vm.ViolationSign }.Where(mark => mark != null));
+            foreach (AdmissionViewModel admission in vm.AdmissionSignList)
+            {
+                marks[0].AddRange(admission.AdmissionItemList);
+                marks[0].Add(admission);
+            }
+            for (int page = 0; page < 2; page++)
+            {
+                marks[page].AddRange(vm.AnchorSignList[page]);
+                foreach (ObjectViewModel objectMark in vm.ObjectSignList[page])
+                {
+                    marks[page].AddRange(objectMark.ObjectItemList);
+                    marks[page].Add(objectMark);
+                }
+                marks[page].AddRange(vm.SubjectSignList[page]);
+                vm.PageGrid[page].Children.RemoveRange(1, vm.PageGrid[page].Children.Count - 1);
+                foreach (MarkPointViewModel mark in marks[page])
+                {
+                    vm.PageGrid[page].Children.Add(mark.LabelControl);
+                }
+            }
+            vm.UpdateAllSignPointPositionAndWH(MarkPointViewModel.scale, MarkPointViewModel.scale);
         }
 
 

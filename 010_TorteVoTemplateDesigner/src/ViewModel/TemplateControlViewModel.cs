@@ -12,7 +12,6 @@ using System.Xml.Serialization;
 
 using Telerik.Windows.Controls;
 using System.Drawing;
-using AForge.Imaging.Filters;
 
 using System.Drawing.Imaging;
 using TorteVo.Core.ViewModel;
