@@ -27,7 +27,7 @@ namespace TorteVo.PaperScanner
             this.DataContext = vm;
             // Setting the owner lets WindowStartupLocation="CenterOwner" center the dialog on the
             // main window.
-            this.Owner = App.Current.MainWindow;
+            this.Owner = Application.Current.MainWindow;
         }
 
 

@@ -141,11 +141,11 @@ namespace TorteVo.PaperScanner
                     vm.CurrentTotalStudentCount = 0;
 
                     // The same list variable receives both the correct and the error data through
-                    // ref.
+                    // out.
                     List<PaperScanInfoData> dataLter = null;
 
                     // 显示正确数据
-                    if (wtManager.GetCorrectData(ref dataLter))
+                    if (wtManager.GetCorrectData(out dataLter))
                     {
                         foreach (var item in dataLter)
                         {
@@ -158,7 +158,7 @@ namespace TorteVo.PaperScanner
                         }
                     }
                     // 显示错误数据
-                    if (wtManager.GetAllErrorData(ref dataLter))
+                    if (wtManager.GetAllErrorData(out dataLter))
                     {
                         foreach (var item in dataLter)
                         {

@@ -222,6 +222,8 @@ namespace TorteVo.PaperScanner
             if(vm.Scanner != null)
             {
                 vm.Scanner.Finish();
+                vm.Scanner = null;
+                vm.IsScannerConnected = false;
             }
             tw = new TwainLib.Twain();
             // The handle only exists once the window is loaded, which is why the driver is set up

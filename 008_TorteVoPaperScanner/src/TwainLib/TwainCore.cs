@@ -98,4 +98,143 @@ namespace TwainLib
         CloseRequest = 2,
         CloseOk = 3,
         DeviceEvent = 4
-    }}
+    }
+
+    /// <summary>TWAIN data argument type (DAT_*).</summary>
+    internal enum TwDAT : short
+    {
+        Capability = 0x0001,
+        Event = 0x0002,
+        Identity = 0x0003,
+        Parent = 0x0004,
+        PendingXfers = 0x0005,
+        UserInterface = 0x0009,
+        ImageNativeXfer = 0x0104
+    }
+
+    /// <summary>TWAIN message (MSG_*).</summary>
+    internal enum TwMSG : short
+    {
+        Get = 0x0001,
+        GetDefault = 0x0003,
+        Set = 0x0006,
+        Reset = 0x0007,
+        XFerReady = 0x0101,
+        CloseDSReq = 0x0102,
+        CloseDSOK = 0x0103,
+        DeviceEvent = 0x0104,
+        OpenDSM = 0x0301,
+        CloseDSM = 0x0302,
+        OpenDS = 0x0401,
+        CloseDS = 0x0402,
+        UserSelect = 0x0403,
+        DisableDS = 0x0501,
+        EnableDS = 0x0502,
+        ProcessEvent = 0x0601,
+        EndXfer = 0x0701
+    }
+
+    /// <summary>TWAIN return code (TWRC_*).</summary>
+    internal enum TwRC : short
+    {
+        Success = 0x0000,
+        Failure = 0x0001,
+        CheckStatus = 0x0002,
+        Cancel = 0x0003,
+        DSEvent = 0x0004,
+        NotDSEvent = 0x0005,
+        XferDone = 0x0006,
+        EndOfList = 0x0007
+    }
+
+    /// <summary>TWAIN item type of a capability value (TWTY_*).</summary>
+    internal enum TwType : short
+    {
+        Int16 = 0x0001,
+        UInt16 = 0x0004,
+        Bool = 0x0006
+    }
+
+    [StructLayout(LayoutKind.Sequential, Pack = 2, CharSet = CharSet.Ansi)]
+    internal class TwIdentity
+    {
+        public int Id;
+        public TwVersion Version;
+        public short ProtocolMajor;
+        public short ProtocolMinor;
+        public int SupportedGroups;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 34)]
+        public string Manufacturer;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 34)]
+        public string ProductFamily;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 34)]
+        public string ProductName;
+    }
+
+    [StructLayout(LayoutKind.Sequential, Pack = 2, CharSet = CharSet.Ansi)]
+    internal struct TwVersion
+    {
+        public short MajorNum;
+        public short MinorNum;
+        public short Language;
+        public short Country;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 34)]
+        public string Info;
+    }
+
+    [StructLayout(LayoutKind.Sequential, Pack = 2)]
+    internal class TwUserInterface
+    {
+        public short ShowUI;
+        public short ModalUI;
+        public IntPtr ParentHand;
+    }
+
+    [StructLayout(LayoutKind.Sequential, Pack = 2)]
+    internal class TwPendingXfers
+    {
+        public short Count;
+        public int EOJ;
+    }
+
+    /// <summary>
+    /// TW_CAPABILITY holding a TW_ONEVALUE container in global memory: the value travels as the
+    /// item type followed by a 32-bit item.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 2)]
+    internal class TwCapability
+    {
+        public short Cap;
+        public short ConType;
+        public IntPtr Handle;
+
+        public TwCapability(TwCap cap, int value, TwType type)
+        {
+            Cap = (short)cap;
+            ConType = (short)TwOn.One;
+            Handle = Twain.GlobalAlloc(0x42, 6);
+            IntPtr pv = Twain.GlobalLock(Handle);
+            Marshal.WriteInt16(pv, 0, (short)type);
+            Marshal.WriteInt32(pv, 2, value);
+            Twain.GlobalUnlock(Handle);
+        }
+
+        public void Free()
+        {
+            Twain.GlobalFree(Handle);
+        }
+    }
+
+    /// <summary>Windows MSG, handed to the source through TW_EVENT.</summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 4)]
+    internal struct WINMSG
+    {
+        public IntPtr hwnd;
+        public int message;
+        public IntPtr wParam;
+        public IntPtr lParam;
+        public int time;
+        public int x;
+        public int y;
+    }
+}

@@ -1,8 +1,6 @@
-using AForge.Imaging;
 using TorteVo.Core.Common;
 using TorteVo.Core.CoreOperation.PaperOperation;
 using TorteVo.Core.Data;
-using TorteVo.Core.Utility;
 using TorteVo.Core.ViewModel;
 using System;
 using System.Collections.Generic;
@@ -88,7 +86,7 @@ namespace TorteVo.PaperScanner.ViewModel
         /// 构造函数,初始化主窗口视图模型类的引用
         /// </summary>
         /// <param name="mainVM">主窗口视图模型类</param>
-        public PaperCheckViewModel(MainWindowViewModel mainVM)
+        public PaperCheckViewModel(MainWindowViewModel mainVM) : base(mainVM)
         {
             this.MainVM = mainVM;
         }
