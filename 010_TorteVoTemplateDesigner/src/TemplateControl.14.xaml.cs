@@ -175,6 +175,7 @@ namespace TorteVo.TemplateDesigner
                 xs.IgnoreComments = true;                                      //忽略xml注释
                 XmlReader xmlReader = XmlReader.Create(ldTemplatePath, xs);
                 xmlDoc.Load(xmlReader);
+                xmlReader.Close();
 
                 //创建 - 试卷类      
                 IdentifyTemplate templateFile = new IdentifyTemplate();

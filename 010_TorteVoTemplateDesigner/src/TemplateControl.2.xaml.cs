@@ -87,7 +87,7 @@ namespace TorteVo.TemplateDesigner
                             byte[] imgByte = new byte[filestream.Length];
                             filestream.Read(imgByte, 0, (int)filestream.Length);
 
-                            Bitmap bt = new System.Drawing.Bitmap(filestream);
+                            Bitmap bt = new System.Drawing.Bitmap(new MemoryStream(imgByte));
                             // Setting 96 DPI makes WPF's BitmapImage.Width and Height, which are
                             // measured in device-independent units, equal the pixel size; the
                             // scaled sizes below rely on that. For example, a 2480-pixel-wide scan
@@ -132,7 +132,7 @@ namespace TorteVo.TemplateDesigner
                             imgByte = new byte[filestream.Length];
                             filestream.Read(imgByte, 0, (int)filestream.Length);
 
-                            bt = new System.Drawing.Bitmap(filestream);
+                            bt = new System.Drawing.Bitmap(new MemoryStream(imgByte));
                             bt.SetResolution(96f, 96f);
 
                             bitmap = new System.Drawing.Bitmap(bt);
@@ -250,7 +250,7 @@ namespace TorteVo.TemplateDesigner
                     byte[] imgByte = new byte[filestream.Length];
                     filestream.Read(imgByte, 0, (int)filestream.Length);
 
-                    Bitmap bt = new System.Drawing.Bitmap(filestream);
+                    Bitmap bt = new System.Drawing.Bitmap(new MemoryStream(imgByte));
                     bt.SetResolution(96f, 96f);
                     // Same normalisation as the scan path: 96 DPI, then 24bpp RGB, then a BMP copy
                     // for WPF.

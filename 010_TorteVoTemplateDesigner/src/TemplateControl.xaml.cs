@@ -159,7 +159,7 @@ namespace TorteVo.TemplateDesigner
 
                     fs.Read(data, 0, (int)fs.Length);
 
-                    var bmp = new System.Drawing.Bitmap(fs);
+                    var bmp = new System.Drawing.Bitmap(new MemoryStream(data));
 
                     // Forcing 96 dpi makes the WPF width and height of the image equal its pixel
                     // size, whatever resolution the scanner wrote into the file. The zoom
@@ -230,7 +230,7 @@ namespace TorteVo.TemplateDesigner
 
                     fs1.Read(data1, 0, (int)fs1.Length);
 
-                    var bmp1 = new System.Drawing.Bitmap(fs1);
+                    var bmp1 = new System.Drawing.Bitmap(new MemoryStream(data1));
 
                     bmp1.SetResolution(96, 96);
 
