@@ -1,5 +1,5 @@
 // Stand-in replacement of Emgu CV (not to be had here): only the members TorteVo calls.
-// The colour types name the channels of an image; Gray also carries a threshold value.
+// A colour type tells an image how many channels it has and carries one value per channel.
 namespace Emgu.CV
 {
     public interface IColor
@@ -12,24 +12,27 @@ namespace Emgu.CV
 
 namespace Emgu.CV.Structure
 {
+    /// <summary>Three channels, blue, green and red. TorteVo only names it as an image's colour type,
+    /// so it has no values to set and every channel reads 0.</summary>
     public struct Bgr : IColor
     {
-        public int Dimension { get { throw new System.NotImplementedException(); } }
+        public int Dimension { get { return 3; } }
 
-        public double this[int channel] { get { throw new System.NotImplementedException(); } }
+        public double this[int channel] { get { return 0; } }
     }
 
+    /// <summary>One channel, the intensity.</summary>
     public struct Gray : IColor
     {
         public Gray(double intensity)
         {
-            throw new System.NotImplementedException();
+            Intensity = intensity;
         }
 
         public double Intensity { get; set; }
 
-        public int Dimension { get { throw new System.NotImplementedException(); } }
+        public int Dimension { get { return 1; } }
 
-        public double this[int channel] { get { throw new System.NotImplementedException(); } }
+        public double this[int channel] { get { return Intensity; } }
     }
 }
