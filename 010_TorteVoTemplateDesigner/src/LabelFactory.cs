@@ -26,40 +26,25 @@ namespace TorteVo.TemplateDesigner
             switch (vm.CurrentMarkPointType)
             {
                 case TemplateControlViewModel.MarkPointType.AnchorPoint:
-                    AnchorViewModel anchor = new AnchorViewModel();
-                    anchor.MarkPointName = anchor.MarkPointType + AnchorViewModel.AddCountTemp++;
-                    vm.CurrentAnchorSignList.Add(anchor);
-                    mark = anchor;
+                    mark = Numbered(new AnchorViewModel(), vm.CurrentAnchorSignList, AnchorViewModel.AddCountTemp++);
                     break;
                 case TemplateControlViewModel.MarkPointType.SignArea:
-                    vm.SignAreaSign = new SignAreaViewModel();
-                    mark = vm.SignAreaSign;
+                    mark = vm.SignAreaSign = new SignAreaViewModel();
                     break;
                 case TemplateControlViewModel.MarkPointType.LackTest:
-                    vm.LackTestSign = new LackTestViewModel();
-                    mark = vm.LackTestSign;
+                    mark = vm.LackTestSign = new LackTestViewModel();
                     break;
                 case TemplateControlViewModel.MarkPointType.Violation:
-                    vm.ViolationSign = new ViolationViewModel();
-                    mark = vm.ViolationSign;
+                    mark = vm.ViolationSign = new ViolationViewModel();
                     break;
                 case TemplateControlViewModel.MarkPointType.Admission:
-                    AdmissionViewModel admission = new AdmissionViewModel();
-                    admission.MarkPointName = admission.MarkPointType + AdmissionViewModel.AddCountTemp++;
-                    vm.AdmissionSignList.Add(admission);
-                    mark = admission;
+                    mark = Numbered(new AdmissionViewModel(), vm.AdmissionSignList, AdmissionViewModel.AddCountTemp++);
                     break;
                 case TemplateControlViewModel.MarkPointType.Object:
-                    ObjectViewModel objectMark = new ObjectViewModel();
-                    objectMark.MarkPointName = objectMark.MarkPointType + ObjectViewModel.AddCountTemp++;
-                    vm.CurrentObjectSignList.Add(objectMark);
-                    mark = objectMark;
+                    mark = Numbered(new ObjectViewModel(), vm.CurrentObjectSignList, ObjectViewModel.AddCountTemp++);
                     break;
                 case TemplateControlViewModel.MarkPointType.Subjective:
-                    SubjectViewModel subject = new SubjectViewModel();
-                    subject.MarkPointName = subject.MarkPointType + SubjectViewModel.AddCountTemp++;
-                    vm.CurrentSubjectSignList.Add(subject);
-                    mark = subject;
+                    mark = Numbered(new SubjectViewModel(), vm.CurrentSubjectSignList, SubjectViewModel.AddCountTemp++);
                     break;
                 default:
                     throw new ArgumentException("no mark type chosen: " + vm.CurrentMarkPointType);
@@ -77,24 +62,20 @@ namespace TorteVo.TemplateDesigner
         /// </summary>
         public static Label CreatLabel(Label parent, TemplateControlViewModel vm, Point p = default(Point))
         {
-            MarkPointViewModel mark;
             ObjectViewModel objectMark = parent.DataContext as ObjectViewModel;
             if (objectMark != null)
             {
-                ObjectItemViewModel item = new ObjectItemViewModel { Parent = objectMark };
-                item.MarkPointName = item.MarkPointType + ObjectItemViewModel.AddCountTemp++;
-                objectMark.ObjectItemList.Add(item);
-                mark = item;
+                return CreatLabel(Numbered(new ObjectItemViewModel { Parent = objectMark }, objectMark.ObjectItemList, ObjectItemViewModel.AddCountTemp++), p);
             }
-            else
-            {
-                AdmissionViewModel admission = (AdmissionViewModel)parent.DataContext;
-                AdmissionItemViewModel item = new AdmissionItemViewModel { Parent = admission };
-                item.MarkPointName = item.MarkPointType + AdmissionItemViewModel.AddCountTemp++;
-                admission.AdmissionItemList.Add(item);
-                mark = item;
-            }
-            return CreatLabel(mark, p);
+            AdmissionViewModel admission = (AdmissionViewModel)parent.DataContext;
+            return CreatLabel(Numbered(new AdmissionItemViewModel { Parent = admission }, admission.AdmissionItemList, AdmissionItemViewModel.AddCountTemp++), p);
+        }
+
+        private static T Numbered<T>(T mark, ICollection<T> list, int count) where T : MarkPointViewModel
+        {
+            mark.MarkPointName = mark.MarkPointType + count;
+            list.Add(mark);
+            return mark;
         }
 
         private static Label CreatLabel(MarkPointViewModel mark, Point p)
