@@ -163,9 +163,9 @@ namespace TorteVo.TemplateDesigner {
 
         /// <summary>
         /// Automatic anchoring: the sign area of the sheet's front is the largest of the marks
-        /// FindSpecialSignsFace found there (ContourList[0], paired with AnchorSignList[0]). It must
-        /// have a positive area and fill most of its bounding box; it becomes the sheet's SignAreaSign
-        /// with its contour in SignAreaContour.
+        /// FindSpecialSignsFace found there (ContourList[0], paired with AnchorSignList[0]). Its area
+        /// must be positive, at least 180 and half its bounding box; it becomes the sheet's
+        /// SignAreaSign, with its contour in SignAreaContour.
         /// </summary>
         private bool FindSignArea(int examPage, List<Core.ViewModel.AnchorViewModel> anchors)
         {
