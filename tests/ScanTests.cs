@@ -14,19 +14,19 @@ using Xunit;
 namespace TorteVo.Tests
 {
     /// <summary>
-    /// A small one-sided answer sheet: three anchors, a four-digit admission grid, the lack-test and
+    /// A small one-sided answer sheet: three anchors, an eight-digit admission grid, the lack-test and
     /// violation boxes, three four-option questions from number 1 (across) and one written
     /// answer. The template is saved as the designer saves it; sheets are drawn to it.
     /// </summary>
     public static class TestSheets
     {
         static readonly Rectangle[] Anchors = { new Rectangle(30, 30, 24, 24), new Rectangle(546, 30, 24, 24), new Rectangle(30, 746, 24, 24) };
-        static readonly Rectangle LackTest = new Rectangle(300, 100, 20, 14);
-        static readonly Rectangle Violation = new Rectangle(300, 130, 20, 14);
+        static readonly Rectangle LackTest = new Rectangle(340, 100, 20, 14);
+        static readonly Rectangle Violation = new Rectangle(340, 130, 20, 14);
 
         static Rectangle AdmissionBox(int column, int digit)
         {
-            return new Rectangle(100 + 30 * column, 100 + 22 * digit, 20, 14);
+            return new Rectangle(100 + 25 * column, 100 + 22 * digit, 20, 14);
         }
 
         static Rectangle ChoiceBox(int question, int option)
@@ -43,7 +43,7 @@ namespace TorteVo.Tests
             XmlElement config = Add(root, "TemplateConfig");
             Add(config, "TemplateName").InnerText = "数学.xml";
             Add(config, "TemplatePath").InnerText = path;
-            Add(config, "AdmissionCount").InnerText = "4";
+            Add(config, "AdmissionCount").InnerText = "8";
             Add(config, "ExamPageCount").InnerText = "1";
             Add(config, "ItemDirect").InnerText = "横向";
             XmlElement page = Add(Add(root, "ExamPageConfig"), "ExamPage");
@@ -58,7 +58,7 @@ namespace TorteVo.Tests
             Mark(Add(page1, "LackTestConfig"), "LackTest", LackTest);
             Mark(Add(page1, "ViolationConfig"), "Violation", Violation);
             XmlElement admissions = Add(page1, "AdmissionConfig");
-            for (int column = 0; column < 4; column++)
+            for (int column = 0; column < 8; column++)
             {
                 XmlElement admission = Mark(admissions, "Admission", Rectangle.Union(AdmissionBox(column, 0), AdmissionBox(column, 9)));
                 for (int digit = 0; digit < 10; digit++)
@@ -131,7 +131,7 @@ namespace TorteVo.Tests
                     filled.Add(Violation);
                 }
                 List<Rectangle> boxes = new List<Rectangle> { LackTest, Violation };
-                for (int i = 0; i < 40; i++)
+                for (int i = 0; i < 80; i++)
                 {
                     boxes.Add(AdmissionBox(i / 10, i % 10));
                 }
@@ -164,7 +164,7 @@ namespace TorteVo.Tests
         readonly string folder;
         readonly PaperScanViewModel vm;
         readonly WorkTempManager wtManager;
-        readonly string[] students = { "2705", "2706" };
+        readonly string[] students = { "10001001", "10001002" };
 
         public ScanTests()
         {
@@ -176,7 +176,7 @@ namespace TorteVo.Tests
         [Fact]
         public void ASheetIsAlignedReadAndSavedWhereTheCorrectListFindsIt()
         {
-            string picture = TestSheets.DrawSheet(Path.Combine(folder, "001.jpg"), "2705", new[] { "A", "C", "BD" }, true);
+            string picture = TestSheets.DrawSheet(Path.Combine(folder, "001.jpg"), "10001001", new[] { "A", "C", "BD" }, true);
 
             PaperScanInfoViewModel sheet = vm.ScanStudent(new List<string> { picture }, 1, wtManager, students);
 
@@ -185,7 +185,7 @@ namespace TorteVo.Tests
             List<PaperScanInfoData> correct;
             Assert.True(wtManager.GetCorrectData(out correct));
             PaperScanInfoData saved = Assert.Single(correct);
-            Assert.Equal("2705", saved.AdmissionNumber);
+            Assert.Equal("10001001", saved.AdmissionNumber);
             Assert.Equal(new[] { "1:A", "2:C", "3:B|D" }, saved.ObjectResultList.Select(q => q.QuestionNum + ":" + string.Join("|", q.QuestionResult)));
             Assert.Equal("0", saved.LackTest);
             Assert.Equal("1", saved.Violation);
@@ -197,12 +197,12 @@ namespace TorteVo.Tests
         [Fact]
         public void AMovedAndTurnedSheetStillAligns()
         {
-            string picture = TestSheets.DrawSheet(Path.Combine(folder, "001.jpg"), "2706", new[] { "D", "", "AB" }, false, 25, -14, 1.5f);
+            string picture = TestSheets.DrawSheet(Path.Combine(folder, "001.jpg"), "10001002", new[] { "D", "", "AB" }, false, 25, -14, 1.5f);
 
             PaperScanInfoViewModel sheet = vm.ScanStudent(new List<string> { picture }, 1, wtManager, students);
 
             Assert.Equal("正常", sheet.StateDescribe);
-            Assert.Equal("2706", sheet.AdmissionNumber);
+            Assert.Equal("10001002", sheet.AdmissionNumber);
             Assert.Equal(new[] { "D", "", "A|B" }, sheet.ObjectResultList.Select(q => string.Join("|", q.QuestionResult)));
             Assert.Equal("否", sheet.Violation);
             SubjectRec written = sheet.SubjectRecs.Single();
@@ -214,8 +214,8 @@ namespace TorteVo.Tests
         [Fact]
         public void SheetsThatCannotBeReadAreKeptAsAbnormal()
         {
-            string noAnchors = TestSheets.DrawSheet(Path.Combine(folder, "001.jpg"), "2705", new[] { "A", "B", "C" }, false, withAnchors: false);
-            string twoDigitsInAColumn = TestSheets.DrawSheet(Path.Combine(folder, "002.jpg"), "2705", new[] { "A", "B", "C" }, false);
+            string noAnchors = TestSheets.DrawSheet(Path.Combine(folder, "001.jpg"), "10001001", new[] { "A", "B", "C" }, false, withAnchors: false);
+            string twoDigitsInAColumn = TestSheets.DrawSheet(Path.Combine(folder, "002.jpg"), "10001001", new[] { "A", "B", "C" }, false);
             using (Bitmap bm = new Bitmap(twoDigitsInAColumn))
             using (Bitmap copy = new Bitmap(bm))
             {
@@ -225,7 +225,7 @@ namespace TorteVo.Tests
                 }
                 copy.Save(twoDigitsInAColumn, ImageFormat.Jpeg);
             }
-            string unknownStudent = TestSheets.DrawSheet(Path.Combine(folder, "003.jpg"), "9999", new[] { "A", "B", "C" }, false);
+            string unknownStudent = TestSheets.DrawSheet(Path.Combine(folder, "003.jpg"), "99999999", new[] { "A", "B", "C" }, false);
 
             PaperScanInfoViewModel first = vm.ScanStudent(new List<string> { noAnchors }, 1, wtManager, students);
             PaperScanInfoViewModel second = vm.ScanStudent(new List<string> { twoDigitsInAColumn }, 2, wtManager, students);

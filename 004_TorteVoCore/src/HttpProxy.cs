@@ -319,6 +319,36 @@ namespace TorteVo.Core
         }
 
         /// <summary>
+        /// 上传客观题结果
+        /// </summary>
+        /// <param name="uploadData">UploadData.xml的内容</param>
+        /// <returns>true when the server took it (200)</returns>
+        public bool UploadObjectResult(String uploadData, out HttpResult result)
+        {
+            result = null;
+            try
+            {
+                Hashtable htPost = new Hashtable();
+                htPost.Add("uploadData", uploadData);
+                _httpitem.ResultType = TorteVo.Core.ResultType.String;
+                HttpResult ret = _httphelper.PostHtml(MainConstantConfig.UploadObjectResult, _httpitem, htPost);
+
+                result = ret;
+                if (result.StatusCode != System.Net.HttpStatusCode.OK)
+                {
+                    return false;
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.WriteLog("Remote_Log", "上传客观题结果失败, 原因如下：" + ex.ToString());
+                return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
         /// 通知服务端清除数据
         /// </summary>
         /// <param name="paperID"></param>

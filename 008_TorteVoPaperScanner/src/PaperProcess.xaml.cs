@@ -70,6 +70,7 @@ namespace TorteVo.PaperScanner
                 }
             }
             this.cbxDisciplineName.ItemsSource = disciplineCollection;
+            this.cbxGradeName.SelectedIndex = 0;
             // Selecting the first entry raises cbxDisciplineName_SelectionChanged, which fills the
             // grid for the "all subjects" choice.
             this.cbxDisciplineName.SelectedIndex = 0;

@@ -233,7 +233,7 @@ namespace TorteVo.PaperScanner
         /// </summary>
         /// <param name="psiData"></param>
         /// <param name="psiVM"></param>
-        public void CopyDataSourceToVmData(PaperScanInfoData psiData, PaperScanInfoViewModel psiVM)
+        public static void CopyDataSourceToVmData(PaperScanInfoData psiData, PaperScanInfoViewModel psiVM)
         {
             psiVM.AdmissionNumber = psiData.AdmissionNumber; psiVM.AdmissionNumberList = psiData.AdmissionNumberList;
             // Any stored value other than "0" is shown as "是", including null or empty.

@@ -2,6 +2,7 @@ using TorteVo.Core.Common;
 using TorteVo.Core.CoreOperation.PaperOperation;
 using TorteVo.Core.Data;
 using TorteVo.Core.ViewModel;
+using TorteVo.History;
 using System;
 using System.Collections.Generic;
 using System.Drawing.Imaging;
@@ -89,6 +90,31 @@ namespace TorteVo.PaperScanner.ViewModel
         public PaperCheckViewModel(MainWindowViewModel mainVM) : base(mainVM)
         {
             this.MainVM = mainVM;
+        }
+
+        /// <summary>
+        /// 从试卷目录读入正在核查的试卷(psiVMTemp)的图片：ExamImage\N_Face.jpg、N_Back.jpg
+        /// </summary>
+        /// <returns>false when the sheet has no pictures</returns>
+        public bool LoadSignData()
+        {
+            this.SignDataClassList = new List<SignDataClass>();
+            WorkTempManager chm = new WorkTempManager("", "");
+            System.Drawing.Bitmap face;
+            for (int k = 0; chm.GetFaceImageWithIndex(psiVMTemp.SourcePath, k, out face); k++)
+            {
+                SignDataClass signData = new SignDataClass();
+                signData.paperImageClass = new PaperImageClass();
+                signData.paperImageClass.pageCount = k;
+                signData.paperImageClass.examImage1 = face;
+                System.Drawing.Bitmap back;
+                if (chm.GetBackImageWithIndex(psiVMTemp.SourcePath, k, out back))
+                {
+                    signData.paperImageClass.examImage2 = back;
+                }
+                this.SignDataClassList.Add(signData);
+            }
+            return this.SignDataClassList.Count != 0;
         }
 
         /// <summary>

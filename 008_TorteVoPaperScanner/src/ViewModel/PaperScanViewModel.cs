@@ -6,13 +6,16 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using System.Windows.Interop;
 using System.Xml;
 using GalaSoft.MvvmLight;
+using TorteVo.Core;
 using TorteVo.Core.Common;
 using TorteVo.Core.CoreOperation.PaperOperation;
 using TorteVo.Core.Data;
+using TorteVo.Core.Helper;
 using TorteVo.Core.ViewModel;
 using TorteVo.History;
 using TwainLib;
@@ -558,18 +561,57 @@ namespace TorteVo.PaperScanner.ViewModel
             psiVM.DistributionState = "未分配";
             psiVM.IsUpLoad = "false";
             psiVM.IsImageUpLoad = "false";
+            SaveSheet(psiVM, wtManager, images, admissionNums);
+            foreach (PaperImageClass paper in images)
+            {
+                paper.examImage1.Dispose();
+                if (paper.examImage2 != null)
+                {
+                    paper.examImage2.Dispose();
+                }
+            }
+            return psiVM;
+        }
+
+        /// <summary>
+        /// 保存试卷：正常且准考证号在考生名单中、不重复的试卷存在准考证号目录下，其余存在Error目录下；
+        /// 已保存过的试卷随之移动。给出图片时图片存为ExamImage\N_Face.jpg、N_Back.jpg和Admission.jpg
+        /// </summary>
+        /// <returns>false when the sheet could not be written</returns>
+        public bool SaveSheet(PaperScanInfoViewModel psiVM, WorkTempManager wtManager, List<PaperImageClass> images, string[] admissionNums)
+        {
             psiVM.IsMatched = admissionNums != null && admissionNums.Contains(psiVM.AdmissionNumber) ? "匹配" : "不匹配";
-            if (psiVM.StateDescribe == "正常" && (psiVM.IsMatched != "匹配" || Directory.Exists(wtManager.strWorkTempFilePath + "\\" + psiVM.AdmissionNumber)))
+            string admissionPath = wtManager.strWorkTempFilePath + "\\" + psiVM.AdmissionNumber;
+            if (psiVM.StateDescribe == "正常" && (psiVM.IsMatched != "匹配" || (Directory.Exists(admissionPath) && psiVM.SourcePath != admissionPath)))
             {
                 psiVM.StateDescribe = "异常";
                 psiVM.OtherTip = psiVM.IsMatched != "匹配" ? "准考证号不在考生名单中" : "准考证号重复";
             }
+            bool normal = psiVM.StateDescribe == "正常";
 
-            string savePath;
-            PaperScanInfoData psiData = CopyVmDataToDataSource(psiVM);
-            bool saved = psiVM.StateDescribe == "正常" ? wtManager.SaveResult(psiVM.AdmissionNumber, psiData, out savePath) : wtManager.SaveErrorResult(out savePath, psiData, sn);
+            string savePath = psiVM.SourcePath;
+            bool saved;
+            if (savePath == null)
+            {
+                PaperScanInfoData psiData = CopyVmDataToDataSource(psiVM);
+                saved = normal ? wtManager.SaveResult(psiVM.AdmissionNumber, psiData, out savePath) : wtManager.SaveErrorResult(out savePath, psiData, psiVM.SN);
+            }
+            else
+            {
+                saved = true;
+                if (normal && savePath != admissionPath)
+                {
+                    saved = wtManager.ChangePathToAdmission(savePath, psiVM.AdmissionNumber, out savePath);
+                }
+                else if (!normal && !savePath.StartsWith(wtManager.strWorkTempFilePath + "\\Error\\"))
+                {
+                    saved = wtManager.ChangePathToPath(savePath, out savePath);
+                }
+                psiVM.SourcePath = savePath;
+                saved = saved && wtManager.SaveResultToPath(savePath, CopyVmDataToDataSource(psiVM));
+            }
             psiVM.SourcePath = savePath;
-            if (saved)
+            if (saved && images != null)
             {
                 Directory.CreateDirectory(savePath + "\\ExamImage");
                 foreach (PaperImageClass paper in images)
@@ -580,15 +622,63 @@ namespace TorteVo.PaperScanner.ViewModel
                 }
                 wtManager.SaveImageDataToPath(savePath, new PaperImageDateAll(images));
             }
-            foreach (PaperImageClass paper in images)
+            return saved;
+        }
+
+        /// <summary>
+        /// 上传试卷：每张试卷的图片经WebSocket上传后通知服务端复制，客观题结果写成UploadData.xml后上传；
+        /// 成功的试卷IsImageUpLoad、IsUpLoad为"true"，并保存
+        /// </summary>
+        /// <returns>the number of the sheets now uploaded with their images</returns>
+        public int UploadScanData(string examID, string paperID, List<PaperScanInfoViewModel> sheets)
+        {
+            WorkTempManager wtManager = new WorkTempManager(examID, paperID);
+            WebSocketHelper helper = new WebSocketHelper();
+            helper.Open();
+            try
             {
-                paper.examImage1.Dispose();
-                if (paper.examImage2 != null)
+                foreach (PaperScanInfoViewModel sheet in sheets.Where(item => item.IsImageUpLoad != "true"))
                 {
-                    paper.examImage2.Dispose();
+                    List<string> imagePathList = new List<string>();
+                    bool uploaded = Directory.Exists(sheet.SourcePath + "\\ExamImage");
+                    foreach (string file in uploaded ? Directory.GetFiles(sheet.SourcePath + "\\ExamImage").OrderBy(item => item).ToArray() : new string[0])
+                    {
+                        string path;
+                        if (!helper.UploadFile(new FileInfo(file), examID + "_" + paperID + "_" + sheet.AdmissionNumber + "_" + Path.GetFileName(file), out path))
+                        {
+                            uploaded = false;
+                            break;
+                        }
+                        imagePathList.Add(path);
+                    }
+                    HttpResult result;
+                    if (uploaded && HttpProxy.Proxy.NotifyServerToCopyImage(imagePathList, string.Join(",", imagePathList), out result) && result.StatusCode == HttpStatusCode.OK)
+                    {
+                        sheet.IsImageUpLoad = "true";
+                    }
                 }
             }
-            return psiVM;
+            finally
+            {
+                helper.Close();
+            }
+
+            PaperScanInfoDataAll psiaData = new PaperScanInfoDataAll();
+            psiaData.ExamId = examID;
+            psiaData.PaperId = paperID;
+            List<PaperScanInfoViewModel> answers = sheets.Where(item => item.IsUpLoad != "true").ToList();
+            psiaData.Students = answers.Select(CopyVmDataToDataSource).ToList();
+            HttpResult answerResult;
+            if (answers.Count != 0 && wtManager.SaveUpLoadData(psiaData)
+                && HttpProxy.Proxy.UploadObjectResult(File.ReadAllText(wtManager.strWorkTempFilePath + "\\UploadData.xml"), out answerResult))
+            {
+                answers.ForEach(item => item.IsUpLoad = "true");
+            }
+            foreach (PaperScanInfoViewModel sheet in sheets)
+            {
+                wtManager.SaveResultToPath(sheet.SourcePath, CopyVmDataToDataSource(sheet));
+            }
+            return sheets.Count(item => item.IsUpLoad == "true" && item.IsImageUpLoad == "true");
         }
 
         /// <summary>
