@@ -118,6 +118,12 @@ namespace TorteVo.Core.ViewModel
             if (Directory.Exists(DisciplineWorkPath))
             {
                 //有目录
+                //已应用的模板保存在工作目录中（模板制作“应用模板”）
+                string templatePath = DisciplineWorkPath + "\\" + Discipline + ".xml";
+                if (File.Exists(templatePath))
+                {
+                    templateFile = new IdentifyTemplate() { TemplateName = Discipline + ".xml", TemplatePath = templatePath };
+                }
                 scanedstudentsNum = 0;
                 matchStudentNum = 0;
                 int currentStuNum = 0;
