@@ -1,5 +1,5 @@
 using TorteVo.Core.Data;
-using TorteVo.Core.HttpProxy;
+using static TorteVo.Core.HttpProxy;
 using TorteVo.Core.ViewModel;
 using TorteVo.Models;
 using TorteVo.ViewModel;

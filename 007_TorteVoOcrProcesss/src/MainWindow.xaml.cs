@@ -396,7 +396,11 @@ namespace TorteVo.OcrProcesss
                             break;
 
                         }
-                    default: break;
+                    default:
+                        // An unknown method still gets one reply line, so the client's read returns.
+                        sw.WriteLine("No");
+                        sw.Flush();
+                        break;
                 }
             }
             catch (Exception ec)
@@ -439,6 +443,8 @@ namespace TorteVo.OcrProcesss
             mem.Close();
             mem.Dispose();
             bm2.Dispose();
+            // The doubled copy of the previous image is dropped; GetObjectItemRecList rebuilds it from this one.
+            this.bm2 = null;
 
             ocr = new Tesseract();
 

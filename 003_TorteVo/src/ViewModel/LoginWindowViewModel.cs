@@ -48,7 +48,7 @@ namespace TorteVo.ViewModel
             // The values loaded into the backing fields are pushed through the properties in both
             // branches, so the bindings see them. Automatic sign-in is tried only when the stored
             // config loaded and both fields are non-blank.
-            if (loginmanager.GetLoginConfig(ref userName, ref password, ref bAutoLogin))
+            if (loginmanager.GetLoginConfig(out userName, out password, out bAutoLogin))
             {
                 UserName = userName;
                 Password = password;
@@ -173,7 +173,7 @@ namespace TorteVo.ViewModel
             ExamJson examjson = null;
 
             //获取考试信息
-            if (!HttpProxy.Proxy.GetExamInformation(ref examjson, ref httpresult))
+            if (!HttpProxy.Proxy.GetExamInformation(out examjson, out httpresult))
             {
                 IsBusy = false;
                 if (HttpGetExamInfoComplate != null)
@@ -214,7 +214,7 @@ namespace TorteVo.ViewModel
             MainConstantConfig.InitConfig();
 
             //登陆
-            if (!HttpProxy.Proxy.Login(UserName, Password, ref httpresult))
+            if (!HttpProxy.Proxy.Login(UserName, Password, out httpresult))
             {
                 IsBusy = false;
                 if (HttpLoginComplate != null)

@@ -1,5 +1,6 @@
 using GalaSoft.MvvmLight;
 using TorteVo.Core.Data;
+using TorteVo.Core.Helper;
 using TorteVo.Core.ViewModel;
 using System;
 using System.Collections.ObjectModel;
@@ -57,6 +58,11 @@ namespace TorteVo.ViewModel {
         public StartWindowViewModel() 
         {
             appShowName = "阅卷系统客户端" + CoreConfig.MainConstantConfig.Version;
+            // No server call lists the exams of the paper system or of the item analysis, so both
+            // sources are empty; the choices of a new exam come from NewExam.xml beside the exe.
+            groupSystem = new ExamItem[0];
+            testAnalysis = new ExamItem[0];
+            XmlSerializerHelper<ExamNew>.DeSerialize(System.Windows.Forms.Application.StartupPath + @"\NewExam.xml", out newExam);
         }
 
         /// <summary>
