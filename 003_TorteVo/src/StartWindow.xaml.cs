@@ -49,7 +49,7 @@ namespace TorteVo
 
         /// <summary>
         /// The button's Tag is the row's ExamInfoViewModel. The exam detail is read on a worker
-        /// thread; the window is disabled until it arrives.
+        /// thread, with the window disabled; then the exam's main window replaces this one.
         /// </summary>
         private void btnEnterExam_Click(object sender, RoutedEventArgs e)
         {
@@ -75,6 +75,12 @@ namespace TorteVo
                             MessageBox.Show("获取考试详细信息失败");
                             return;
                         }
+
+                        MainWindow mainWindow = new MainWindow(new MainWindowViewModel(exam, examDetailInfo));
+                        // The tray menu shows and hides Application.Current.MainWindow.
+                        Application.Current.MainWindow = mainWindow;
+                        mainWindow.Show();
+                        this.Close();
                     }));
             });
             th.Start();

@@ -181,6 +181,7 @@ namespace TorteVo.Core
             catch (Exception ex)
             {
                 Log.WriteLog("Remote_Log", "获取考试信息失败, 原因如下：" + ex.ToString());
+                return false;
             }
             this.examInfos = Json;
             return true;
@@ -268,6 +269,7 @@ namespace TorteVo.Core
             catch (Exception ex)
             {
                 Log.WriteLog("Remote_Log", "获取考试详细信息失败, 原因如下：" + ex.ToString());
+                return false;
             }
 
             this.examDetailInfo = Json;
