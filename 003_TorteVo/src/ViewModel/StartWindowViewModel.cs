@@ -62,7 +62,7 @@ namespace TorteVo.ViewModel {
             // sources are empty; the choices of a new exam come from NewExam.xml beside the exe.
             groupSystem = new ExamItem[0];
             testAnalysis = new ExamItem[0];
-            XmlSerializerHelper<ExamNew>.DeSerialize(System.Windows.Forms.Application.StartupPath + @"\NewExam.xml", out newExam);
+            XmlSerializerHelper<ExamNew>.DeSerialize(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NewExam.xml"), out newExam);
         }
 
         /// <summary>
