@@ -1,7 +1,9 @@
 using System;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Interop;
 using TorteVo.Core.ViewModel;
+using TorteVo.PaperScanner.ViewModel;
 
 namespace TorteVo
 {
@@ -16,7 +18,39 @@ namespace TorteVo
         {
             InitializeComponent();
             this.DataContext = vm;
+            ScanControlViewModel scanVM = new ScanControlViewModel(vm);
+            paperScan.DataContext = scanVM.paperScanVM;
+            paperCheck.DataContext = scanVM.paperCheckVM;
+            paperProcess.InitData(scanVM.paperProcessVM);
             dataBackupControl.InitData(vm);
+        }
+
+        /// <summary>
+        /// The subject the template designer works on.
+        /// </summary>
+        private DetailDisciplineInfo templateDiscipline;
+
+        /// <summary>
+        /// Opening the designer loads the subject chosen in 考试信息 (again only when the choice changed).
+        /// </summary>
+        private void tabParts_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.Source != tabParts || tabParts.SelectedItem != tabTemplate)
+            {
+                return;
+            }
+            MainWindowViewModel vm = (MainWindowViewModel)DataContext;
+            if (vm.SelectGrade == null || vm.SelectGrade.SelectDiscipline == null)
+            {
+                MessageBox.Show("请先选择科目");
+                tabParts.SelectedIndex = 0;
+                return;
+            }
+            if (templateDiscipline != vm.SelectGrade.SelectDiscipline)
+            {
+                templateDiscipline = vm.SelectGrade.SelectDiscipline;
+                templateControl.InitData(vm);
+            }
         }
 
         /// <summary>
