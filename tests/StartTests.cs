@@ -1,13 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using TorteVo.Core;
-using TorteVo.Core.Config;
 using TorteVo.Core.Data;
-using TorteVo.Core.Helper;
 using TorteVo.ViewModel;
 using Xunit;
 
@@ -19,33 +15,17 @@ namespace TorteVo.Tests
     /// </summary>
     public class StartTests : IDisposable
     {
-        readonly ScoringServer.Server server = new ScoringServer.Server();
-        readonly ConfigData saved = new ConfigData();
-        readonly string configFile = Path.Combine(TestEnv.TorteVoDir, "ConfigData.xml");
+        readonly TestServer testServer = new TestServer();
+        ScoringServer.Server server { get { return testServer.Server; } }
 
         public StartTests()
         {
             Assert.NotNull(TestEnv.AppData);
-            MainConstantConfig.SetConfigData(saved);
-
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            server.Start(port);
-
-            ConfigData cfg = new ConfigData();
-            MainConstantConfig.SetConfigData(cfg);
-            cfg.HttpServerIP = "127.0.0.1";
-            cfg.HttpServerPort = port.ToString();
-            XmlSerializerHelper<ConfigData>.Serialize(configFile, cfg);
         }
 
         public void Dispose()
         {
-            server.Stop();
-            MainConstantConfig.GetConfigData(saved);
-            XmlSerializerHelper<ConfigData>.Serialize(configFile, saved);
+            testServer.Dispose();
         }
 
         /// <summary>

@@ -2,13 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using TorteVo.Core;
-using TorteVo.Core.Config;
 using TorteVo.Core.Data;
-using TorteVo.Core.Helper;
 using TorteVo.Core.ViewModel;
 using TorteVo.History;
 using TorteVo.PaperScanner.ViewModel;
@@ -25,38 +20,14 @@ namespace TorteVo.Tests
         const string ExamId = "5cb38327b6f84370b754a553ddbb81f2";
         const string PaperId = "0d9d98850556405481344b7107a96572";
         readonly string[] students = { "10001001", "10001002", "10001003", "10001004" };
-        readonly ScoringServer.Server server = new ScoringServer.Server();
-        readonly ConfigData saved = new ConfigData();
-        readonly string configFile = Path.Combine(TestEnv.TorteVoDir, "ConfigData.xml");
+        readonly TestServer testServer = new TestServer(true);
+        ScoringServer.Server server { get { return testServer.Server; } }
         readonly string folder = TestEnv.NewFolder("upload");
         readonly WorkTempManager wtManager = new WorkTempManager(ExamId, PaperId);
         readonly PaperScanViewModel vm;
 
         public UploadTests()
         {
-            MainConstantConfig.SetConfigData(saved);
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            server.Start(port);
-            try
-            {
-                server.StartUpload(ScoringServer.Server.UploadPort);
-            }
-            catch (Exception)
-            {
-                // Another test may hold the fixed port for a moment.
-                Thread.Sleep(3000);
-                server.StartUpload(ScoringServer.Server.UploadPort);
-            }
-
-            ConfigData cfg = new ConfigData();
-            MainConstantConfig.SetConfigData(cfg);
-            cfg.HttpServerIP = "127.0.0.1";
-            cfg.HttpServerPort = port.ToString();
-            XmlSerializerHelper<ConfigData>.Serialize(configFile, cfg);
-            MainConstantConfig.InitConfig();
             HttpResult result;
             Assert.True(HttpProxy.Proxy.Login("wangfang", "123456", out result));
 
@@ -66,9 +37,7 @@ namespace TorteVo.Tests
 
         public void Dispose()
         {
-            server.Stop();
-            MainConstantConfig.GetConfigData(saved);
-            XmlSerializerHelper<ConfigData>.Serialize(configFile, saved);
+            testServer.Dispose();
         }
 
         PaperScanInfoViewModel ScanOneSheet()
