@@ -102,26 +102,32 @@ namespace TorteVo.TemplateDesigner
                 
                 // The old items are cleared only after parsing has succeeded, so a failed confirm
                 // leaves them untouched.
+                foreach (ObjectItemViewModel oldItem in obVMTemp.ObjectItemList)
+                {
+                    parentvm.CurrentGrid.Children.Remove(oldItem.LabelControl);
+                }
                 obVMTemp.ObjectItemList.Clear();
+                parentvm.CurrentGrid.Children.Remove(obVMTemp.LabelControl);
 
                 foreach (Label item in destList)
                 {
-                    ObjectItemViewModel objectItem = new ObjectItemViewModel();
-                    objectItem.LabelControl = new Label();
+                    ObjectItemViewModel objectItem = LabelFactory.CreatLabel(obVMTemp.LabelControl, parentvm).DataContext as ObjectItemViewModel;
 
-                    // Positions and sizes are multiplied by MarkPointViewModel.scale to convert
-                    // from this dialog's pixel space to the view model's space. The right and
-                    // bottom margins are always 0.
+                    // This dialog shows the region's crop at image size, so a box's position is
+                    // offset by the region's unscaled corner and then multiplied by
+                    // MarkPointViewModel.scale, like its size. The right and bottom margins are
+                    // always 0.
                     objectItem.LabelControl.Margin =
-                        new Thickness(item.Margin.Left*MarkPointViewModel.scale,item.Margin.Top*MarkPointViewModel.scale,
+                        new Thickness((int.Parse(obVMTemp.OriginalMarkPointX) + item.Margin.Left) * MarkPointViewModel.scale, (int.Parse(obVMTemp.OriginalMarkPointY) + item.Margin.Top) * MarkPointViewModel.scale,
                             0, 0);
                     objectItem.LabelControl.Width = item.Width * MarkPointViewModel.scale;
                     objectItem.LabelControl.Height = item.Height * MarkPointViewModel.scale;
                     objectItem.SetLabelOriginalMarginAndWH(objectItem.LabelControl.Margin.Left,
                         objectItem.LabelControl.Margin.Top, objectItem.LabelControl.Width,
                         objectItem.LabelControl.Height);
-                    obVMTemp.ObjectItemList.Add(objectItem);
+                    parentvm.CurrentGrid.Children.Add(objectItem.LabelControl);
                 }
+                parentvm.CurrentGrid.Children.Add(obVMTemp.LabelControl);
 
             }
             else
@@ -134,23 +140,28 @@ namespace TorteVo.TemplateDesigner
                     return;
                 }
                 
+                foreach (AdmissionItemViewModel oldItem in adVMTemp.AdmissionItemList)
+                {
+                    parentvm.CurrentGrid.Children.Remove(oldItem.LabelControl);
+                }
                 adVMTemp.AdmissionItemList.Clear();
+                parentvm.CurrentGrid.Children.Remove(adVMTemp.LabelControl);
 
                 foreach (Label item in destList)
                 {
-                    AdmissionItemViewModel admissionItem = new AdmissionItemViewModel();
-                    admissionItem.LabelControl = new Label();
+                    AdmissionItemViewModel admissionItem = LabelFactory.CreatLabel(adVMTemp.LabelControl, parentvm).DataContext as AdmissionItemViewModel;
 
                     admissionItem.LabelControl.Margin =
-                        new Thickness(item.Margin.Left * MarkPointViewModel.scale, item.Margin.Top * MarkPointViewModel.scale,
+                        new Thickness((int.Parse(adVMTemp.OriginalMarkPointX) + item.Margin.Left) * MarkPointViewModel.scale, (int.Parse(adVMTemp.OriginalMarkPointY) + item.Margin.Top) * MarkPointViewModel.scale,
                             0, 0);
                     admissionItem.LabelControl.Width = item.Width * MarkPointViewModel.scale;
                     admissionItem.LabelControl.Height = item.Height * MarkPointViewModel.scale;
                     admissionItem.SetLabelOriginalMarginAndWH(admissionItem.LabelControl.Margin.Left,
                         admissionItem.LabelControl.Margin.Top, admissionItem.LabelControl.Width,
                         admissionItem.LabelControl.Height);
-                    adVMTemp.AdmissionItemList.Add(admissionItem);
+                    parentvm.CurrentGrid.Children.Add(admissionItem.LabelControl);
                 }
+                parentvm.CurrentGrid.Children.Add(adVMTemp.LabelControl);
             }
 
             this.DialogResult = true;
@@ -169,13 +180,12 @@ namespace TorteVo.TemplateDesigner
             // label whose vertical span overlaps it joins that row.
             var list1 = source.OrderBy(item => item.Margin.Top);
             var targetLabel = list1.ElementAt(0);
-            // The overlap test uses each candidate's own Height. For example, a target at Top 10
-            // and a label at Top 20 with Height 16 give 36 > 10 and 20 < 26, so they share a row.
-            // A label with Height 0 fails the test even against itself, which leaves the row
-            // empty.
+            // For example, a target at Top 10 with Height 16 and a label at Top 20 give 20 < 26,
+            // so they share a row. A target with Height 0 fails the test even against itself,
+            // which leaves the row empty.
             var list2 = list1.Where(item =>
                 (item.Margin.Top + item.Height > targetLabel.Margin.Top &&
-                 item.Margin.Top < targetLabel.Margin.Top + item.Height));
+                 item.Margin.Top < targetLabel.Margin.Top + targetLabel.Height));
 
             // An empty row can only come from a zero-height target, because any label with Height
             // > 0 overlaps itself.
@@ -270,6 +280,7 @@ namespace TorteVo.TemplateDesigner
 
 
                 this.imgMark.Source = bitmapImg;
+                this.UpdateLayout();
 
 
                 // The height leaves room for the 30-pixel title bar and the side panel. For
@@ -311,6 +322,7 @@ namespace TorteVo.TemplateDesigner
 
 
                 this.imgMark.Source = bitmapImg;
+                this.UpdateLayout();
 
 
                 this.Height = Math.Max(int.Parse(adVMTemp.OriginalMarkPointHeight) + 50, 270) + 70;

@@ -250,11 +250,11 @@ namespace TorteVo.TemplateDesigner
                 if (bool.TryParse(xNode.InnerText, out myvalue))
                     vm.TemplateFile.IsNotBarCode = myvalue;  
             }
-            xNode = node.SelectSingleNode("IsNotBarCode");        //是否检测不到条码
+            xNode = node.SelectSingleNode("IsFromCompositionExam");        //扫描试卷是否来源于交互式阅卷
             if (xNode != null)
             {
                 if (bool.TryParse(xNode.InnerText, out myvalue))
-                    vm.TemplateFile.IsNotBarCode = myvalue;
+                    vm.TemplateFile.IsFromCompositionExam = myvalue;
             }
             xNode = node.SelectSingleNode("IsExamPageHorizontal");  //试卷页横竖排列
             if (xNode != null)
@@ -267,6 +267,9 @@ namespace TorteVo.TemplateDesigner
             xNode = node.SelectSingleNode("ItemDirect");            //题签填充方向
             if (xNode != null)
                 vm.TemplateFile.ItemDirect = xNode.InnerText;
+            xNode = node.SelectSingleNode("PageCount");
+            if (xNode != null)
+                vm.TemplateFile.PageCount = xNode.InnerText;
             // The admission number count is kept as text, with no numeric check.
             vm.TemplateFile.AdmissionNumCount = node.SelectSingleNode("AdmissionCount").InnerText;    
         }

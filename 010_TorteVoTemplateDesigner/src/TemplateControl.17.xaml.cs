@@ -542,5 +542,14 @@ namespace TorteVo.TemplateDesigner
                 }
             }
         }
+
+        /// <summary>
+        /// Opens the manual box editor for the region whose side panel holds the button; only
+        /// objective and admission regions show it (IsManualSignVisible).
+        /// </summary>
+        private void btnManualSign_Click(object sender, RoutedEventArgs e)
+        {
+            new ManualSignWindow(this.DataContext as TemplateControlViewModel, ((Button)sender).DataContext as MarkPointViewModel) { Owner = Window.GetWindow(this) }.ShowDialog();
+        }
     }
 }

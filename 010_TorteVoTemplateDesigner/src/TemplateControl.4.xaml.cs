@@ -474,6 +474,7 @@ namespace TorteVo.TemplateDesigner
                 {
                     viewModel.MarkPointHeight = Math.Min((model.MarkPointZize.Height + position.Y) - model.MouseDownPoint.Y, model.CurrentGrid.ActualHeight - viewModel.LabelControl.Margin.Top).ToString();
                 }
+                viewModel.SetLabelOriginalMarginAndWH(viewModel.LabelControl.Margin.Left, viewModel.LabelControl.Margin.Top, viewModel.LabelControl.Width, viewModel.LabelControl.Height);
             }
         }
     }

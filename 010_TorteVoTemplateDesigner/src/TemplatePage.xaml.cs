@@ -190,13 +190,12 @@ namespace TorteVo.TemplateDesigner
                             contourInfo.SetAttribute("AreaWidth", templateControlViewModel.ContourList[0][contour_i].BoundingRectangle.Width.ToString());
                             contourInfo.SetAttribute("AreaHeight", templateControlViewModel.ContourList[0][contour_i].BoundingRectangle.Height.ToString());
                             contourInfo.SetAttribute("Perimeter", templateControlViewModel.ContourList[0][contour_i].Perimeter.ToString());
-                            // The offsets use the on-screen MarkPointX and MarkPointY, not the
-                            // Original values written for anchors. They are parsed as int, so a
-                            // non-integer value throws. Example: an anchor at X 120 with a contour
-                            // box at X 100 gives XOffset 20. A box to the right of its anchor
-                            // gives a negative value.
-                            contourInfo.SetAttribute("XOffset", (int.Parse(templateControlViewModel.AnchorSignList[0][contour_i].MarkPointX) - templateControlViewModel.ContourList[0][contour_i].BoundingRectangle.X).ToString());
-                            contourInfo.SetAttribute("YOffset", (int.Parse(templateControlViewModel.AnchorSignList[0][contour_i].MarkPointY) - templateControlViewModel.ContourList[0][contour_i].BoundingRectangle.Y).ToString());
+                            // The offsets use the anchor's Original values, in image pixels like
+                            // the contour. Example: an anchor at X 120 with a contour box at X 100
+                            // gives XOffset 20. A box to the right of its anchor gives a negative
+                            // value.
+                            contourInfo.SetAttribute("XOffset", (int.Parse(templateControlViewModel.AnchorSignList[0][contour_i].OriginalMarkPointX) - templateControlViewModel.ContourList[0][contour_i].BoundingRectangle.X).ToString());
+                            contourInfo.SetAttribute("YOffset", (int.Parse(templateControlViewModel.AnchorSignList[0][contour_i].OriginalMarkPointY) - templateControlViewModel.ContourList[0][contour_i].BoundingRectangle.Y).ToString());
 
                             // The summary element is appended after the points, so ContourInfo is
                             // always the last child of each group.
@@ -243,8 +242,8 @@ namespace TorteVo.TemplateDesigner
                         contourInfo.SetAttribute("Perimeter", templateControlViewModel.SignAreaContour.Perimeter.ToString());
                         // The offset is anchor minus box position, the same as for the anchor
                         // contours, so both kinds can be read back by one routine.
-                        contourInfo.SetAttribute("XOffset", (int.Parse(templateControlViewModel.SignAreaSign.MarkPointX) - templateControlViewModel.SignAreaContour.BoundingRectangle.X).ToString());
-                        contourInfo.SetAttribute("YOffset", (int.Parse(templateControlViewModel.SignAreaSign.MarkPointY) - templateControlViewModel.SignAreaContour.BoundingRectangle.Y).ToString());
+                        contourInfo.SetAttribute("XOffset", (int.Parse(templateControlViewModel.SignAreaSign.OriginalMarkPointX) - templateControlViewModel.SignAreaContour.BoundingRectangle.X).ToString());
+                        contourInfo.SetAttribute("YOffset", (int.Parse(templateControlViewModel.SignAreaSign.OriginalMarkPointY) - templateControlViewModel.SignAreaContour.BoundingRectangle.Y).ToString());
                         signAreaContourConfig.AppendChild(contourInfo);
                         Page1.AppendChild(signAreaContourConfig);
                     }
@@ -418,8 +417,8 @@ namespace TorteVo.TemplateDesigner
                                 // As on the first side, contour i on side two is paired with
                                 // anchor i from AnchorSignList[1], so the counts and order must
                                 // agree.
-                                contourInfo.SetAttribute("XOffset", (int.Parse(templateControlViewModel.AnchorSignList[1][contour_i].MarkPointX) - templateControlViewModel.ContourList[1][contour_i].BoundingRectangle.X).ToString());
-                                contourInfo.SetAttribute("YOffset", (int.Parse(templateControlViewModel.AnchorSignList[1][contour_i].MarkPointY) - templateControlViewModel.ContourList[1][contour_i].BoundingRectangle.Y).ToString());
+                                contourInfo.SetAttribute("XOffset", (int.Parse(templateControlViewModel.AnchorSignList[1][contour_i].OriginalMarkPointX) - templateControlViewModel.ContourList[1][contour_i].BoundingRectangle.X).ToString());
+                                contourInfo.SetAttribute("YOffset", (int.Parse(templateControlViewModel.AnchorSignList[1][contour_i].OriginalMarkPointY) - templateControlViewModel.ContourList[1][contour_i].BoundingRectangle.Y).ToString());
 
                                 contourPointGroup.AppendChild(contourInfo);
                                 contourListConfig.AppendChild(contourPointGroup);

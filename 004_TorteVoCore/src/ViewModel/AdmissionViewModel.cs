@@ -80,8 +80,7 @@ namespace TorteVo.Core.ViewModel
                         this.LabelControl.Margin = t;
 
                         // Stores the left position at scale 1. For example, Left 150 at scale 0.75
-                        // is stored as 200. Any scale other than 1, 0.75 or 0.5 leaves
-                        // labeloriginalleft unchanged.
+                        // is stored as 200.
                         if (MarkPointViewModel.scale == 1)
                         {
                             labeloriginalleft = t.Left;
@@ -90,9 +89,9 @@ namespace TorteVo.Core.ViewModel
                         {
                             labeloriginalleft = t.Left / 0.75;
                         }
-                        else if (MarkPointViewModel.scale == 0.5)
+                        else
                         {
-                            labeloriginalleft = t.Left / 0.5;
+                            labeloriginalleft = t.Left / MarkPointViewModel.scale;
                         }
                         RaisePropertyChanged("MarkPointX");
                     }
@@ -133,9 +132,9 @@ namespace TorteVo.Core.ViewModel
                         {
                             labeloriginaltop = t.Top / 0.75;
                         }
-                        else if (MarkPointViewModel.scale == 0.5)
+                        else
                         {
-                            labeloriginaltop = t.Top / 0.5;
+                            labeloriginaltop = t.Top / MarkPointViewModel.scale;
                         }
 
 

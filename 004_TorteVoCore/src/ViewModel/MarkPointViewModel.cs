@@ -103,8 +103,8 @@ namespace TorteVo.Core.ViewModel
                         Thickness thick = LabelControl.Margin;
                         thick.Left = (int)temp;
                         LabelControl.Margin = thick;
-                        // The unscaled value is updated only for zoom levels 1, 0.75 and 0.5; at
-                        // any other scale the old value is kept. Example: 150 at 0.75 gives 200.
+                        // The unscaled value is the shown one divided by the zoom. Example: 150 at
+                        // 0.75 gives 200.
                         if (scale == 1)
                         {
                             labeloriginalleft = thick.Left;
@@ -113,9 +113,9 @@ namespace TorteVo.Core.ViewModel
                         {
                             labeloriginalleft = thick.Left / 0.75;
                         }
-                        else if (scale == 0.5)
+                        else
                         {
-                            labeloriginalleft = thick.Left / 0.5;
+                            labeloriginalleft = thick.Left / scale;
                         }
                         this.RaisePropertyChanged("MarkPointX");
                     }
@@ -162,9 +162,9 @@ namespace TorteVo.Core.ViewModel
                         {
                             labeloriginaltop = thick.Top / 0.75;
                         }
-                        else if (scale == 0.5)
+                        else
                         {
-                            labeloriginaltop = thick.Top / 0.5;
+                            labeloriginaltop = thick.Top / scale;
                         }
                         this.RaisePropertyChanged("MarkPointY");
                     }
@@ -211,9 +211,9 @@ namespace TorteVo.Core.ViewModel
                         {
                             labeloriginalwidth = temp / 0.75;
                         }
-                        else if (scale == 0.5)
+                        else
                         {
-                            labeloriginalwidth = temp / 0.5;
+                            labeloriginalwidth = temp / scale;
                         }
                         this.RaisePropertyChanged("MarkPointWidth");
                     }
@@ -258,9 +258,9 @@ namespace TorteVo.Core.ViewModel
                         {
                             labeloriginalheight = temp / 0.75;
                         }
-                        else if (scale == 0.5)
+                        else
                         {
-                            labeloriginalheight = temp / 0.5;
+                            labeloriginalheight = temp / scale;
                         }
                         this.RaisePropertyChanged("MarkPointHeight");
                     }

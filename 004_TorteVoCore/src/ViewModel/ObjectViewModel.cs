@@ -84,9 +84,9 @@ namespace TorteVo.Core.ViewModel
                         {
                             labeloriginalleft = thick.Left / 0.75;
                         }
-                        else if (scale == 0.5)
+                        else
                         {
-                            labeloriginalleft = thick.Left / 0.5;
+                            labeloriginalleft = thick.Left / scale;
                         }
                         this.RaisePropertyChanged("MarkPointX");
                     }
@@ -136,9 +136,9 @@ namespace TorteVo.Core.ViewModel
                         {
                             labeloriginaltop = thick.Top / 0.75;
                         }
-                        else if (scale == 0.5)
+                        else
                         {
-                            labeloriginaltop = thick.Top / 0.5;
+                            labeloriginaltop = thick.Top / scale;
                         }
                         this.RaisePropertyChanged("MarkPointY");
                     }
