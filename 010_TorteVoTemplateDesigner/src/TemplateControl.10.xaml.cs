@@ -45,7 +45,7 @@ namespace TorteVo.TemplateDesigner
                     // multiple of ColumnCount; for example, 12 items in 4 columns passes and 10
                     // fails. The first failing block is reported and the method returns before
                     // anything is reordered.
-                    if (itemObject.ObjectItemList == null || itemObject.ObjectItemList.Count == 0 || itemObject.ObjectItemList.Count % itemObject.ColumnCount != 0)
+                    if (itemObject.ObjectItemList == null || itemObject.ObjectItemList.Count == 0 || itemObject.ColumnCount == 0 || itemObject.ObjectItemList.Count % itemObject.ColumnCount != 0)
                     {
                         MessageBox.Show(itemObject.MarkPointShowName + "的子项数目错误");
                         return false;
@@ -90,9 +90,9 @@ namespace TorteVo.TemplateDesigner
                 {
                     objectListNew.AddRange(itemRow);
                 }
-                // The right column is the rows whose first block starts right of the midpoint,
-                // also ordered by Y and appended after the left column.
-                itemRow = objectList.Where(item => (double.Parse(item[0].OriginalMarkPointX) > vm.pageImageSource[0].Width / 2)).OrderBy(item => double.Parse(item[0].OriginalMarkPointY));
+                // The right column is the rows whose first block starts at or right of the
+                // midpoint, also ordered by Y and appended after the left column.
+                itemRow = objectList.Where(item => (double.Parse(item[0].OriginalMarkPointX) >= vm.pageImageSource[0].Width / 2)).OrderBy(item => double.Parse(item[0].OriginalMarkPointY));
                 if (itemRow != null && itemRow.Count() != 0)
                 {
                     objectListNew.AddRange(itemRow);
@@ -126,7 +126,7 @@ namespace TorteVo.TemplateDesigner
             {
                 foreach (ObjectViewModel itemObject in vm.ObjectSignList[0])
                 {
-                    if (itemObject.ObjectItemList == null || itemObject.ObjectItemList.Count == 0 || itemObject.ObjectItemList.Count % itemObject.ColumnCount != 0)
+                    if (itemObject.ObjectItemList == null || itemObject.ObjectItemList.Count == 0 || itemObject.ColumnCount == 0 || itemObject.ObjectItemList.Count % itemObject.ColumnCount != 0)
                     {
                         MessageBox.Show("第" + (examPage + 1).ToString() + "张试卷的" + itemObject.MarkPointShowName + "的子项数目错误");
                         return false;
@@ -162,7 +162,7 @@ namespace TorteVo.TemplateDesigner
                 {
                     objectListNew.AddRange(itemRow);
                 }
-                itemRow = objectList.Where(item => (double.Parse(item[0].OriginalMarkPointX) > vm.pageImageSource[0].Width / 2)).OrderBy(item => double.Parse(item[0].OriginalMarkPointY));
+                itemRow = objectList.Where(item => (double.Parse(item[0].OriginalMarkPointX) >= vm.pageImageSource[0].Width / 2)).OrderBy(item => double.Parse(item[0].OriginalMarkPointY));
                 if (itemRow != null && itemRow.Count() != 0)
                 {
                     objectListNew.AddRange(itemRow);

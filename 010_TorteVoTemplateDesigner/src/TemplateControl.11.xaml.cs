@@ -107,6 +107,12 @@ namespace TorteVo.TemplateDesigner
                 }
             }
 
+            // Without an admission, objective or subjective area there is no box to search around.
+            if (specialMasksX2 < specialMasksX)
+            {
+                MessageBox.Show("第" + (examPage + 1) + "张试卷正面信息不足，请尝试手动定位");
+                return false;
+            }
             List<Contour<Point>> pointList = new List<Contour<Point>>();
             // Clearing the front page's anchors first keeps a repeated search from adding the same
             // marks again, and gives CheckOverLay an empty starting set.

@@ -415,6 +415,9 @@ namespace TorteVo.TemplateDesigner
             string tipStr = "识别";
             MemoryStream ms = new MemoryStream();
             ImageOcrHelper imageOcrHelper = null;
+            // The recognised marks are drawn on a copy of the page, shown on screen only: the page
+            // itself is what the template saves and checks.
+            System.Drawing.Bitmap marked = null;
 
             try
             {
@@ -444,9 +447,9 @@ namespace TorteVo.TemplateDesigner
 
                 this.Dispatcher.BeginInvoke(new Action(delegate
                 {
-                    ((TemplateControlViewModel)DataContext).PageImageSource = BitmapHelper.AddArrowOnImage(((TemplateControlViewModel)DataContext).PageImageSource, anchorRectangles[0], new System.Drawing.Point(10, -10));
-                    ((TemplateControlViewModel)DataContext).PageImageSource = BitmapHelper.AddArrowOnImage(((TemplateControlViewModel)DataContext).PageImageSource, anchorRectangles[1], new System.Drawing.Point(10, -10));
-                    ((TemplateControlViewModel)DataContext).PageImageSource = BitmapHelper.AddArrowOnImage(((TemplateControlViewModel)DataContext).PageImageSource, anchorRectangles[2], new System.Drawing.Point(10, 10));
+                    marked = BitmapHelper.AddArrowOnImage(vm.PageImageSource, anchorRectangles[0], new System.Drawing.Point(10, -10));
+                    marked = BitmapHelper.AddArrowOnImage(marked, anchorRectangles[1], new System.Drawing.Point(10, -10));
+                    marked = BitmapHelper.AddArrowOnImage(marked, anchorRectangles[2], new System.Drawing.Point(10, 10));
                 }));
 
                 // When CurrentPage is 1, only the anchors are marked and the result is reported as
@@ -504,7 +507,7 @@ namespace TorteVo.TemplateDesigner
                 }
                 this.Dispatcher.BeginInvoke(new Action(delegate
                 {
-                    ((TemplateControlViewModel)DataContext).PageImageSource = BitmapHelper.AddArrowOnImage(((TemplateControlViewModel)DataContext).PageImageSource, anchorRectangles[2], new System.Drawing.Point(10, 10));
+                    marked = BitmapHelper.AddArrowOnImage(marked, anchorRectangles[2], new System.Drawing.Point(10, 10));
                 }));
 
                 // Only when CurrentExamPageCount is 0 does the method go on to the violation,
@@ -548,13 +551,13 @@ namespace TorteVo.TemplateDesigner
                         // Only one violation mark is kept: it replaces an earlier one.
                         AddMarkPoints(TemplateControlViewModel.MarkPointType.Violation, new List<Rect> { new Rect(violationRecX, violationRecY, violationRecWidth, violationRecHeight) });
 
-                        ((TemplateControlViewModel)DataContext).PageImageSource = BitmapHelper.AddRectOnImage(((TemplateControlViewModel)DataContext).PageImageSource, new Rectangle(violationRecX, violationRecY, violationRecWidth, violationRecHeight), System.Drawing.Color.Blue);
+                        marked = BitmapHelper.AddRectOnImage(marked, new Rectangle(violationRecX, violationRecY, violationRecWidth, violationRecHeight), System.Drawing.Color.Blue);
                     }));
                 }
 
                 this.Dispatcher.BeginInvoke(new Action(delegate
                 {
-                    ((TemplateControlViewModel)DataContext).PageImageSource = BitmapHelper.AddArrowOnImage(((TemplateControlViewModel)DataContext).PageImageSource, anchorRectangles[2], new System.Drawing.Point(10, 10));
+                    marked = BitmapHelper.AddArrowOnImage(marked, anchorRectangles[2], new System.Drawing.Point(10, 10));
                 }));
 
                 //识别缺考记点
@@ -574,14 +577,14 @@ namespace TorteVo.TemplateDesigner
                             // Only one absent mark is kept, as for the violation mark.
                             AddMarkPoints(TemplateControlViewModel.MarkPointType.LackTest, new List<Rect> { new Rect(lackTestRec.X, lackTestRec.Y, lackTestRec.Width, lackTestRec.Height) });
 
-                            ((TemplateControlViewModel)DataContext).PageImageSource = BitmapHelper.AddRectOnImage(((TemplateControlViewModel)DataContext).PageImageSource, lackTestRec, System.Drawing.Color.Blue);
+                            marked = BitmapHelper.AddRectOnImage(marked, lackTestRec, System.Drawing.Color.Blue);
                         }));
                     }
                 }
 
                 this.Dispatcher.BeginInvoke(new Action(delegate
                 {
-                    vm.PageImageSource = BitmapHelper.AddArrowOnImage(((TemplateControlViewModel)DataContext).PageImageSource, anchorRectangles[2], new System.Drawing.Point(10, 10));
+                    marked = BitmapHelper.AddArrowOnImage(marked, anchorRectangles[2], new System.Drawing.Point(10, 10));
                 }));
 
                 //客观快识别
@@ -622,7 +625,7 @@ namespace TorteVo.TemplateDesigner
                 this.Dispatcher.BeginInvoke(new Action(delegate
                 {
 
-                    ((TemplateControlViewModel)DataContext).PageImageSource = BitmapHelper.AddArrowOnImage(((TemplateControlViewModel)DataContext).PageImageSource, anchorRectangles[2], new System.Drawing.Point(10, 10));
+                    marked = BitmapHelper.AddArrowOnImage(marked, anchorRectangles[2], new System.Drawing.Point(10, 10));
                 }));
                 //5.判断是否识别成功
                 if (isSusscess)
@@ -653,6 +656,16 @@ namespace TorteVo.TemplateDesigner
                 {
                     processBar.IsBusy = false;
                     this.IsEnabled = true;
+                    if (marked != null)
+                    {
+                        MemoryStream markedStream = new MemoryStream();
+                        marked.Save(markedStream, System.Drawing.Imaging.ImageFormat.Bmp);
+                        System.Windows.Media.Imaging.BitmapImage markedImage = new System.Windows.Media.Imaging.BitmapImage();
+                        markedImage.BeginInit();
+                        markedImage.StreamSource = new MemoryStream(markedStream.ToArray());
+                        markedImage.EndInit();
+                        (((TemplateControlViewModel)DataContext).CurrentPage == 0 ? imgPage1 : imgPage2).Source = markedImage;
+                    }
                     MessageBox.Show(tipStr);
                 }));
             }

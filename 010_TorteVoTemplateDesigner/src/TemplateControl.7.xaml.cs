@@ -41,35 +41,9 @@ namespace TorteVo.TemplateDesigner {
                 {//当(试卷试卷背面未载入)&&(模板定义试卷正背面）=>是否添加背面
                     if (MessageBox.Show("第" + (theExamPageIndex + 1).ToString() + "张试卷格式文件不含有答题卡背面图片，是否添加？", "操作提示", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                     {//引导用户添加试卷背面图片              
-                        // Switching sheets rebinds DataContext to the chosen view model. It is
-                        // first set to null so the bindings refresh even if the same object is
-                        // assigned again.
-                        CurrentExamPageCount = theExamPageIndex;
-                        if (CurrentExamPageCount == 0)
-                        {
-                            btnLastPage.IsEnabled = false;
-                            this.txtItemDirect.Visibility = System.Windows.Visibility.Visible;
-                            this.cbxItemDirect.Visibility = System.Windows.Visibility.Visible;
-                        }
-                        this.DataContext = null;
-                        this.DataContext = this.TemplateControlVMList[CurrentExamPageCount];  
-                        this.PageAllDateCreat();
-                        this.imgPage1.Source = this.TemplateControlVMList[CurrentExamPageCount].pageImage[0];
-                        this.imgPage2.Source = this.TemplateControlVMList[CurrentExamPageCount].pageImage[1];
                         // Tab 1 is the back-side image, so the user lands where the missing
                         // picture must be loaded.
-                        this.imageTabControl.SelectedIndex = 1;
-                        this.stpelFace.Background = System.Windows.Media.Brushes.Transparent;
-                        this.stpelBack.Background = System.Windows.Media.Brushes.White;
-                        this.ScvImageScroviewer.ScrollToHorizontalOffset(0);
-                        if (this.TemplateControlVMList[CurrentExamPageCount].TemplateFile.ItemDirect == "纵向")
-                        {
-                            this.cbxItemDirect.SelectedIndex = 1;
-                        }
-                        else
-                        {
-                            this.cbxItemDirect.SelectedIndex = 0;
-                        }  
+                        ShowExamPage(theExamPageIndex, 1);
                         return false;
                     }
                     else//若用户不添加,改变模板文件的页数定义为1页
@@ -145,6 +119,82 @@ namespace TorteVo.TemplateDesigner {
             if (!CheckAllQuestionNumber(objectQuestionAll)) return false;/*检查客观题题号是否定义完全，有遗漏等异常的*/
             return true;
         }
+        /// <summary>
+        /// Puts sheet examPage of the template on screen, on side page (0 front, 1 back). On the
+        /// first sheet 上一张 is off; the question direction, which the first sheet holds for the
+        /// whole template, is offered there only.
+        /// </summary>
+        private void ShowExamPage(int examPage, int page)
+        {
+            // Switching sheets rebinds DataContext to the chosen view model. It is
+            // first set to null so the bindings refresh even if the same object is
+            // assigned again.
+            CurrentExamPageCount = examPage;
+            if (CurrentExamPageCount == 0)
+            {
+                btnLastPage.IsEnabled = false;
+                this.txtItemDirect.Visibility = System.Windows.Visibility.Visible;
+                this.cbxItemDirect.Visibility = System.Windows.Visibility.Visible;
+            }
+            else
+            {
+                btnLastPage.IsEnabled = true;
+                this.txtItemDirect.Visibility = System.Windows.Visibility.Collapsed;
+                this.cbxItemDirect.Visibility = System.Windows.Visibility.Collapsed;
+            }
+            this.DataContext = null;
+            this.DataContext = this.TemplateControlVMList[CurrentExamPageCount];  
+            this.PageAllDateCreat();
+            this.imgPage1.Source = this.TemplateControlVMList[CurrentExamPageCount].pageImage[0];
+            this.imgPage2.Source = this.TemplateControlVMList[CurrentExamPageCount].pageImage[1];
+            this.imageTabControl.SelectedIndex = page;
+            // The tab's handler sets the sheet's side and shows its lists, also when the tab stays.
+            imageTabControl_SelectionChanged(imageTabControl, new System.Windows.Controls.SelectionChangedEventArgs(System.Windows.Controls.TabControl.SelectionChangedEvent, new object[0], new[] { imageTabControl.SelectedItem }));
+            this.stpelFace.Background = page == 0 ? System.Windows.Media.Brushes.White : System.Windows.Media.Brushes.Transparent;
+            this.stpelBack.Background = page == 1 ? System.Windows.Media.Brushes.White : System.Windows.Media.Brushes.Transparent;
+            this.ScvImageScroviewer.ScrollToHorizontalOffset(0);
+            if (this.TemplateControlVMList[CurrentExamPageCount].TemplateFile.ItemDirect == "纵向")
+            {
+                this.cbxItemDirect.SelectedIndex = 1;
+            }
+            else
+            {
+                this.cbxItemDirect.SelectedIndex = 0;
+            }  
+        }
+
+        private void btnLastPage_Click(object sender, RoutedEventArgs e)
+        {
+            if (CurrentExamPageCount > 0)
+            {
+                ShowExamPage(CurrentExamPageCount - 1, 0);
+            }
+        }
+
+        /// <summary>
+        /// Past the last sheet, 下一张 adds an empty sheet to the template once the user agrees; it
+        /// shares the first sheet's template settings.
+        /// </summary>
+        private void btnNextPage_Click(object sender, RoutedEventArgs e)
+        {
+            if (CurrentExamPageCount + 1 == TemplateControlVMList.Count)
+            {
+                if (MessageBox.Show("是否添加第" + (TemplateControlVMList.Count + 1) + "张试卷？", "操作提示", MessageBoxButton.OKCancel) != MessageBoxResult.OK)
+                {
+                    return;
+                }
+                Core.Data.IdentifyTemplate first = TemplateControlVMList[0].TemplateFile;
+                TemplateControlViewModel vm = AddExamPage(TemplateControlVMList[0].mainVM);
+                vm.TemplateFile.IsAutoAnchor = first.IsAutoAnchor;
+                vm.TemplateFile.IsFromCompositionExam = first.IsFromCompositionExam;
+                vm.TemplateFile.IsNotBarCode = first.IsNotBarCode;
+                vm.TemplateFile.ItemDirect = first.ItemDirect;
+                vm.TemplateFile.AdmissionNumCount = first.AdmissionNumCount;
+                vm.TemplateFile.ExamCurrentPageCount = first.ExamPageCount = TemplateControlVMList.Count.ToString();
+            }
+            ShowExamPage(CurrentExamPageCount + 1, 0);
+        }
+
         /// <summary>
         /// A sheet counts as edited once it holds any mark, on either side.
         /// </summary>
@@ -365,7 +415,7 @@ namespace TorteVo.TemplateDesigner {
                 // FindContours returns the outer contours as a linked list through HNext. Slot 0
                 // of ContourList[1] starts as the head and is replaced whenever a later contour
                 // has a larger area, so only the largest outer contour in the window is kept.
-                while (Contour.HNext != null)//该循环用于查找面积最大的一个Contour
+                while (Contour != null && Contour.HNext != null)//该循环用于查找面积最大的一个Contour
                 {
                     Contour = Contour.HNext;
                     if (vm.ContourList[1][0].Area < Contour.Area)
@@ -377,7 +427,7 @@ namespace TorteVo.TemplateDesigner {
                 // A largest contour under 180 pixels of area is rejected, because a small mark
                 // gives too little shape to match when scanned sheets are aligned later; the
                 // message asks the user to pick a different mark.
-                if (vm.ContourList[1][0].Area < 180)
+                if (vm.ContourList[1][0] == null || vm.ContourList[1][0].Area < 180)
                 {
                     MessageBox.Show("背面左侧定位点特征信息不足，请更换定位点");
                     return false;
@@ -392,7 +442,7 @@ namespace TorteVo.TemplateDesigner {
                 var backRightSourceGrayBinaryInv = backRightSourceGray.ThresholdBinaryInv(new Emgu.CV.Structure.Gray(128), new Emgu.CV.Structure.Gray(255));
                 Contour = backRightSourceGrayBinaryInv.FindContours(Emgu.CV.CvEnum.CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, Emgu.CV.CvEnum.RETR_TYPE.CV_RETR_EXTERNAL);
                 vm.ContourList[1].Add(Contour);
-                while (Contour.HNext != null)//该循环用于查找面积最大的一个Contour
+                while (Contour != null && Contour.HNext != null)//该循环用于查找面积最大的一个Contour
                 {
                     Contour = Contour.HNext;
                     if (vm.ContourList[1][1].Area < Contour.Area)
@@ -401,7 +451,7 @@ namespace TorteVo.TemplateDesigner {
                     }
                 }
                 #region 定位点特征信息不足 涉及精度问题
-                if (vm.ContourList[1][1].Area < 180)
+                if (vm.ContourList[1][1] == null || vm.ContourList[1][1].Area < 180)
                 {
                     MessageBox.Show("背面右侧定位点特征信息不足，请更换定位点");
                     return false;
@@ -503,7 +553,7 @@ namespace TorteVo.TemplateDesigner {
                 vm.ContourList[1].Clear();
                 vm.ContourList[1].Add(Contour);
 
-                while (Contour.HNext != null)//该循环用于查找面积最大的一个Contour
+                while (Contour != null && Contour.HNext != null)//该循环用于查找面积最大的一个Contour
                 {
                     Contour = Contour.HNext;
                     if (vm.ContourList[1][0].Area < Contour.Area)
@@ -512,7 +562,7 @@ namespace TorteVo.TemplateDesigner {
                     }
                 }
                 #region 定位点特征信息不足 涉及精度问题
-                if (vm.ContourList[1][0].Area < 180)
+                if (vm.ContourList[1][0] == null || vm.ContourList[1][0].Area < 180)
                 {
                     MessageBox.Show("第" + (examPage + 1).ToString() + "张试卷的背面左侧定位点特征信息不足，请更换定位点");
                     return false;
@@ -527,7 +577,7 @@ namespace TorteVo.TemplateDesigner {
                 var backRightSourceGrayBinaryInv = backRightSourceGray.ThresholdBinaryInv(new Emgu.CV.Structure.Gray(128), new Emgu.CV.Structure.Gray(255));
                 Contour = backRightSourceGrayBinaryInv.FindContours(Emgu.CV.CvEnum.CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, Emgu.CV.CvEnum.RETR_TYPE.CV_RETR_EXTERNAL);
                 vm.ContourList[1].Add(Contour);
-                while (Contour.HNext != null)//该循环用于查找面积最大的一个Contour
+                while (Contour != null && Contour.HNext != null)//该循环用于查找面积最大的一个Contour
                 {
                     Contour = Contour.HNext;
                     if (vm.ContourList[1][1].Area < Contour.Area)
@@ -536,7 +586,7 @@ namespace TorteVo.TemplateDesigner {
                     }
                 }
                 #region 定位点特征信息不足 涉及精度问题
-                if (vm.ContourList[1][1].Area < 180)
+                if (vm.ContourList[1][1] == null || vm.ContourList[1][1].Area < 180)
                 {
                     MessageBox.Show("第" + (examPage + 1).ToString() + "张试卷的背面右侧定位点特征信息不足，请更换定位点");
                     return false;

@@ -46,7 +46,7 @@ namespace TorteVo.TemplateDesigner
                     // items in 3 columns pass, but 10 items do not. An empty or null item list is
                     // rejected before any sorting happens.
                     if (item.ObjectItemList == null || item.ObjectItemList.Count == 0 ||
-                        item.ObjectItemList.Count % item.ColumnCount != 0)
+                        item.ColumnCount == 0 || item.ObjectItemList.Count % item.ColumnCount != 0)
                     {
                         MessageBox.Show(item.MarkPointShowName + "的子项数目错误");
                         return false;
@@ -91,7 +91,7 @@ namespace TorteVo.TemplateDesigner
                 // Left-half rows come first, top to bottom, then right-half rows, which gives
                 // two-column reading order.
                 List<List<ObjectViewModel>> objectRowLeftList = objectList.Where(
-                    item => double.Parse(item[0].OriginalMarkPointX) < vm.pageImageSource[0].Width/2)
+                    item => double.Parse(item[0].OriginalMarkPointX) < vm.pageImageSource[1].Width/2)
                     .OrderBy(item => double.Parse(item[0].OriginalMarkPointY))
                     .ToList();
                 if (objectRowLeftList != null && objectRowLeftList.Count() != 0)
@@ -99,7 +99,7 @@ namespace TorteVo.TemplateDesigner
                     objectRowList.AddRange(objectRowLeftList);
                 }
                 List<List<ObjectViewModel>> objectRowRightList = objectList.Where(
-                    item => double.Parse(item[0].OriginalMarkPointX) > vm.pageImageSource[0].Width/2)
+                    item => double.Parse(item[0].OriginalMarkPointX) >= vm.pageImageSource[1].Width/2)
                     .OrderBy(item => double.Parse(item[0].OriginalMarkPointY))
                     .ToList();
                 if (objectRowRightList != null && objectRowRightList.Count() != 0)
@@ -138,7 +138,7 @@ namespace TorteVo.TemplateDesigner
                 foreach (ObjectViewModel item in vm.ObjectSignList[1])
                 {
                     if (item.ObjectItemList == null || item.ObjectItemList.Count == 0 ||
-                        item.ObjectItemList.Count % item.ColumnCount != 0)
+                        item.ColumnCount == 0 || item.ObjectItemList.Count % item.ColumnCount != 0)
                     {
                         MessageBox.Show("第"+(examPage+1)+"张试卷的"+ item.MarkPointShowName + "的子项数目错误");
                         return false;
@@ -179,7 +179,7 @@ namespace TorteVo.TemplateDesigner
                 // Rows with their first mark on the left half come before right-half rows, each
                 // group ordered by Y.
                 List<List<ObjectViewModel>> objectRowLeftList = objectList.Where(
-                    item => double.Parse(item[0].OriginalMarkPointX) < vm.pageImageSource[0].Width / 2)
+                    item => double.Parse(item[0].OriginalMarkPointX) < vm.pageImageSource[1].Width / 2)
                     .OrderBy(item => double.Parse(item[0].OriginalMarkPointY))
                     .ToList();
                 if (objectRowLeftList != null && objectRowLeftList.Count() != 0)
@@ -187,7 +187,7 @@ namespace TorteVo.TemplateDesigner
                     objectRowList.AddRange(objectRowLeftList);
                 }
                 List<List<ObjectViewModel>> objectRowRightList = objectList.Where(
-                    item => double.Parse(item[0].OriginalMarkPointX) > vm.pageImageSource[0].Width / 2)
+                    item => double.Parse(item[0].OriginalMarkPointX) >= vm.pageImageSource[1].Width / 2)
                     .OrderBy(item => double.Parse(item[0].OriginalMarkPointY))
                     .ToList();
                 if (objectRowRightList != null && objectRowRightList.Count() != 0)
@@ -307,7 +307,7 @@ namespace TorteVo.TemplateDesigner
                 vm.ContourList[0].Add(contour);
                 // Only outer contours are returned. The loop walks the sibling chain and keeps the
                 // one with the largest area as the anchor's shape.
-                while (contour.HNext != null)
+                while (contour != null && contour.HNext != null)
                 {
                     contour = contour.HNext;
                     if (vm.ContourList[0][0].Area < contour.Area)
@@ -315,7 +315,7 @@ namespace TorteVo.TemplateDesigner
                 }
                 // A largest contour smaller than 180 px² is treated as too little shape detail for
                 // later alignment.
-                if (vm.ContourList[0][0].Area < 180)
+                if (vm.ContourList[0][0] == null || vm.ContourList[0][0].Area < 180)
                 {
                     MessageBox.Show("正面左侧定位点特征信息不足，请更换定位点");
                     return false;
@@ -340,14 +340,14 @@ namespace TorteVo.TemplateDesigner
                     RETR_TYPE.CV_RETR_EXTERNAL); //搜索Contours
                 // Appended after the left contour, so it lands at index 1.
                 vm.ContourList[0].Add(contour);
-                while (contour.HNext != null)
+                while (contour != null && contour.HNext != null)
                 {
                     contour = contour.HNext;
                     if (vm.ContourList[0][1].Area < contour.Area)
                         vm.ContourList[0][1] = contour;
                 }
                 // The right anchor is held to the same 180 px² minimum as the left one.
-                if (vm.ContourList[0][1].Area < 180)
+                if (vm.ContourList[0][1] == null || vm.ContourList[0][1].Area < 180)
                 {
                     MessageBox.Show("正面右侧定位点特征信息不足，请更换定位点");
                     return false;

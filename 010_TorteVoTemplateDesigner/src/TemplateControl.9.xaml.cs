@@ -139,7 +139,7 @@ namespace TorteVo.TemplateDesigner
                 // 1, added below, holds the right one.
                 templateControlVm.ContourList[0].Clear();
                 templateControlVm.ContourList[0].Add(contourAnchorLeft);
-                while (contourAnchorLeft.HNext != null)
+                while (contourAnchorLeft != null && contourAnchorLeft.HNext != null)
                 {
                     contourAnchorLeft = contourAnchorLeft.HNext;
                     if (templateControlVm.ContourList[0][0].Area < contourAnchorLeft.Area)
@@ -149,7 +149,7 @@ namespace TorteVo.TemplateDesigner
                 }
                 // A contour smaller than 180 square pixels is treated as too little shape
                 // information to locate the page reliably.
-                if (templateControlVm.ContourList[0][0].Area < 180)
+                if (templateControlVm.ContourList[0][0] == null || templateControlVm.ContourList[0][0].Area < 180)
                 {
                     MessageBox.Show("第" + (examPage + 1) + "张试卷的正面左侧定位点特征信息不足，请更换定位点");
                     return false;
@@ -166,7 +166,7 @@ namespace TorteVo.TemplateDesigner
                 contourAnchorLeft = EntyThresholdImg.FindContours(CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, RETR_TYPE.CV_RETR_EXTERNAL);
                 // This is added after the left contour, so it always lands at index 1.
                 templateControlVm.ContourList[0].Add(contourAnchorLeft);
-                while (contourAnchorLeft.HNext != null)
+                while (contourAnchorLeft != null && contourAnchorLeft.HNext != null)
                 {
                     contourAnchorLeft = contourAnchorLeft.HNext;
                     if (templateControlVm.ContourList[0][1].Area < contourAnchorLeft.Area)
@@ -174,7 +174,7 @@ namespace TorteVo.TemplateDesigner
                         templateControlVm.ContourList[0][1] = contourAnchorLeft;
                     }
                 }
-                if (templateControlVm.ContourList[0][1].Area < 180)
+                if (templateControlVm.ContourList[0][1] == null || templateControlVm.ContourList[0][1].Area < 180)
                 {
                     MessageBox.Show("第" + (examPage + 1) + "张试卷的正面右侧定位点特征信息不足，请更换定位点");
                     return false;
@@ -253,7 +253,7 @@ namespace TorteVo.TemplateDesigner
             // The first contour is stored right away and replaced whenever a larger sibling turns
             // up. The view model therefore ends up holding the largest outer contour.
             templateControlVm.SignAreaContour = signAreaContour;
-            while (signAreaContour.HNext != null)
+            while (signAreaContour != null && signAreaContour.HNext != null)
             {
                 signAreaContour = signAreaContour.HNext;
                 if (templateControlVm.SignAreaContour.Area < signAreaContour.Area)
@@ -262,7 +262,7 @@ namespace TorteVo.TemplateDesigner
                 }
             }
             // The sign area has to pass the same 180 square-pixel minimum as an anchor.
-            if (templateControlVm.SignAreaContour.Area < 180)
+            if (templateControlVm.SignAreaContour == null || templateControlVm.SignAreaContour.Area < 180)
             {
                 MessageBox.Show("第" + (examPage + 1) + "张试卷的标识区特征信息不足，请更换定位点");
                 return false;

@@ -79,6 +79,7 @@ namespace TorteVo.TemplateDesigner
 
             
             TemplateControlVMList.Clear();
+            CurrentExamPageCount = 0;
             // Only a template whose state equals this exact text is loaded from disk. Any other
             // state starts an empty design.
             if (mainVM.SelectGrade.SelectDiscipline.TemplateFileState == ("已加载"))
@@ -327,24 +328,7 @@ namespace TorteVo.TemplateDesigner
             {
                 // With no loaded template, one empty view model is added. Index 0 always exists
                 // afterwards.
-                var templatevm = new TemplateControlViewModel(mainVM,true);
-                TemplateControlVMList.Add(templatevm);
-
-                //=========================加载页面===============================
-                templatevm.PageGrid[0] = gridImagePage1;
-                templatevm.PageGrid[1] = gridImagePage2;
-                templatevm.AnchorSignList[0] = new List<AnchorViewModel>();
-                templatevm.AnchorSignList[1] = new List<AnchorViewModel>();
-                templatevm.ObjectSignList[0] = new List<ObjectViewModel>();
-                templatevm.ObjectSignList[1] = new List<ObjectViewModel>();
-                templatevm.SubjectSignList[0] = new List<SubjectViewModel>();
-                templatevm.SubjectSignList[1] = new List<SubjectViewModel>();
-
-                templatevm.ContourList[0] = new List<Contour<System.Drawing.Point>>();
-                templatevm.ContourList[1] = new List<Contour<System.Drawing.Point>>();
-
-                 templatevm.ContourInfoList[0] = new List<ContourInfo>();
-                templatevm.ContourInfoList[1] = new List<ContourInfo>();
+                AddExamPage(mainVM);
 
                 DataContext = TemplateControlVMList[0];
 
@@ -354,9 +338,36 @@ namespace TorteVo.TemplateDesigner
 
 
             }
+            ShowExamPage(0, 0);
             // Restores the zoom saved at the start. Images and mark points were built at scale 1,
             // so this zoom is applied to them afresh.
             imagezoomctrl.SetValue(mark);
+        }
+
+        /// <summary>
+        /// Adds an empty sheet to the template: a view model on the two page grids, with its lists.
+        /// </summary>
+        private TemplateControlViewModel AddExamPage(MainWindowViewModel mainVM)
+        {
+            var templatevm = new TemplateControlViewModel(mainVM,true);
+            TemplateControlVMList.Add(templatevm);
+
+            //=========================加载页面===============================
+            templatevm.PageGrid[0] = gridImagePage1;
+            templatevm.PageGrid[1] = gridImagePage2;
+            templatevm.AnchorSignList[0] = new List<AnchorViewModel>();
+            templatevm.AnchorSignList[1] = new List<AnchorViewModel>();
+            templatevm.ObjectSignList[0] = new List<ObjectViewModel>();
+            templatevm.ObjectSignList[1] = new List<ObjectViewModel>();
+            templatevm.SubjectSignList[0] = new List<SubjectViewModel>();
+            templatevm.SubjectSignList[1] = new List<SubjectViewModel>();
+
+            templatevm.ContourList[0] = new List<Contour<System.Drawing.Point>>();
+            templatevm.ContourList[1] = new List<Contour<System.Drawing.Point>>();
+
+            templatevm.ContourInfoList[0] = new List<ContourInfo>();
+            templatevm.ContourInfoList[1] = new List<ContourInfo>();
+            return templatevm;
         }
 
         /// <summary>

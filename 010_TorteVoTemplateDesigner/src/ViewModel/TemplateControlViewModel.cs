@@ -2265,9 +2265,10 @@ namespace TorteVo.TemplateDesigner.ViewModel
                 }
             }
 
-            if (CurrentObjectSignList != null && CurrentObjectSignList.Count != 0)
+            if (ObjectSignList != null && ObjectSignList.Length != 0)
             {
-                foreach (ObjectViewModel om in CurrentObjectSignList)
+                // Each page's objective list is enumerated, so both slots must hold a list here.
+                foreach (ObjectViewModel om in ObjectSignList.SelectMany(item => item))
                 {
                     SetLabelPositionAndWH(om, newscale);
 
