@@ -338,24 +338,10 @@ namespace TorteVo.TemplateDesigner
                         // Each ExamPage element produces its own view model, added to
                         // TemplateControlVMList in document order. For example, three ExamPage
                         // elements give three entries, whatever ExamPageCount says.
-                        TemplateControlViewModel vm = new TemplateControlViewModel(mainVM,true);
-
-                        TemplateControlVMList.Add(vm);                       
                         // Both page grids and every per-page list are set before parsing starts,
                         // because GetPage1ConfigNoLabel and GetPage2ConfigNoLabel fill slots 0 and
                         // 1 of these arrays.
-                        vm.PageGrid[0] = gridImagePage1;
-                        vm.PageGrid[1] = gridImagePage2;
-                        vm.AnchorSignList[0] = new List<AnchorViewModel>();
-                        vm.AnchorSignList[1] = new List<AnchorViewModel>();
-                        vm.ObjectSignList[0] = new List<ObjectViewModel>();
-                        vm.ObjectSignList[1] = new List<ObjectViewModel>();
-                        vm.SubjectSignList[0] = new List<SubjectViewModel>();
-                        vm.SubjectSignList[1] = new List<SubjectViewModel>();
-                        vm.ContourList[0] = new List<Contour<System.Drawing.Point>>();
-                        vm.ContourList[1] = new List<Contour<System.Drawing.Point>>();
-                        vm.ContourInfoList[0] = new List<ContourInfo>();
-                        vm.ContourInfoList[1] = new List<ContourInfo>();
+                        TemplateControlViewModel vm = AddExamPage(mainVM);
                         // The shared settings read once from TemplateConfig are copied onto every
                         // page model. Only PageCount, ExamCurrentPageCount and the two flags below
                         // come from the ExamPage element itself.
