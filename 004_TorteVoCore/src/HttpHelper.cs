@@ -21,11 +21,6 @@ namespace TorteVo.Core
         /// 不为空时作为 Cookie 请求头发送
         /// </summary>
         public string Cookie { get; set; }
-
-        /// <summary>
-        /// 超时（毫秒）
-        /// </summary>
-        public int Timeout { get; set; } = 100000;
     }
 
     /// <summary>
@@ -41,8 +36,6 @@ namespace TorteVo.Core
         /// 返回的 Set-Cookie 中的 name=value，可原样作为 Cookie 请求头
         /// </summary>
         public string Cookie { get; set; }
-
-        public byte[] ResultByte { get; set; }
     }
 
     /// <summary>
@@ -81,7 +74,6 @@ namespace TorteVo.Core
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                 request.Method = method;
-                request.Timeout = item.Timeout;
                 request.AllowAutoRedirect = false;
                 if (!string.IsNullOrEmpty(item.Cookie))
                 {
@@ -143,7 +135,6 @@ namespace TorteVo.Core
             {
                 stream.CopyTo(data);
             }
-            result.ResultByte = data.ToArray();
             if (item.ResultType == ResultType.String)
             {
                 Encoding encoding = Encoding.UTF8;
@@ -157,7 +148,7 @@ namespace TorteVo.Core
                 catch (ArgumentException)
                 {
                 }
-                result.Html = encoding.GetString(result.ResultByte);
+                result.Html = encoding.GetString(data.ToArray());
             }
         }
 
