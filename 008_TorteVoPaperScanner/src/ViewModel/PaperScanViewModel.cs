@@ -456,6 +456,7 @@ namespace TorteVo.PaperScanner.ViewModel
                 List<string> studentPictures = new List<string>();
                 while (IsStartScan)
                 {
+                    bool scannerClosed = isScannerClosed;
                     lock (scannedPictures)
                     {
                         while (scannedPictures.Count != 0)
@@ -467,7 +468,7 @@ namespace TorteVo.PaperScanner.ViewModel
                     {
                         studentPictures.Add(pictures.Dequeue());
                     }
-                    else if (!useScanner || isScannerClosed)
+                    else if (!useScanner || scannerClosed)
                     {
                         break;
                     }
