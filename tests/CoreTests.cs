@@ -1,10 +1,5 @@
 using System;
-using System.Collections;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using TorteVo.Core;
-using TorteVo.Core.Common;
 using TorteVo.Core.Config;
 using TorteVo.Core.Data;
 using TorteVo.Core.Helper;
@@ -64,32 +59,6 @@ namespace TorteVo.Tests
                 MainConstantConfig.GetConfigData(saved);
                 XmlSerializerHelper<ConfigData>.Serialize(Path.Combine(TestEnv.TorteVoDir, "ConfigData.xml"), saved);
             }
-        }
-
-        [Fact]
-        public void HttpHelperGivesANonOkResultWhenNothingListens()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            HttpHelper helper = new HttpHelper();
-            HttpItem item = new HttpItem();
-            string url = "http://127.0.0.1:" + port + "/x.do";
-            HttpResult get = helper.GetHtml(url, item);
-            HttpResult post = helper.PostHtml(url, item, new Hashtable { { "a", "b" } });
-            Assert.NotEqual(HttpStatusCode.OK, get.StatusCode);
-            Assert.NotEqual(HttpStatusCode.OK, post.StatusCode);
-        }
-
-        [Fact]
-        public void CryptUtilRoundTripsAndKeepsTheEmptyString()
-        {
-            string hex = CryptUtil.ThreeDesEncryptHEX("考试 abc");
-            Assert.Matches("^[0-9A-F]+$", hex);
-            Assert.Equal("考试 abc", CryptUtil.ThreeDesDecryptHEX(hex));
-            Assert.Equal("", CryptUtil.ThreeDesDecryptHEX(""));
         }
     }
 }

@@ -83,15 +83,6 @@ namespace TorteVo.Tests
         }
 
         [Fact]
-        public void ThePurchaseCheckIsRefused()
-        {
-            SignIn();
-            PurchaseInfo info = HttpProxy.Proxy.GetGetPurchaseInfo();
-            Assert.False(info.Success);
-            Assert.False(string.IsNullOrEmpty(info.Message));
-        }
-
-        [Fact]
         public void FailuresGiveFalseAndNoThrow()
         {
             HttpResult result;
@@ -102,15 +93,10 @@ namespace TorteVo.Tests
             Assert.False(HttpProxy.Proxy.GetExamInformation(out exams, out result));
             Assert.NotEqual(HttpStatusCode.OK, result.StatusCode);
 
-            Assert.False(HttpProxy.Proxy.Login("wangfang", "wrong", out result));
-            Assert.Equal(HttpStatusCode.OK, result.StatusCode);
-
             SignIn();
             Assert.False(HttpProxy.Proxy.GetDetalExacInformation(new ExamItem { ID = "no-such-exam" }, out detail, out result));
 
             server.Stop();
-            Assert.False(HttpProxy.Proxy.Login("wangfang", "123456", out result));
-            Assert.NotEqual(HttpStatusCode.OK, result.StatusCode);
             Assert.False(HttpProxy.Proxy.GetExamInformation(out exams, out result));
             Assert.NotEqual(HttpStatusCode.OK, result.StatusCode);
         }

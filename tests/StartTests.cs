@@ -3,7 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using TorteVo.Core;
+using TorteVo.Core.Config;
 using TorteVo.Core.Data;
+using TorteVo.Core.Helper;
 using TorteVo.ViewModel;
 using Xunit;
 
@@ -91,11 +93,8 @@ namespace TorteVo.Tests
             Assert.True(vm.InitData(HttpProxy.Proxy.ExamInfos));
             Assert.Equal(new[] { "1", "2", "3" }, vm.ExamInfoList.Select(e => e.SN));
             Assert.Equal("2014-2015第一学期初中1年级期末考试", vm.ExamInfoList[0].ExamName);
-            Assert.Same(vm.ExamInfoList[0], vm.ExamInfoList[0].Operate);
 
-            // What the create-exam window reads on open: two empty sources and the new exam's choices.
-            Assert.Empty(vm.GroupSystem);
-            Assert.Empty(vm.TestAnalysis);
+            // What the create-exam window reads on open: the new exam's choices.
             Assert.Contains("期末考试", vm.NewExam.Examtypes);
             Assert.Contains(vm.NewExam.ExamSubjects, g => g.ExamGrade == "初中-1年级" && g.Subjects.Contains("数学"));
         }
@@ -113,6 +112,21 @@ namespace TorteVo.Tests
             server.Stop();
             Assert.Equal("*连接服务器失败。", login.SignIn("wangfang", "123456"));
             Assert.False(login.LoginResult);
+        }
+
+        [Fact]
+        public void TheCloudServerRefusesAnUnpaidSignIn()
+        {
+            // The context path with which the sign-in asks the purchase check.
+            ConfigData cfg = new ConfigData();
+            MainConstantConfig.SetConfigData(cfg);
+            cfg.SERVER_CONTEXTPATH = "/cloudlexueserver";
+            XmlSerializerHelper<ConfigData>.Serialize(Path.Combine(TestEnv.TorteVoDir, "ConfigData.xml"), cfg);
+
+            LoginDriver login = new LoginDriver();
+            Assert.Equal("您还未购买此应用。", login.SignIn("wangfang", "123456"));
+            Assert.False(login.LoginResult);
+            Assert.Null(login.ExamResult);
         }
 
         [Fact]

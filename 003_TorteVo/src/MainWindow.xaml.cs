@@ -9,8 +9,8 @@ namespace TorteVo
 {
     /// <summary>
     /// The exam's main window, opened from the start window's 进入: one tab per part, all working on
-    /// the MainWindowViewModel of the entered exam (MainControl's subject choice is the one the
-    /// other parts use).
+    /// the MainWindowViewModel of the entered exam (MainControl's subject choice is the one 模板制作
+    /// uses; 试卷扫描 and 试卷核查 each choose their subject in their own dialog).
     /// </summary>
     public partial class MainWindow : Window
     {

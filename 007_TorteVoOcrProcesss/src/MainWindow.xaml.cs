@@ -275,8 +275,8 @@ namespace TorteVo.OcrProcesss
                                 {
                                     List<System.Windows.Rect> result = null;
                                     // GetObjectItemRecList reads bm2, a doubled copy of the sheet,
-                                    // so it must exist before the call. It is built on first use
-                                    // and reused for later requests.
+                                    // so it must exist before the call. It is built on the first
+                                    // request after each new image (Init drops the previous one).
                                     if (bm2 == null)
                                     {
                                         bm2 = ResizeBitmap(this.bm, new Rectangle(0, 0, bm.Width, bm.Height),
