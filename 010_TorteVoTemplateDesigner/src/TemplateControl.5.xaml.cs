@@ -178,6 +178,18 @@ namespace TorteVo.TemplateDesigner
         }
 
         /// <summary>
+        /// 有小题的选择写回右侧面板显示的选择题区域
+        /// </summary>
+        private void cbxContainSmallQuestion_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ObjectViewModel viewModel = this.gridObjectSign.DataContext as ObjectViewModel;
+            if (viewModel != null)
+            {
+                viewModel.IsHasSmallQuestion = this.cbxContainSmallQuestion.SelectedIndex == 1;
+            }
+        }
+
+        /// <summary>
         /// 选择题标注点标签移动鼠标响应函数
         /// </summary>
         /// <param name="sender"></param>

@@ -524,9 +524,10 @@ namespace TorteVo.TemplateDesigner
                 rec = new Rectangle();
                 this.Dispatcher.Invoke(new Action(delegate
                 {
-                    // The search starts from the third anchor.
+                    // The search runs from the top-left anchor's row rightwards up to the
+                    // bottom-right anchor's column.
                     findTop = anchorRectangles[2].Y;
-                    finRight = anchorRectangles[2].X;
+                    finRight = anchorRectangles[1].X;
                 }));
                 result = imageOcrHelper.GetViolationRec(anchorRectangles[2], findTop, finRight, out rec);
                 if (result != 0)
