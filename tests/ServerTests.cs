@@ -83,6 +83,26 @@ namespace TorteVo.Tests
         }
 
         [Fact]
+        public void ANewExamIsListedWithItsIdAndItsGradesDetail()
+        {
+            SignIn();
+            // The fields as CreateExamWindow's 新建 fills them.
+            ExamItem created = new ExamItem { KSMC = "初一数学周测", KSLB = "平时考试", KSSJ = "2015-03-02", XN = "2014-2015", XQ = "第二学期", KSNJNAME = "初中-1年级；" };
+            Assert.True(HttpProxy.Proxy.UploadNewExam(created));
+            Assert.False(string.IsNullOrEmpty(created.ID));
+
+            ExamJson exams;
+            ExamDetailInfo detail;
+            HttpResult result;
+            Assert.True(HttpProxy.Proxy.GetExamInformation(out exams, out result));
+            ExamItem listed = exams.ExamItems.Single(e => e.ID == created.ID);
+            Assert.Equal("初一数学周测", listed.KSMC);
+            Assert.True(HttpProxy.Proxy.GetDetalExacInformation(listed, out detail, out result));
+            Assert.Equal("初中-1年级", detail.GradeDetals.Single().Name);
+            Assert.Contains(detail.GradeDetals[0].Kc, k => k.Kcmc == "数学");
+        }
+
+        [Fact]
         public void FailuresGiveFalseAndNoThrow()
         {
             HttpResult result;

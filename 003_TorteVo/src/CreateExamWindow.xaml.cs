@@ -151,9 +151,8 @@ namespace TorteVo
                         return;
                 }
 
-                // The new view model receives the current count, so it is numbered by its position
-                // at the end of the list.
-                ExamInfoViewModel item = new ExamInfoViewModel(vm.ExamInfoList.Count, examItem);
+                // The list is numbered from 1, so the new row is numbered one past the last.
+                ExamInfoViewModel item = new ExamInfoViewModel(vm.ExamInfoList.Count + 1, examItem);
                 vm.ExamInfoList.Add(item);
                 //上传
                 Proxy.UploadNewExam(examItem);

@@ -220,9 +220,41 @@ namespace TorteVo.Core
         }
 
 
+        /// <summary>
+        /// 上传新建考试; the server's reply is the created exam, whose id is set on examItem
+        /// </summary>
         public bool UploadNewExam(ExamItem examItem)
         {
-            return false;
+            try
+            {
+                Hashtable htPost = new Hashtable();
+                htPost.Add("KSMC", examItem.KSMC);
+                htPost.Add("KSLB", examItem.KSLB);
+                htPost.Add("KSSJ", examItem.KSSJ);
+                htPost.Add("XN", examItem.XN);
+                htPost.Add("XQ", examItem.XQ);
+                htPost.Add("KSNJNAME", examItem.KSNJNAME);
+                _httpitem.ResultType = TorteVo.Core.ResultType.String;
+                HttpResult ret = _httphelper.PostHtml(MainConstantConfig.UploadNewExam, _httpitem, htPost);
+                if (ret.StatusCode != System.Net.HttpStatusCode.OK)
+                {
+                    return false;
+                }
+
+                ExamItem created = new JavaScriptSerializer().Deserialize<ExamItem>(ret.Html);
+                if (created == null || string.IsNullOrEmpty(created.ID))
+                {
+                    return false;
+                }
+                examItem.ID = created.ID;
+            }
+            catch (Exception ex)
+            {
+                Log.WriteLog("Remote_Log", "上传新建考试失败, 原因如下：" + ex.ToString());
+                return false;
+            }
+
+            return true;
         }
 
         string testStr1 = @"[{""ExamItems"":[{""id"":""082a0037406144ab999e388a072ee31b"",""ksmc"":""考号测试4"",""kslb"":""期末考试"",""xn"":""2014-2015"",""kssj"":""2014-12-21"",""ksnjName"":""初中-1年级"",""xq"":""第一学期""},{""id"":""118be568adfa4a1889839604db50d1b2"",""ksmc"":""111"",""kslb"":""期中考试"",""xn"":""2014-2015"",""kssj"":""2015-01-02"",""ksnjName"":""小学-1年级"",""xq"":""第一学期""},{""id"":""132af7f2fec749c6816f9a83156987ea"",""ksmc"":""小学数学考试（阅卷，不组卷）"",""kslb"":""期末考试"",""xn"":""2014-2015"",""kssj"":""2014-12-16"",""ksnjName"":""小学-1年级;小学-3年级"",""xq"":""第一学期""},{""id"":""175c864fce714d42815f8e0025058df1"",""ksmc"":""一个年级两科考试"",""kslb"":""期末考试"",""xn"":""2014-2015"",""kssj"":""2014-12-20"",""ksnjName"":""小学-1年级"",""xq"":""第一学期""},{""id"":""2503180fb5484ecc9283cb3972ef4933"",""ksmc"":""考号测试1"",""kslb"":""期末考试"",""xn"":""2014-2015"",""kssj"":""2014-12-21"",""ksnjName"":""初中-1年级"",""xq"":""第一学期""},{""id"":""2ba0eb8625a9487aaccf6a7c66a2cd3f"",""ksmc"":""zyn"",""kslb"":""期中考试"",""xn"":""2014-2015"",""kssj"":""2014-12-19"",""ksnjName"":""小学-1年级"",""xq"":""第一学期""},{""id"":""2ebf9f0d804645709c7daeda33c2516c"",""ksmc"":""111"",""kslb"":""平时考试"",""xn"":""2014-2015"",""kssj"":""2014-12-22"",""ksnjName"":""初中-3年级（理）;初中-2年级"",""xq"":""第一学期""},{""id"":""383ef24299e74402ac397f9f158decf9"",""ksmc"":""孙华阅卷1"",""kslb"":""期末考试"",""xn"":""2014-2015"",""kssj"":""2014-12-18"",""ksnjName"":""初中-1年级"",""xq"":""第一学期""},{""id"":""50087ef038d743e2be217fd6100c96e4"",""ksmc"":""测试阅卷流程-孙华"",""kslb"":""期中考试"",""xn"":""2014-2015"",""kssj"":""2014-12-17"",""ksnjName"":""小学-1年级"",""xq"":""第一学期""},{""id"":""5cb38327b6f84370b754a553ddbb81f2"",""ksmc"":""12.18高中1年级期末考试（阅卷 钱芳）"",""kslb"":""期末考试"",""xn"":""2014-2015"",""kssj"":""2014-12-22"",""ksnjName"":""高中-1年级"",""xq"":""第一学期""},{""id"":""657d23aeb801403d95573808320d9813"",""ksmc"":""考号测试3"",""kslb"":""期末考试"",""xn"":""2014-2015"",""kssj"":""2014-12-21"",""ksnjName"":""初中-1年级"",""xq"":""第一学期""},{""id"":""66037689e01b463eb1dff3a0eb44fb02"",""ksmc"":""新建考试121801"",""kslb"":""期中考试"",""xn"":""2014-2015"",""kssj"":""2014-12-18"",""ksnjName"":""初中-1年级"",""xq"":""第一学期""},{""id"":""7392e506a52d4ec697aff5c830d9dd63"",""ksmc"":""小学一年级数学考试（阅卷，不组卷）"",""kslb"":""期末考试"",""xn"":""2014-2015"",""kssj"":""2014-12-20"",""ksnjName"":""小学-1年级"",""xq"":""第一学期""},{""id"":""8264a706afde4c959d01560d167f9e33"",""ksmc"":""考号测试2"",""kslb"":""期末考试"",""xn"":""2014-2015"",""kssj"":""2014-12-21"",""ksnjName"":""初中-1年级"",""xq"":""第一学期""},{""id"":""a5c18d2f9f6a4bc7b5c593fdc2007101"",""ksmc"":""孙华阅卷2"",""kslb"":""期末考试"",""xn"":""2014-2015"",""kssj"":""2014-12-18"",""ksnjName"":""初中-1年级"",""xq"":""第一学期""},{""id"":""b35726a97e3e4e78a6c85ecfc1a14380"",""ksmc"":""高中二年级"",""kslb"":""期末考试"",""xn"":""2014-2015"",""kssj"":""2014-12-21"",""ksnjName"":""高中-2年级"",""xq"":""第一学期""},{""id"":""b6ed083aa0eb493e8c39d0307a99b873"",""ksmc"":""2014-2015第一学期高中1年级期中考试（阅卷）"",""kslb"":""期中考试"",""xn"":""2014-2015"",""kssj"":""2014-12-18"",""ksnjName"":""高中-1年级"",""xq"":""第一学期""},{""id"":""bb8aa8e841ac48d4a60be7e8710ef40d"",""ksmc"":""两个年级一科考试"",""kslb"":""期末考试"",""xn"":""2014-2015"",""kssj"":""2014-12-20"",""ksnjName"":""小学-1年级;小学-3年级"",""xq"":""第一学期""},{""id"":""c4da0ad4e5e24b1a884e8efa9c6f06f2"",""ksmc"":""孙华阅卷3"",""kslb"":""期末考试"",""xn"":""2014-2015"",""kssj"":""2014-12-18"",""ksnjName"":""初中-1年级"",""xq"":""第一学期""},{""id"":""d5eb2b8a7df041178ddf8596021aac24"",""ksmc"":""zy再试试"",""kslb"":""期末考试"",""xn"":""2014-2015"",""kssj"":""2014-12-17"",""ksnjName"":""初中-1年级"",""xq"":""第一学期""},{""id"":""d65047ab46124675ae63caaeef8a83dc"",""ksmc"":""一个年级一科考试"",""kslb"":""期末考试"",""xn"":""2014-2015"",""kssj"":""2014-12-20"",""ksnjName"":""小学-1年级"",""xq"":""第一学期""},{""id"":""db40a6f95132411f8766fd736bcedf06"",""ksmc"":""两个年级两个科目"",""kslb"":""期末考试"",""xn"":""2014-2015"",""kssj"":""2014-12-21"",""ksnjName"":""小学-1年级;小学-3年级"",""xq"":""第一学期""},{""id"":""f2db36d3806d4ea291cbdef81d24f3a9"",""ksmc"":""初中数学考试"",""kslb"":""期末考试"",""xn"":""2014-2015"",""kssj"":""2014-12-20"",""ksnjName"":""初中-1年级"",""xq"":""第一学期""},{""id"":""f7cc081e4aa94052b417cc6a45d68e3a"",""ksmc"":""测试阅卷-吴静"",""kslb"":""期中考试"",""xn"":""2014-2015"",""kssj"":""2014-12-16"",""ksnjName"":""小学-2年级"",""xq"":""第一学期""},{""id"":""dc689cc454254164ac39d81544755e69"",""ksmc"":""新建考试121701"",""kslb"":""期中考试"",""xn"":""2014-2015"",""kssj"":""2014-12-17"",""ksnjName"":""初中-1年级"",""xq"":""第一学期""}]}]";

@@ -614,6 +614,13 @@ namespace TorteVo.Core.Config
             }
         }
 
+        public static string UploadNewExam
+        {
+            get {
+                return string.Format("{0}/cjfx/commonPortFroClient/createExam.do", strServer);
+            }
+        }
+
         public static string GoBackground
         {
             get {
