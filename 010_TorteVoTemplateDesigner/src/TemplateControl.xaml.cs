@@ -84,24 +84,9 @@ namespace TorteVo.TemplateDesigner
             // state starts an empty design.
             if (mainVM.SelectGrade.SelectDiscipline.TemplateFileState == ("已加载"))
             {
-                var templatevm = new TemplateControlViewModel(mainVM,true);
-                DataContext = templatevm;
-
                 //=========================加载页面图片=============================
-
-               templatevm.PageGrid[0] = gridImagePage1;
-                templatevm.PageGrid[1] = gridImagePage2;   
-                templatevm.AnchorSignList[0] = new List<AnchorViewModel>();
-                templatevm.AnchorSignList[1] = new List<AnchorViewModel>();
-                templatevm.ObjectSignList[0] = new List<ObjectViewModel>();
-                templatevm.ObjectSignList[1] = new List<ObjectViewModel>();
-                templatevm.SubjectSignList[0] = new List<SubjectViewModel>();
-                templatevm.SubjectSignList[1] = new List<SubjectViewModel>();
-
-                templatevm.ContourList[0] = new List<Contour<System.Drawing.Point>>();
-                templatevm.ContourList[1] = new List<Contour<System.Drawing.Point>>();
-                templatevm.ContourInfoList[0] = new List<ContourInfo>();
-                templatevm.ContourInfoList[1] = new List<ContourInfo>();
+                var templatevm = NewExamPage(mainVM);
+                DataContext = templatevm;
 
                 // Page containers are emptied before new content is created. This keeps marks from
                 // the previous template off the pages.
@@ -349,8 +334,18 @@ namespace TorteVo.TemplateDesigner
         /// </summary>
         private TemplateControlViewModel AddExamPage(MainWindowViewModel mainVM)
         {
-            var templatevm = new TemplateControlViewModel(mainVM,true);
+            var templatevm = NewExamPage(mainVM);
             TemplateControlVMList.Add(templatevm);
+            return templatevm;
+        }
+
+        /// <summary>
+        /// The view model of an empty sheet on the two page grids, with its lists, not yet added to
+        /// the template.
+        /// </summary>
+        private TemplateControlViewModel NewExamPage(MainWindowViewModel mainVM)
+        {
+            var templatevm = new TemplateControlViewModel(mainVM,true);
 
             //=========================加载页面===============================
             templatevm.PageGrid[0] = gridImagePage1;
