@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using TorteVo.Core;
 using TorteVo.Core.Data;
 using TorteVo.Core.Helper;
 using TorteVo.History;
@@ -43,6 +44,30 @@ namespace TorteVo.Tests
             Assert.True(manager.SaveBackupList(new BackupData { ExamDatas = new List<BackupExamData> { second } }));
             Assert.True(XmlSerializerHelper<BackupData>.DeSerialize(listFile, out read));
             Assert.Equal(second.SavePath, Assert.Single(read.ExamDatas).SavePath);
+        }
+
+        [Fact]
+        public void OnTheFirstRunTheFolderOfTheBackupListIsMade()
+        {
+            // The cache folder set in the settings, away from %AppData%\TorteVo, which is not made yet.
+            string cache = ApplicationDataCacheDir.AppDataCacheDir;
+            string aside = TestEnv.TorteVoDir + "_aside";
+            ApplicationDataCacheDir.AppDataCacheDir = TestEnv.NewFolder("cache");
+            Directory.Move(TestEnv.TorteVoDir, aside);
+            try
+            {
+                Assert.True(new BackupManager().SaveBackupList(new BackupData { ExamDatas = new List<BackupExamData> { Backup("exam1", "backup1", "paperA") } }));
+                Assert.True(File.Exists(Path.Combine(TestEnv.TorteVoDir, "BackupData.xml")));
+            }
+            finally
+            {
+                ApplicationDataCacheDir.AppDataCacheDir = cache;
+                if (Directory.Exists(TestEnv.TorteVoDir))
+                {
+                    Directory.Delete(TestEnv.TorteVoDir, true);
+                }
+                Directory.Move(aside, TestEnv.TorteVoDir);
+            }
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using TorteVo.Core.Common;
 using TorteVo.Core.Config;
 using TorteVo.Core.Data;
 using TorteVo.Core.Helper;
@@ -59,6 +60,22 @@ namespace TorteVo.Tests
                 MainConstantConfig.GetConfigData(saved);
                 XmlSerializerHelper<ConfigData>.Serialize(Path.Combine(TestEnv.TorteVoDir, "ConfigData.xml"), saved);
             }
+        }
+
+        [Fact]
+        public void AFolderIsZippedUnlessAFileInItCannotBeRead()
+        {
+            string folder = TestEnv.NewFolder("zip");
+            File.WriteAllText(Path.Combine(folder, "a.txt"), "a");
+            string zip;
+            new CusZip().ZipFolder(folder, out zip);
+            Assert.Equal(folder + ".zip", zip);
+
+            using (File.Open(Path.Combine(folder, "a.txt"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                new CusZip().ZipFolder(folder, out zip);
+            }
+            Assert.Null(zip);
         }
     }
 }

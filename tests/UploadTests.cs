@@ -129,6 +129,11 @@ namespace TorteVo.Tests
             Assert.Equal("A|B|C", string.Join("|", correct.Single().ObjectResultList.SelectMany(q => q.QuestionResult)));
             Assert.True(File.Exists(correct.Single().SourcePath + "\\ExamImage\\0_Face.jpg"));
             Assert.Equal("准考证号重复", errors.Single().OtherTip);
+
+            // A sheet whose folder is gone gets its admission number's folder.
+            string savePath;
+            Assert.True(wtManager.ChangePathToAdmission(Path.Combine(folder, "gone"), "10001002", out savePath));
+            Assert.True(Directory.Exists(savePath));
         }
     }
 }

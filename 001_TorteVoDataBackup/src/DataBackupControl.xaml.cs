@@ -778,20 +778,25 @@ namespace TorteVo.DataBackup
             {
                 return;
             }
-            for (int i = 0; i < dg.Columns.Count; i++)
+            // The grid sets the new sort directions after this event, so the arrows are drawn
+            // once it has.
+            dg.Dispatcher.BeginInvoke(new Action(() =>
             {
-                // Any old arrows are removed from the header before the current direction is
-                // added. Without this, repeated sorts would pile up arrows.
-                dg.Columns[i].Header = dg.Columns[i].Header.ToString().Replace("▲", "").Replace("▼", "");
-                if (dg.Columns[i].SortDirection == ListSortDirection.Ascending)
+                for (int i = 0; i < dg.Columns.Count; i++)
                 {
-                    dg.Columns[i].Header = dg.Columns[i].Header.ToString() + "▲";
+                    // Any old arrows are removed from the header before the current direction is
+                    // added. Without this, repeated sorts would pile up arrows.
+                    dg.Columns[i].Header = dg.Columns[i].Header.ToString().Replace("▲", "").Replace("▼", "");
+                    if (dg.Columns[i].SortDirection == ListSortDirection.Ascending)
+                    {
+                        dg.Columns[i].Header = dg.Columns[i].Header.ToString() + "▲";
+                    }
+                    else if (dg.Columns[i].SortDirection == ListSortDirection.Descending)
+                    {
+                        dg.Columns[i].Header = dg.Columns[i].Header.ToString() + "▼";
+                    }
                 }
-                else if (dg.Columns[i].SortDirection == ListSortDirection.Descending)
-                {
-                    dg.Columns[i].Header = dg.Columns[i].Header.ToString() + "▼";
-                }
-            }
+            }));
         }
 
         #endregion

@@ -203,22 +203,25 @@ namespace TorteVo.History
             string strItemPath = strBackupRecordPath + @"\BackupData.xml";
             try
             {
-                // This creates the cache root, not the folder that holds BackupData.xml; writing
-                // the file fails if that folder does not exist.
-                if (!Directory.Exists(strBcakupFilePath))
+                // The folder that holds BackupData.xml is missing on the first run.
+                if (!Directory.Exists(strBackupRecordPath))
                 {
-                    Directory.CreateDirectory(strBcakupFilePath);
+                    Directory.CreateDirectory(strBackupRecordPath);
                 }
 
-                // The old list is removed first, so if serialization fails the old list is lost as
-                // well.
-                File.Delete(strItemPath);
-                FileStream fileStream = File.Create(strItemPath);
+                // The new list is written beside the old one first, so if serialization fails the
+                // old list stays.
+                FileStream fileStream = File.Create(strItemPath + ".new");
                 if (null != fileStream)
                 {
                     fileStream.Close();
                 }
-                XmlSerializerHelper<BackupData>.Serialize(strItemPath, backupDataList);
+                if (!XmlSerializerHelper<BackupData>.Serialize(strItemPath + ".new", backupDataList))
+                {
+                    return false;
+                }
+                File.Delete(strItemPath);
+                File.Move(strItemPath + ".new", strItemPath);
             }
             catch (Exception ex)
             {

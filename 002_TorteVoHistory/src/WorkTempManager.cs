@@ -501,11 +501,11 @@ namespace TorteVo.History
                     System.IO.Directory.Delete(savePath, true);
                 }
 
-                // If the source is missing, the source folder is created instead and nothing is
-                // moved. savePath then points to a folder that does not exist.
+                // If the source is missing, the admission number's folder is created empty and
+                // nothing is moved.
                 if (!System.IO.Directory.Exists(sourcePath))
                 {
-                    System.IO.Directory.CreateDirectory(sourcePath);
+                    System.IO.Directory.CreateDirectory(savePath);
                 }
                 else
                 {
@@ -660,10 +660,9 @@ namespace TorteVo.History
                 bmAdmission = this.GetNewBitmap(imageRead);
                 if (bmAdmission == null)
                 {
+                    imageRead.Dispose();
                     return false;
                 }
-                // imageRead is disposed only on the success path. The early returns above leave it
-                // undisposed, and the file stays locked until it is finalized.
                 imageRead.Dispose();
             }
             catch (Exception e)

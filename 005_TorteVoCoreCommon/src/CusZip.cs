@@ -27,12 +27,13 @@ namespace TorteVo.Core.Common
                     File.Delete(strZipFileName);
                 }
                 // Level 9 is SharpZipLib's strongest compression; the copy buffer is 1 MB.
-                // Failures inside are logged there, not thrown back here.
+                // Failures inside are logged there and thrown back here, where the name is cleared.
                 this.CompressDirectory(strFolderPath, strZipFileName, 9, 1024*1024);
             }
             catch (Exception ex)
             {
                 Log.WriteLog("CusZip_Log", "压缩文件夹出错, 原因如下: " + ex.ToString());
+                strZipFileName = null;
             }
         }
         /// <summary>
@@ -59,6 +60,7 @@ namespace TorteVo.Core.Common
             catch (Exception ex)
             {
                 Log.WriteLog("CusZip_Log", "压缩文件夹出错, 原因如下: " + ex.ToString());
+                throw;
             }
         }
 
@@ -75,7 +77,7 @@ namespace TorteVo.Core.Common
             if (strAppPath != "")
             {
                 // Folder prefixes end in "/" so a file name can be appended directly.
-                strAppPath = strAppPath.Replace(("//"), "/") + "/";
+                strAppPath = strAppPath.Replace(("\\"), "/").TrimStart('/') + "/";
             }
             foreach (string file in files)
             {
@@ -100,7 +102,7 @@ namespace TorteVo.Core.Common
             foreach (string dir in directoryes)
             {
                 string strTemp = dir.Replace(root, "");
-                ZipEntry Entry = new ZipEntry(strTemp.Replace(("//"), "/") + "/");
+                ZipEntry Entry = new ZipEntry(strTemp.Replace(("\\"), "/").TrimStart('/') + "/");
                 s.PutNextEntry(Entry);
                 CompressDirectory(root, dir, s, buffer);
             }
@@ -116,7 +118,7 @@ namespace TorteVo.Core.Common
         {
             byte[] buffer = new byte[bufferSize];
             int size;
-            // Unlike compression, errors here are not caught and reach the caller.
+            // As in compression, errors here reach the caller.
             using (ZipInputStream s = new ZipInputStream(File.OpenRead(zipFilePath)))
             {
                 ZipEntry theEntry;

@@ -132,9 +132,9 @@ namespace TorteVo.Core.Common
 
             if (Directory.Exists(strAppDataLogDir))
             {
-                // Deletes the Log folder with all its files. The folder is created only in the
-                // static constructor.
+                // Deletes the Log folder with all its files, then makes it again for later logs.
                 Directory.Delete(strAppDataLogDir, true);
+                Directory.CreateDirectory(strAppDataLogDir);
             }
         }
     }
