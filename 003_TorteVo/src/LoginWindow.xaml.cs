@@ -99,7 +99,7 @@ namespace TorteVo
                 // Starts the recognition helper and waits on the pipe named ocrProcessPipe for one
                 // round trip before the start screen opens. Connect throws if the helper has not
                 // opened the pipe within 3000 ms, and ReadLine blocks until the helper writes a
-                // line or closes the pipe.
+                // line or closes the pipe; either failure is reported like a failed fetch.
                 System.IO.Pipes.NamedPipeClientStream  pipeClient =
                     new System.IO.Pipes.NamedPipeClientStream("127.0.0.1", "ocrProcessPipe",
                         System.IO.Pipes.PipeDirection.InOut, System.IO.Pipes.PipeOptions.Asynchronous,
@@ -110,19 +110,34 @@ namespace TorteVo
                 System.Diagnostics.Process  process=System.Diagnostics.Process .Start(System.Windows.Forms.Application.StartupPath + "\\TorteVo.OcrProcesss.exe");
 
                 string sI = null;
-                pipeClient.Connect(3000);
-                sw = new System.IO.StreamWriter(pipeClient);
-                sr = new System.IO.StreamReader( pipeClient);
-                sw.AutoFlush = false;
-                // sI is null, so WriteLine sends only a line terminator. With AutoFlush off, the
-                // explicit Flush is what actually pushes it through the pipe.
-                sw.WriteLine(sI);
-                sw.Flush();
-                string xx = sr.ReadLine();
-
-                // The helper is killed as soon as its reply line is read. Its process does not
-                // outlive the sign-in step.
-                process.Kill();
+                try
+                {
+                    pipeClient.Connect(3000);
+                    sw = new System.IO.StreamWriter(pipeClient);
+                    sr = new System.IO.StreamReader( pipeClient);
+                    sw.AutoFlush = false;
+                    // sI is null, so WriteLine sends only a line terminator. With AutoFlush off,
+                    // the explicit Flush is what actually pushes it through the pipe.
+                    sw.WriteLine(sI);
+                    sw.Flush();
+                    string xx = sr.ReadLine();
+                }
+                catch (Exception ex) when (ex is TimeoutException || ex is System.IO.IOException)
+                {
+                    vm_HttpGetExamInfoComplate(false, "*启动识别程序失败。");
+                    return;
+                }
+                finally
+                {
+                    // The helper is killed as soon as its reply line is read or the wait fails,
+                    // and the pipe is closed. Its process does not outlive the sign-in step.
+                    if (!process.HasExited)
+                    {
+                        process.Kill();
+                    }
+                    process.Dispose();
+                    pipeClient.Dispose();
+                }
 
                 this.Dispatcher.BeginInvoke(
                    new Action(() =>
