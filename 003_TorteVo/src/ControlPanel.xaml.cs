@@ -206,7 +206,12 @@ namespace TorteVo
         /// <param name="e"></param>
         private void taskbarIcon1_TrayMouseDoubleClick(object sender, RoutedEventArgs e)
         {
-            // Same show, restore and activate sequence as the show-main-window menu item.
+            // Same show, restore and activate sequence as the show-main-window menu item, which
+            // the menu offers only while there is a main window.
+            if (Application.Current.MainWindow == null)
+            {
+                return;
+            }
             Application.Current.MainWindow.Show();
             if (Application.Current.MainWindow.WindowState == WindowState.Minimized)
             {
