@@ -227,9 +227,10 @@ namespace TorteVo
                     if (examLibItem != null)
                     {
                         // ContainerFromItem gives null for items whose container has not been
-                        // generated, and the cast result is used without a check.
+                        // generated; those are passed over.
                         var listItem = (RadListBoxItem)lboExamChoice.ItemContainerGenerator.ContainerFromItem(item);
-                        listItem.IsSelected = examLibItem.IsChecked;
+                        if (listItem != null)
+                            listItem.IsSelected = examLibItem.IsChecked;
                     }
                 }
                 pop.IsOpen = false;
@@ -330,14 +331,16 @@ namespace TorteVo
 
         private void btnPopCancel_Click(object sender, RoutedEventArgs e)
         {
-            // Cancel puts the list selection back to the last confirmed IsChecked flags.
+            // Cancel puts the list selection back to the last confirmed IsChecked flags, on the
+            // items whose container is generated.
             foreach (var item in lboExamChoice.Items)
             {
                 var examLibItem = item as ExamLibItem;
                 if (examLibItem != null)
                 {
                     var listItem = (RadListBoxItem)lboExamChoice.ItemContainerGenerator.ContainerFromItem(item);
-                    listItem.IsSelected = examLibItem.IsChecked;
+                    if (listItem != null)
+                        listItem.IsSelected = examLibItem.IsChecked;
                 }
             }
             pop.IsOpen = false;
