@@ -126,12 +126,12 @@ namespace TorteVo
             }
             else
             {
-                // For the two outside sources, whatever is still selected in the popup list box is
-                // created, not the IsChecked flags; only items of the list last bound as
-                // ItemsSource can be reached here.
-                foreach (ExamLibItem examlibitem in lboExamChoice.SelectedItems)
+                // For the two outside sources, the items confirmed (IsChecked) in the chosen
+                // source's list are created, whichever list the popup last showed.
+                foreach (ExamLibItem examlibitem in cbxChoiceExam.SelectedIndex == 0 ? GroupSystemList : TestAnalysisList)
                 {
-                    AddExamItem(examlibitem.ExamItem);
+                    if (examlibitem.IsChecked)
+                        AddExamItem(examlibitem.ExamItem);
                 }
             }
             this.Close();
