@@ -192,6 +192,12 @@ namespace TorteVo
         {
             AcademicYearItem aiTemp = lboSubjects.SelectedItem as AcademicYearItem;
             Telerik.Windows.Controls.RadListBoxItem item = (Telerik.Windows.Controls.RadListBoxItem)lboSubjects.ItemContainerGenerator.ContainerFromItem(lboSubjects.SelectedItem);
+            // With no row selected, or the selected row's container not generated (so the
+            // unticked subject is not in that row), no grade is cleared.
+            if (item == null)
+            {
+                return;
+            }
             ContentPresenter presenter = FindVisualChild<ContentPresenter>(item);
             DataTemplate template = presenter.ContentTemplate;
             CheckBox cbx = (CheckBox)template.FindName("cbxCheckAll", presenter);
