@@ -43,9 +43,9 @@ namespace TorteVo
                     }
                     cswvm.AcademicYearList.Add(ayi);
                 }
-                // On a first opening from this owner, the new list is kept as the saved state,
-                // with nothing ticked yet.
-                academicYearList = new ObservableCollection<AcademicYearItem>(cswvm.AcademicYearList);
+                // On a first opening from this owner, the saved state is emptied: nothing is
+                // ticked yet. Only OK saves the dialog's list, so a cancelled dialog keeps nothing.
+                academicYearList = new ObservableCollection<AcademicYearItem>();
             }
             else
             {
@@ -64,7 +64,8 @@ namespace TorteVo
                 }
 
                 // Saved ticks are copied by position, so the grades and subjects must arrive in
-                // the same order and number as on the previous opening from this owner.
+                // the same order and number as on the previous opening from this owner. The saved
+                // list itself is left as it is until OK, so ticks of a cancelled dialog are lost.
                 for (int i = 0; i < academicYearList.Count; i++)
                 {
                     cswvm.AcademicYearList[i].IsCheck = academicYearList[i].IsCheck;
@@ -73,7 +74,6 @@ namespace TorteVo
                         cswvm.AcademicYearList[i].SubItems[j].IsCheck = academicYearList[i].SubItems[j].IsCheck;
                     }
                 }
-                academicYearList = new ObservableCollection<AcademicYearItem>(cswvm.AcademicYearList); ;
             }
             // A fresh window is built on every call, because a WPF window cannot be shown again
             // once it has been closed.
