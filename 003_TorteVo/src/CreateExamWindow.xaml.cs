@@ -155,7 +155,9 @@ namespace TorteVo
                 ExamInfoViewModel item = new ExamInfoViewModel(vm.ExamInfoList.Count + 1, examItem);
                 vm.ExamInfoList.Add(item);
                 //上传
-                Proxy.UploadNewExam(examItem);
+                // A row the server did not take is taken off the list again.
+                if (!Proxy.UploadNewExam(examItem))
+                    vm.ExamInfoList.Remove(item);
             }
         }
 
