@@ -126,12 +126,12 @@ namespace TorteVo
             }
             else
             {
-                // For the two outside sources, whatever is still selected in the popup list box is
-                // created, not the IsChecked flags; only items of the list last bound as
-                // ItemsSource can be reached here.
-                foreach (ExamLibItem examlibitem in lboExamChoice.SelectedItems)
+                // For the two outside sources, the items confirmed (IsChecked) in the chosen
+                // source's list are created, whichever list the popup last showed.
+                foreach (ExamLibItem examlibitem in cbxChoiceExam.SelectedIndex == 0 ? GroupSystemList : TestAnalysisList)
                 {
-                    AddExamItem(examlibitem.ExamItem);
+                    if (examlibitem.IsChecked)
+                        AddExamItem(examlibitem.ExamItem);
                 }
             }
             this.Close();
@@ -155,7 +155,9 @@ namespace TorteVo
                 ExamInfoViewModel item = new ExamInfoViewModel(vm.ExamInfoList.Count + 1, examItem);
                 vm.ExamInfoList.Add(item);
                 //上传
-                Proxy.UploadNewExam(examItem);
+                // A row the server did not take is taken off the list again.
+                if (!Proxy.UploadNewExam(examItem))
+                    vm.ExamInfoList.Remove(item);
             }
         }
 
@@ -227,9 +229,10 @@ namespace TorteVo
                     if (examLibItem != null)
                     {
                         // ContainerFromItem gives null for items whose container has not been
-                        // generated, and the cast result is used without a check.
+                        // generated; those are passed over.
                         var listItem = (RadListBoxItem)lboExamChoice.ItemContainerGenerator.ContainerFromItem(item);
-                        listItem.IsSelected = examLibItem.IsChecked;
+                        if (listItem != null)
+                            listItem.IsSelected = examLibItem.IsChecked;
                     }
                 }
                 pop.IsOpen = false;
@@ -330,14 +333,16 @@ namespace TorteVo
 
         private void btnPopCancel_Click(object sender, RoutedEventArgs e)
         {
-            // Cancel puts the list selection back to the last confirmed IsChecked flags.
+            // Cancel puts the list selection back to the last confirmed IsChecked flags, on the
+            // items whose container is generated.
             foreach (var item in lboExamChoice.Items)
             {
                 var examLibItem = item as ExamLibItem;
                 if (examLibItem != null)
                 {
                     var listItem = (RadListBoxItem)lboExamChoice.ItemContainerGenerator.ContainerFromItem(item);
-                    listItem.IsSelected = examLibItem.IsChecked;
+                    if (listItem != null)
+                        listItem.IsSelected = examLibItem.IsChecked;
                 }
             }
             pop.IsOpen = false;
