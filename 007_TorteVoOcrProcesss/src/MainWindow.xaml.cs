@@ -30,7 +30,7 @@ namespace TorteVo.OcrProcesss
 
         /// <summary>
         /// The pipe allows up to 4 server instances, but only this one stream is created and waited
-        /// on, so only one client is served. Message mode with async options is needed for
+        /// on, so one client is served at a time. Message mode with async options is needed for
         /// BeginWaitForConnection.
         /// </summary>
         NamedPipeServerStream pipeServer = new NamedPipeServerStream("ocrProcessPipe", PipeDirection.InOut, 4,
@@ -67,8 +67,8 @@ namespace TorteVo.OcrProcesss
 
             ThreadPool.QueueUserWorkItem(w =>
             {
-                // The callback runs once, when the single client connects. After that, the thread
-                // stays in the read loop below.
+                // The callback runs once, when the first client connects. After that, the thread
+                // stays in the read loop below and serves one client at a time.
                 pipeServer.BeginWaitForConnection(o =>
             {
                 NamedPipeServerStream pipeServerTemp = (NamedPipeServerStream)o.AsyncState;
@@ -83,9 +83,15 @@ namespace TorteVo.OcrProcesss
                 // single line and read exactly one line back.
                 while (true)//保持管道持续联通状态不断接收客户端信息
                 {
-                    // ReadLine returns null once the stream ends. ParseSerialString treats null
-                    // the same as a blank line.
+                    // ReadLine returns null once the client has closed its end: the pipe is then
+                    // freed and the next client is waited for on this thread.
                     Json = sr.ReadLine();
+                    if (Json == null)
+                    {
+                        pipeServerTemp.Disconnect();
+                        pipeServerTemp.WaitForConnection();
+                        continue;
+                    }
                     ParseSerialString(Json);
                 }
             }, pipeServer);
@@ -622,7 +628,7 @@ namespace TorteVo.OcrProcesss
 
                     if (!res)
                     {
-                        result = ocr.DoOCR(bm, new Rectangle(currentLeft + identifyWidth - 5, currentTop - 2 - identifyWidth, identifyWidth, identifyHeight + 4));
+                        result = ocr.DoOCR(bm, new Rectangle(currentLeft + identifyWidth - 5, currentTop - 2 - identifyHeight, identifyWidth, identifyHeight + 4));
                         foreach (var item in result)
                         {
                             if (Math.Abs(item.Right - item.Left - recWidth) < 8 &&
@@ -874,16 +880,17 @@ namespace TorteVo.OcrProcesss
                             //判断是否可以对区块进行生成
                             foreach (var item in result)
                             {
-                                // The tolerance of 14 is in doubled pixels, about 7 on the page.
-                                // Any box far from the template size sends the whole region to the
+                                // Found boxes are at double scale, so the template size is doubled
+                                // before applying the tolerance of 14, about 7 on the page. Any box
+                                // far from the template size sends the whole region to the
                                 // generated fallback.
-                                if (Math.Abs((item.Right - item.Left) - recWidth) > 14)
+                                if (Math.Abs((item.Right - item.Left) - recWidth * 2) > 14)
                                 {
                                     //用手动生成一个table
                                     List<System.Windows.Rect> resultSuppose = SupposeWordList(wordTemp, recWidth, recHeight);
                                     return resultSuppose;
                                 }
-                                if (Math.Abs((item.Bottom - item.Top) - recHeight) > 14)
+                                if (Math.Abs((item.Bottom - item.Top) - recHeight * 2) > 14)
                                 {
                                     List<System.Windows.Rect> resultSuppose = SupposeWordList(wordTemp, recWidth, recHeight);
                                     return resultSuppose;
