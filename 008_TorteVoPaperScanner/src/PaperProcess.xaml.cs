@@ -240,25 +240,30 @@ namespace TorteVo.PaperScanner
             {
                 return;
             }
-            //替换已有的方向标识
-            for (int i = 0; i < dg.Columns.Count; i++)
+            // The grid sets the new sort directions only after this event, so the arrows are
+            // posted to the dispatcher to be drawn once it has sorted.
+            dg.Dispatcher.BeginInvoke(new Action(() =>
             {
-                
-                // Strip any arrow left by an earlier sort before adding the current one, so
-                // repeated clicks never stack arrows. The header becomes plain text here, so it
-                // must be a string-convertible header.
-                dg.Columns[i].Header = dg.Columns[i].Header.ToString().Replace("▲", "").Replace("▼", "");
-                // Every column is visited, so columns that are no longer sorted lose their arrow.
-                // Columns with no sort direction keep a bare header.
-                if (dg.Columns[i].SortDirection == System.ComponentModel.ListSortDirection.Ascending)
+                //替换已有的方向标识
+                for (int i = 0; i < dg.Columns.Count; i++)
                 {
-                    dg.Columns[i].Header += "▲";
+                    
+                    // Strip any arrow left by an earlier sort before adding the current one, so
+                    // repeated clicks never stack arrows. The header becomes plain text here, so
+                    // it must be a string-convertible header.
+                    dg.Columns[i].Header = dg.Columns[i].Header.ToString().Replace("▲", "").Replace("▼", "");
+                    // Every column is visited, so columns that are no longer sorted lose their
+                    // arrow. Columns with no sort direction keep a bare header.
+                    if (dg.Columns[i].SortDirection == System.ComponentModel.ListSortDirection.Ascending)
+                    {
+                        dg.Columns[i].Header += "▲";
+                    }
+                    else if (dg.Columns[i].SortDirection == System.ComponentModel.ListSortDirection.Descending)
+                    {
+                        dg.Columns[i].Header += "▼";
+                    }
                 }
-                else if (dg.Columns[i].SortDirection == System.ComponentModel.ListSortDirection.Descending)
-                {
-                    dg.Columns[i].Header += "▼";
-                }
-            }
+            }));
         }
     }
 }

@@ -355,39 +355,45 @@ namespace TorteVo.PaperScanner
                 return;
             }
 
-            bool flag = true;
-            for (int i = 0; i < dataGrid.Columns.Count; i++)
+            // The grid sets the new sort directions only after this event, so the arrows and the
+            // check of the sorted column are posted to the dispatcher to run once it has sorted.
+            dataGrid.Dispatcher.BeginInvoke(new Action(() =>
             {
-                // Arrows from an earlier sort are stripped from every header first, so each header
-                // carries at most one arrow and the text compares equal to "序号" below.
-                dataGrid.Columns[i].Header = dataGrid.Columns[i].Header.ToString().Replace("▲", "").Replace("▼", "");
+                bool flag = true;
+                for (int i = 0; i < dataGrid.Columns.Count; i++)
+                {
+                    // Arrows from an earlier sort are stripped from every header first, so each
+                    // header carries at most one arrow and the text compares equal to "序号" below.
+                    dataGrid.Columns[i].Header = dataGrid.Columns[i].Header.ToString().Replace("▲", "").Replace("▼", "");
 
-                if (dataGrid.Columns[i].SortDirection == ListSortDirection.Ascending)
-                {
-                    if (dataGrid.Columns[i].Header.ToString() == "序号")
+                    if (dataGrid.Columns[i].SortDirection == ListSortDirection.Ascending)
                     {
-                        flag = false;
+                        if (dataGrid.Columns[i].Header.ToString() == "序号")
+                        {
+                            flag = false;
+                        }
+                        dataGrid.Columns[i].Header += "▲";
                     }
-                    dataGrid.Columns[i].Header += "▲";
-                }
-                else if (dataGrid.Columns[i].SortDirection == ListSortDirection.Descending)
-                {
-                    if (dataGrid.Columns[i].Header.ToString() == "序号")
+                    else if (dataGrid.Columns[i].SortDirection == ListSortDirection.Descending)
                     {
-                        flag = false;
+                        if (dataGrid.Columns[i].Header.ToString() == "序号")
+                        {
+                            flag = false;
+                        }
+                        dataGrid.Columns[i].Header += "▼";
                     }
-                    dataGrid.Columns[i].Header += "▼";
                 }
-            }
-            // Row numbers are rewritten only when the serial-number column is not the sorted
-            // column; sorting by that column keeps the numbers as they were.
-            if (flag)
-            {
-                this.Sorted += new Action(RecreateSN);
-                // The Sorting event is raised before the grid reorders its items, so renumbering
-                // is posted to the dispatcher to run after the new order is in place.
-                this.Dispatcher.BeginInvoke(Sorted, new object[0]);
-            }
+                // Row numbers are rewritten only when the serial-number column is not the sorted
+                // column; sorting by that column keeps the numbers as they were.
+                if (flag)
+                {
+                    this.Sorted -= new Action(RecreateSN);
+                    this.Sorted += new Action(RecreateSN);
+                    // The handler is added once however many sorts came before; renumbering is
+                    // posted to the dispatcher to run after the new order is in place.
+                    this.Dispatcher.BeginInvoke(Sorted, new object[0]);
+                }
+            }));
         }
 
         /// <summary>

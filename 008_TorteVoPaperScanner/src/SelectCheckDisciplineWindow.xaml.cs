@@ -92,12 +92,12 @@ namespace TorteVo.PaperScanner
             PaperCheckViewModel vm = this.DataContext as PaperCheckViewModel;
             if (vm != null)
             {
-                var sequence = vm.MainVM.DetailGradeInfoList.Where(item => item.Grade == ((RadComboBoxItem)this.cbxGrade.SelectedItem).Content.ToString());
+                var sequence = vm.MainVM.DetailGradeInfoList.Where(item => item.Grade == (this.cbxGrade.SelectedItem as RadComboBoxItem)?.Content.ToString());
                 if (sequence != null && sequence.Count()!=0)
                 {
                     vm.SelectedGrade = sequence.ElementAt(0);
                     List<DetailDisciplineInfo> cbiList = sequence.ElementAt(0).DetailDisciplineInfoList;
-                    var disciplineSeq = cbiList.Where(item => item.Discipline == ((RadComboBoxItem)this.cbxDiscipline.SelectedItem).Content.ToString());
+                    var disciplineSeq = cbiList.Where(item => item.Discipline == (this.cbxDiscipline.SelectedItem as RadComboBoxItem)?.Content.ToString());
                     if (disciplineSeq != null && disciplineSeq.Count() != 0)
                     {
                         if (vm.SelectedDiscipline != null)

@@ -71,6 +71,11 @@ namespace TorteVo.PaperScanner
             {
                 // A fresh scanner driver is made on every connect and bound to the main window
                 // handle, not to this dialog, so the view model's scanner outlives this window.
+                // The one an earlier connect made is finished first.
+                if (vm.Scanner != null)
+                {
+                    vm.Scanner.Finish();
+                }
                 vm.Scanner = new TwainLib.Twain();
                 vm.Scanner.Init(TorteVo.Core.ViewModel.MainWindowViewModel.hwnd);
                 if (vm.Scanner.CheckConnect())
