@@ -38,10 +38,6 @@ namespace TorteVo.TemplateDesigner
                 {
                     Directory.CreateDirectory(exTemplatePath.Remove(exTemplatePath.LastIndexOf(exTemplateName)));
                 }
-                // File.Delete does nothing when the file is absent. The old file is removed before
-                // the new document is built, so an exception anywhere later leaves no template
-                // file at this path at all.
-                File.Delete(exTemplatePath);
                 XmlDocument xmlDocument = new XmlDocument();
                 // The declaration names gb2312, and XmlDocument.Save writes the file in the
                 // encoding given by the declaration. Readers must therefore decode the file as
@@ -424,10 +420,14 @@ namespace TorteVo.TemplateDesigner
                     root.AppendChild(secondPageElement);
                 }
                 #endregion
-                // Save overwrites exTemplatePath. The same path is also stored inside the file as
-                // TemplatePath, so moving the file leaves that stored value stale.
+                // The document is saved beside exTemplatePath first, and the old file is replaced
+                // only once that save has succeeded, so an exception keeps the previous template.
+                // File.Delete does nothing when the file is absent. The same path is also stored
+                // inside the file as TemplatePath, so moving the file leaves that stored value stale.
                 xmlDocument.AppendChild(root);
-                xmlDocument.Save(exTemplatePath);
+                xmlDocument.Save(exTemplatePath + ".tmp");
+                File.Delete(exTemplatePath);
+                File.Move(exTemplatePath + ".tmp", exTemplatePath);
             }
             catch (Exception ex)
             {

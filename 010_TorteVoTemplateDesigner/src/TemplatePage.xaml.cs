@@ -45,11 +45,6 @@ namespace TorteVo.TemplateDesigner
                     Directory.CreateDirectory(exTemplatePath.Remove(exTemplatePath.LastIndexOf(exTemplateName)));
                 }
                
-                // File.Delete does nothing when the file is absent. Once it has run, any later
-                // exception in this method leaves no template file at this path, because the new
-                // document is only saved at the very end.
-                File.Delete(exTemplatePath);
-               
                 #region 保存模板配置
 
                 XmlDocument xmlDoc = new XmlDocument();
@@ -487,9 +482,13 @@ namespace TorteVo.TemplateDesigner
                 root.AppendChild(examPageConfig);
                 xmlDoc.AppendChild(root);
 
-                // Saving creates the file afresh at the full template path. The file name is the
-                // template name together with whatever extension the caller included in the path.
-                xmlDoc.Save(exTemplatePath);
+                // The document is saved beside the full template path first, and the old file
+                // (File.Delete does nothing when it is absent) is replaced only once that save has
+                // succeeded, so an exception in this method keeps the previous template. The file
+                // name is the template name together with whatever extension the caller included.
+                xmlDoc.Save(exTemplatePath + ".tmp");
+                File.Delete(exTemplatePath);
+                File.Move(exTemplatePath + ".tmp", exTemplatePath);
 
                 #endregion
             }
