@@ -445,7 +445,9 @@ namespace TorteVo.TemplateDesigner
                     return;
                 }
 
-                this.Dispatcher.BeginInvoke(new Action(delegate
+                // A blocking Invoke, so that the page is copied on the UI thread before it is
+                // saved below on this thread: a GDI+ bitmap takes one thread at a time.
+                this.Dispatcher.Invoke(new Action(delegate
                 {
                     marked = BitmapHelper.AddArrowOnImage(vm.PageImageSource, anchorRectangles[0], new System.Drawing.Point(10, -10));
                     marked = BitmapHelper.AddArrowOnImage(marked, anchorRectangles[1], new System.Drawing.Point(10, -10));
@@ -504,6 +506,11 @@ namespace TorteVo.TemplateDesigner
                             tipStr += "【准考证号】";
                         }
                     }
+                    else
+                    {
+                        isSusscess = false;
+                        tipStr += "【准考证号】";
+                    }
                 }
                 this.Dispatcher.BeginInvoke(new Action(delegate
                 {
@@ -511,11 +518,11 @@ namespace TorteVo.TemplateDesigner
                 }));
 
                 // Only when CurrentExamPageCount is 0 does the method go on to the violation,
-                // absent and objective marks.
+                // absent and objective marks; a later sheet reports the admission step's result.
                 int i = CurrentExamPageCount;
                 if (i != 0)
                 {
-                    tipStr += "成功";
+                    tipStr += isSusscess ? "成功" : "失败";
                     return;
                 }
                 //识别违纪记点
