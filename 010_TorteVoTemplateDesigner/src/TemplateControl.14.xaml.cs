@@ -95,8 +95,10 @@ namespace TorteVo.TemplateDesigner
                 XmlDocument xmlDoc = new XmlDocument();
                 XmlReaderSettings xs = new XmlReaderSettings();
                 xs.IgnoreComments = true;                                      //忽略xml注释
-                XmlReader xmlReader = XmlReader.Create(ldTemplatePath, xs);
-                xmlDoc.Load(xmlReader);
+                using (XmlReader xmlReader = XmlReader.Create(ldTemplatePath, xs))
+                {
+                    xmlDoc.Load(xmlReader);
+                }
                 // The document must have a root element named root. Otherwise SelectSingleNode
                 // returns null, and the resulting exception is caught below and reported as a
                 // failure.
@@ -173,9 +175,10 @@ namespace TorteVo.TemplateDesigner
                 XmlDocument xmlDoc = new XmlDocument();
                 XmlReaderSettings xs = new XmlReaderSettings();
                 xs.IgnoreComments = true;                                      //忽略xml注释
-                XmlReader xmlReader = XmlReader.Create(ldTemplatePath, xs);
-                xmlDoc.Load(xmlReader);
-                xmlReader.Close();
+                using (XmlReader xmlReader = XmlReader.Create(ldTemplatePath, xs))
+                {
+                    xmlDoc.Load(xmlReader);
+                }
 
                 //创建 - 试卷类      
                 IdentifyTemplate templateFile = new IdentifyTemplate();
