@@ -67,6 +67,12 @@ namespace TorteVo.TemplateDesigner
                 if (maxY < markY + markHeight)
                     maxY = markY + markHeight;
             }
+            // Without an object or subject mark there is no box to search around.
+            if (maxX < minX)
+            {
+                MessageBox.Show("第" + (examPage + 1) + "张试卷背面信息不足，请尝试手动定位");
+                return false;
+            }
             //判断边角定点周围是否存在密集点阵
             //左边是否存在定点
             List<Contour<System.Drawing.Point>> anchorContourList = new List<Contour<System.Drawing.Point>>();
