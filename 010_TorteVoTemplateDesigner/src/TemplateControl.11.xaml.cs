@@ -135,7 +135,8 @@ namespace TorteVo.TemplateDesigner
                 starty = 20;
                 roiW = specialMasksX - startx;
                 roiH = tcViewModel.pageImageSource[0].Height - 40;
-                Image<Bgr, byte> imageInRoi = new Image<Bgr, byte>((Bitmap)tcViewModel.pageImageSource[0].Clone(new System.Drawing.Rectangle(startx, starty, roiW, roiH), tcViewModel.pageImageSource[0].PixelFormat));
+                Bitmap bitmapInRoi = (Bitmap)tcViewModel.pageImageSource[0].Clone(new System.Drawing.Rectangle(startx, starty, roiW, roiH), tcViewModel.pageImageSource[0].PixelFormat);
+                Image<Bgr, byte> imageInRoi = new Image<Bgr, byte>(bitmapInRoi);
 
                 Image<Gray, byte> grayImage = imageInRoi.Convert<Gray, byte>();
                 Image<Gray, byte> binaryWhiteImage = grayImage.ThresholdBinaryInv(new Gray(128), new Gray(255));
@@ -143,6 +144,10 @@ namespace TorteVo.TemplateDesigner
                 // the marks as foreground. External retrieval returns only outer outlines, so the
                 // hollow parts of a mark do not produce extra candidates.
                 Contour<Point> markPointTemp = binaryWhiteImage.FindContours(CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, RETR_TYPE.CV_RETR_EXTERNAL);
+                bitmapInRoi.Dispose();
+                imageInRoi.Dispose();
+                grayImage.Dispose();
+                binaryWhiteImage.Dispose();
                 if (markPointTemp != null)
                 {
                     // The size and area limits drop specks, text strokes and thin lines. Only
@@ -206,11 +211,16 @@ namespace TorteVo.TemplateDesigner
                 starty = 20;
                 roiW = tcViewModel.pageImageSource[0].Width - 50 - specialMasksX2;
                 roiH = tcViewModel.pageImageSource[0].Height - 40;
-                Image<Bgr, byte> imageInRoi = new Image<Bgr, byte>((Bitmap)tcViewModel.pageImageSource[0].Clone(new System.Drawing.Rectangle(startx, starty, roiW, roiH), tcViewModel.pageImageSource[0].PixelFormat));
+                Bitmap bitmapInRoi = (Bitmap)tcViewModel.pageImageSource[0].Clone(new System.Drawing.Rectangle(startx, starty, roiW, roiH), tcViewModel.pageImageSource[0].PixelFormat);
+                Image<Bgr, byte> imageInRoi = new Image<Bgr, byte>(bitmapInRoi);
 
                 Image<Gray, byte> grayImage = imageInRoi.Convert<Gray, byte>();
                 Image<Gray, byte> binaryWhiteImage = grayImage.ThresholdBinaryInv(new Gray(128), new Gray(255));
                 Contour<Point> markPointTemp = binaryWhiteImage.FindContours(CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, RETR_TYPE.CV_RETR_EXTERNAL);
+                bitmapInRoi.Dispose();
+                imageInRoi.Dispose();
+                grayImage.Dispose();
+                binaryWhiteImage.Dispose();
                 if (markPointTemp != null)
                 {
                     if (markPointTemp.BoundingRectangle.Width > 25)
@@ -264,11 +274,16 @@ namespace TorteVo.TemplateDesigner
                 // page. For example, with specialMasksY 300 and a page height of 1000: min(300 -
                 // 20 + 100, 1000 - 20) = 380 rows.
                 roiH = Math.Min(specialMasksY - starty + 100, tcViewModel.pageImageSource[0].Height - starty);
-                Image<Bgr, byte> imageInRoi2 = new Image<Bgr, byte>((Bitmap)tcViewModel.pageImageSource[0].Clone(new System.Drawing.Rectangle(startx, starty, roiW, roiH), tcViewModel.pageImageSource[0].PixelFormat));
+                Bitmap bitmapInRoi2 = (Bitmap)tcViewModel.pageImageSource[0].Clone(new System.Drawing.Rectangle(startx, starty, roiW, roiH), tcViewModel.pageImageSource[0].PixelFormat);
+                Image<Bgr, byte> imageInRoi2 = new Image<Bgr, byte>(bitmapInRoi2);
 
                 Image<Gray, byte> grayImage2 = imageInRoi2.Convert<Gray, byte>();
                 Image<Gray, byte> binaryWhiteImage2 = grayImage2.ThresholdBinaryInv(new Gray(128), new Gray(255));
                 Contour<Point> markPointTemp2 = binaryWhiteImage2.FindContours(CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, RETR_TYPE.CV_RETR_EXTERNAL);
+                bitmapInRoi2.Dispose();
+                imageInRoi2.Dispose();
+                grayImage2.Dispose();
+                binaryWhiteImage2.Dispose();
                 if (markPointTemp2 != null)
                 {
                     if (markPointTemp2.BoundingRectangle.Width > 25)
@@ -318,11 +333,16 @@ namespace TorteVo.TemplateDesigner
                 starty = specialMasksY2;
                 roiW = tcViewModel.pageImageSource[0].Width - 100;
                 roiH = tcViewModel.pageImageSource[0].Height - 20 - specialMasksY2;
-                Image<Bgr, byte> imageInRoi2 = new Image<Bgr, byte>((Bitmap)tcViewModel.pageImageSource[0].Clone(new System.Drawing.Rectangle(startx, starty, roiW, roiH), tcViewModel.pageImageSource[0].PixelFormat));
+                Bitmap bitmapInRoi2 = (Bitmap)tcViewModel.pageImageSource[0].Clone(new System.Drawing.Rectangle(startx, starty, roiW, roiH), tcViewModel.pageImageSource[0].PixelFormat);
+                Image<Bgr, byte> imageInRoi2 = new Image<Bgr, byte>(bitmapInRoi2);
 
                 Image<Gray, byte> grayImage2 = imageInRoi2.Convert<Gray, byte>();
                 Image<Gray, byte> binaryWhiteImage2 = grayImage2.ThresholdBinaryInv(new Gray(128), new Gray(255));
                 Contour<Point> markPointTemp2 = binaryWhiteImage2.FindContours(CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, RETR_TYPE.CV_RETR_EXTERNAL);
+                bitmapInRoi2.Dispose();
+                imageInRoi2.Dispose();
+                grayImage2.Dispose();
+                binaryWhiteImage2.Dispose();
                 if (markPointTemp2 != null)
                 {
                     if (markPointTemp2.BoundingRectangle.Width > 25)

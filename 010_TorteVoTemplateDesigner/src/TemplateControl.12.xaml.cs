@@ -95,7 +95,8 @@ namespace TorteVo.TemplateDesigner
                 roiHeight = (int)currenTemplate.pageImageSource[1].Height - 40;
                 // Only the strip is cropped. Contour coordinates are therefore relative to
                 // (startX, startY) and must have those offsets added back.
-                Image<Bgr, Byte> imgOffset = new Image<Bgr, byte>((System.Drawing.Bitmap)currenTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currenTemplate.pageImageSource[1].PixelFormat));
+                System.Drawing.Bitmap stripImage = (System.Drawing.Bitmap)currenTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currenTemplate.pageImageSource[1].PixelFormat);
+                Image<Bgr, Byte> imgOffset = new Image<Bgr, byte>(stripImage);
                 Image<Gray, Byte> gray = imgOffset.Convert<Gray, Byte>();
                 // The inverse threshold turns pixels darker than 128 white (255) and everything
                 // else black. This makes the printed dark marks the foreground that FindContours
@@ -104,6 +105,10 @@ namespace TorteVo.TemplateDesigner
                 // RETR_LIST returns every contour as one flat list without nesting, walked through
                 // HNext. A null result means the strip holds no foreground.
                 Contour<System.Drawing.Point> contoursWithoutHole = threshImg.FindContours(CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, RETR_TYPE.CV_RETR_LIST);
+                stripImage.Dispose();
+                imgOffset.Dispose();
+                gray.Dispose();
+                threshImg.Dispose();
                 if (contoursWithoutHole != null)
                 {
                     // A contour counts as an anchor only if it is wider than 25 px, taller than 15
@@ -175,10 +180,15 @@ namespace TorteVo.TemplateDesigner
                 // px in.
                 roiWidth = (int)currenTemplate.pageImageSource[1].Width - 50 - maxX;
                 roiHeight = (int)currenTemplate.pageImageSource[1].Height - 40;
-                Image<Bgr, Byte> imgOffset = new Image<Bgr, byte>((System.Drawing.Bitmap)currenTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currenTemplate.pageImageSource[1].PixelFormat));
+                System.Drawing.Bitmap stripImage = (System.Drawing.Bitmap)currenTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currenTemplate.pageImageSource[1].PixelFormat);
+                Image<Bgr, Byte> imgOffset = new Image<Bgr, byte>(stripImage);
                 Image<Gray, Byte> gray = imgOffset.Convert<Gray, Byte>();
                 Image<Gray, Byte> threshImg = gray.ThresholdBinaryInv(new Gray(128), new Gray(255));
                 Contour<System.Drawing.Point> contoursWithoutHole = threshImg.FindContours(CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, RETR_TYPE.CV_RETR_LIST);
+                stripImage.Dispose();
+                imgOffset.Dispose();
+                gray.Dispose();
+                threshImg.Dispose();
                 if (contoursWithoutHole != null)
                 {
                     if (contoursWithoutHole.BoundingRectangle.Width > 25)
@@ -224,10 +234,15 @@ namespace TorteVo.TemplateDesigner
                 startY = 20;
                 roiWidth = (int)currenTemplate.pageImageSource[1].Width - 100;
                 roiHeight = minY - 20;
-                Image<Bgr, Byte> imgOffset = new Image<Bgr, byte>((System.Drawing.Bitmap)currenTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currenTemplate.pageImageSource[1].PixelFormat));
+                System.Drawing.Bitmap stripImage = (System.Drawing.Bitmap)currenTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currenTemplate.pageImageSource[1].PixelFormat);
+                Image<Bgr, Byte> imgOffset = new Image<Bgr, byte>(stripImage);
                 Image<Gray, Byte> gray = imgOffset.Convert<Gray, Byte>();
                 Image<Gray, Byte> threshImg = gray.ThresholdBinaryInv(new Gray(128), new Gray(255));
                 Contour<System.Drawing.Point> contoursWithoutHole = threshImg.FindContours(CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, RETR_TYPE.CV_RETR_LIST);
+                stripImage.Dispose();
+                imgOffset.Dispose();
+                gray.Dispose();
+                threshImg.Dispose();
                 if (contoursWithoutHole != null)
                 {
                     if (contoursWithoutHole.BoundingRectangle.Width > 25)
@@ -273,10 +288,15 @@ namespace TorteVo.TemplateDesigner
                 // For example, a page 3508 high with maxY 3300 gives a strip 188 px high starting
                 // at y 3300.
                 roiHeight = (int)currenTemplate.pageImageSource[1].Height - 20 - maxY;
-                Image<Bgr, Byte> imgOffset = new Image<Bgr, byte>((System.Drawing.Bitmap)currenTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currenTemplate.pageImageSource[1].PixelFormat));
+                System.Drawing.Bitmap stripImage = (System.Drawing.Bitmap)currenTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currenTemplate.pageImageSource[1].PixelFormat);
+                Image<Bgr, Byte> imgOffset = new Image<Bgr, byte>(stripImage);
                 Image<Gray, Byte> gray = imgOffset.Convert<Gray, Byte>();
                 Image<Gray, Byte> threshImg = gray.ThresholdBinaryInv(new Gray(128), new Gray(255));
                 Contour<System.Drawing.Point> contoursWithoutHole = threshImg.FindContours(CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, RETR_TYPE.CV_RETR_LIST);
+                stripImage.Dispose();
+                imgOffset.Dispose();
+                gray.Dispose();
+                threshImg.Dispose();
                 if (contoursWithoutHole != null)
                 {
                     if (contoursWithoutHole.BoundingRectangle.Width > 25)

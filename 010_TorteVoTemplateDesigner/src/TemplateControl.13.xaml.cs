@@ -65,6 +65,7 @@ namespace TorteVo.TemplateDesigner
             blobCounter.MaxHeight = 45;
             blobCounter.MaxWidth = 45;
             blobCounter.ProcessImage(curBitmap);
+            curBitmap.Dispose();
             Blob[] blobs = blobCounter.GetObjectsInformation();
             if (blobs == null || blobs.Count() == 0)
             {
@@ -205,10 +206,12 @@ namespace TorteVo.TemplateDesigner
                 List<IntPoint> corners;
                 if (!FindAnchorPoint(grayImage, origins[i].X, origins[i].Y, width, height, sides[i], out anchorRectangles[i], out corners))
                 {
+                    grayImage.Dispose();
                     return 1;
                 }
                 anchorRectangles[i].Offset(origins[i]);
             }
+            grayImage.Dispose();
 
             Emgu.CV.Image<Emgu.CV.Structure.Gray, byte> binaryImage = new Emgu.CV.Image<Emgu.CV.Structure.Bgr, byte>(page).Convert<Emgu.CV.Structure.Gray, byte>().ThresholdBinaryInv(new Emgu.CV.Structure.Gray(128), new Emgu.CV.Structure.Gray(255));
             List<Rectangle> frames = new List<Rectangle>();
@@ -248,6 +251,7 @@ namespace TorteVo.TemplateDesigner
             //定位点手动查找，不进行尺寸过滤
             blobCounter.FilterBlobs = true;
             blobCounter.ProcessImage(curBitmap);
+            curBitmap.Dispose();
             Blob[] blobs = blobCounter.GetObjectsInformation();
             if (blobs == null || blobs.Count() == 0)
             {

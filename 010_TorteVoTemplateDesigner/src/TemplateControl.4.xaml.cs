@@ -84,6 +84,7 @@ namespace TorteVo.TemplateDesigner
                             // with scale 0.5 searches from pixel 210.
                             if (!this.FindAnchorPointManual(grayImage, searchArea, out foundArea, out corners))
                             {
+                                grayImage.Dispose();
                                 MessageBox.Show("寻找定位点失败");
                                 AnchorViewModel anchor = dataContext.CurrentLabel.DataContext as AnchorViewModel;
                                 if (anchor != null)
@@ -102,6 +103,7 @@ namespace TorteVo.TemplateDesigner
                             }
                             else
                             {
+                                grayImage.Dispose();
                                 // The found rectangle is relative to the search area, so its
                                 // offset is added back before scaling to screen units; a mark
                                 // found at 12 inside a search area starting at 210 lands at (210 +

@@ -94,9 +94,11 @@ namespace TorteVo.TemplateDesigner
                 // result means the user's rectangle holds no usable mark.
                 blobCounter.FilterBlobs = true;
                 blobCounter.ProcessImage(cloneBmp);
+                cloneBmp.Dispose();
                 AForge.Imaging.Blob[] blobs = blobCounter.GetObjectsInformation();
                 if (blobs == null || blobs.Count() == 0)
                 {
+                    cvtGrayImage.Dispose();
                     MessageBox.Show("第" + (examPage + 1) + "张试卷的正面左侧定位点位置错误");
                     return false;
                 }
@@ -107,8 +109,10 @@ namespace TorteVo.TemplateDesigner
                                                                             int.Parse(anchorSignList[1].OriginalMarkPointWidth),
                                                                             int.Parse(anchorSignList[1].OriginalMarkPointHeight)),
                                                             cvtGrayImage.PixelFormat);
+                cvtGrayImage.Dispose();
                 //对剪裁过的右侧定位点进行本身不能有效区域的判断
                 blobCounter.ProcessImage(cloneBmp);
+                cloneBmp.Dispose();
                 blobs = blobCounter.GetObjectsInformation();
                 if (blobs == null || blobs.Count() == 0)
                 {
@@ -128,13 +132,18 @@ namespace TorteVo.TemplateDesigner
                 // rectangle never reaches past the right or bottom edge of the image.
                 width1 = Math.Min(int.Parse(anchorSignList[0].OriginalMarkPointWidth) + 100, templateControlVm.pageImageSource[0].Width - x1);
                 height1 = Math.Min(int.Parse(anchorSignList[0].OriginalMarkPointHeight) + 100, templateControlVm.pageImageSource[0].Height - y1);
-                Emgu.CV.Image<Bgr, byte> SrcBgrimage = new Emgu.CV.Image<Bgr, byte>(templateControlVm.pageImageSource[0].Clone(new System.Drawing.Rectangle(x1, y1, width1, height1), templateControlVm.pageImageSource[0].PixelFormat));
+                System.Drawing.Bitmap anchorWindow = templateControlVm.pageImageSource[0].Clone(new System.Drawing.Rectangle(x1, y1, width1, height1), templateControlVm.pageImageSource[0].PixelFormat);
+                Emgu.CV.Image<Bgr, byte> SrcBgrimage = new Emgu.CV.Image<Bgr, byte>(anchorWindow);
                 Emgu.CV.Image<Gray, byte> SrcGrayimage = SrcBgrimage.Convert<Gray, byte>();
                 // The inverted threshold at 128 turns dark marks white on black, which is the
                 // foreground that FindContours looks for.
                 Emgu.CV.Image<Gray, byte> EntyThresholdImg = SrcGrayimage.ThresholdBinaryInv(new Gray(128), new Gray(255));
                 //左侧定位符在原始图像上的边框
                 Contour<System.Drawing.Point> contourAnchorLeft = EntyThresholdImg.FindContours(CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, RETR_TYPE.CV_RETR_EXTERNAL);
+                anchorWindow.Dispose();
+                SrcBgrimage.Dispose();
+                SrcGrayimage.Dispose();
+                EntyThresholdImg.Dispose();
                 // The list is cleared first so that slot 0 holds the left anchor contour and slot
                 // 1, added below, holds the right one.
                 templateControlVm.ContourList[0].Clear();
@@ -159,11 +168,16 @@ namespace TorteVo.TemplateDesigner
                 y1 = Math.Max(int.Parse(anchorSignList[1].OriginalMarkPointY) - 50, 0);
                 width1 = Math.Min(int.Parse(anchorSignList[1].OriginalMarkPointWidth) + 100, templateControlVm.pageImageSource[0].Width - x1);
                 height1 = Math.Min(int.Parse(anchorSignList[1].OriginalMarkPointHeight) + 100, templateControlVm.pageImageSource[0].Height - y1);
-                SrcBgrimage = new Emgu.CV.Image<Bgr, byte>(templateControlVm.pageImageSource[0].Clone(new System.Drawing.Rectangle(x1, y1, width1, height1), templateControlVm.pageImageSource[0].PixelFormat));
+                anchorWindow = templateControlVm.pageImageSource[0].Clone(new System.Drawing.Rectangle(x1, y1, width1, height1), templateControlVm.pageImageSource[0].PixelFormat);
+                SrcBgrimage = new Emgu.CV.Image<Bgr, byte>(anchorWindow);
                 SrcGrayimage = SrcBgrimage.Convert<Gray, byte>();
                 EntyThresholdImg = SrcGrayimage.ThresholdBinaryInv(new Gray(128), new Gray(255));
                 //右侧定位符在原始图像上的边框
                 contourAnchorLeft = EntyThresholdImg.FindContours(CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, RETR_TYPE.CV_RETR_EXTERNAL);
+                anchorWindow.Dispose();
+                SrcBgrimage.Dispose();
+                SrcGrayimage.Dispose();
+                EntyThresholdImg.Dispose();
                 // This is added after the left contour, so it always lands at index 1.
                 templateControlVm.ContourList[0].Add(contourAnchorLeft);
                 while (contourAnchorLeft != null && contourAnchorLeft.HNext != null)

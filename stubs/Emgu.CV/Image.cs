@@ -10,7 +10,7 @@ using Emgu.CV.CvEnum;
 
 namespace Emgu.CV
 {
-    public class Image<TColor, TDepth> where TColor : struct, IColor where TDepth : new()
+    public class Image<TColor, TDepth> : IDisposable where TColor : struct, IColor where TDepth : new()
     {
         private readonly int width;
         private readonly int height;
@@ -66,6 +66,11 @@ namespace Emgu.CV
                     source.Dispose();
                 }
             }
+        }
+
+        /// <summary>Releases the image. The pixels here are managed, so there is nothing to free.</summary>
+        public void Dispose()
+        {
         }
 
         private static byte ToGray(byte blue, byte green, byte red)
