@@ -229,7 +229,7 @@ namespace TorteVo.TemplateDesigner
             {
                 if (!vm.TemplateFile.IsAutoAnchor)
                 {
-                    if (vm.AnchorSignList[0].Count == 0)
+                    if (vm.AnchorSignList[0] == null || vm.AnchorSignList[0].Count == 0)
                     {
                         MessageBox.Show("正面未定义定位点");
                         return false;
