@@ -17,8 +17,8 @@ namespace TorteVo.TemplateDesigner
         /// Label per saved box is added to PageGrid[0], bound to a new view model, and the view
         /// model is recorded in the matching list or property on vm. Child elements are processed
         /// in document order and any element name not handled below is skipped. The method only
-        /// appends, except for ContourList, which is cleared first, so calling it twice duplicates
-        /// anchors, admission, objective and subjective boxes.
+        /// appends, except for ContourList and its info list, which are cleared first, so calling
+        /// it twice duplicates anchors, admission, objective and subjective boxes.
         /// </summary>
         public void GetPage1Config(XmlElement node, TemplateControlViewModel vm)
         {
@@ -73,10 +73,10 @@ namespace TorteVo.TemplateDesigner
                         break;
                     case "ContourList":
 
-                        // Only the contour collection is reset before loading; ContourInfoList[0]
-                        // is appended to without being cleared, so its count can grow past the
-                        // contour count on a second load.
+                        // The contour collection and its info list are reset together before
+                        // loading, so they stay in step by index on a second load.
                         vm.ContourList[0].Clear();
+                        vm.ContourInfoList[0].Clear();
                         foreach (XmlElement node4 in nodelist2)
                         {
                             // Contour points are whole pixels parsed with int.Parse, so a missing
@@ -86,6 +86,10 @@ namespace TorteVo.TemplateDesigner
                             {
                                 XmlNodeList nodelist5 = node4.ChildNodes;
                                 var pointList = new System.Collections.Generic.List<Point>();
+                                // Each group adds exactly one info entry, so ContourInfoList[0]
+                                // stays in step with ContourList[0] by index: a group without
+                                // ContourInfo adds a default one, and with two the later values win.
+                                var contourInfo = new ContourInfo();
                                 foreach (XmlElement node3 in nodelist5)
                                 {
                                     if (node3.Name == "ContourPoint")
@@ -95,12 +99,8 @@ namespace TorteVo.TemplateDesigner
                                         point.Y = int.Parse(node3.GetAttribute("MarkY"));
                                         pointList.Add(point);
                                     }
-                                    // Any ContourInfo element in a group adds an entry, so a group
-                                    // with zero or two ContourInfo children leaves
-                                    // ContourInfoList[0] out of step with ContourList[0] by index.
                                     if (node3.Name == "ContourInfo")
                                     {
-                                        var contourInfo = new ContourInfo();
                                         // Each metric is set only when its attribute is present
                                         // and not blank, leaving the default otherwise; a present
                                         // but malformed value still throws. double.Parse uses the
@@ -122,9 +122,9 @@ namespace TorteVo.TemplateDesigner
                                         {
                                             contourInfo.Perimeter = double.Parse(node3.GetAttribute("Perimeter"));
                                         }
-                                        vm.ContourInfoList[0].Add(contourInfo);
                                     }
                                 }
+                                vm.ContourInfoList[0].Add(contourInfo);
                                 // Each contour gets its own MemStorage, which stays reachable
                                 // through the contour stored on vm.
                                 var tempmemstorage = new Emgu.CV.MemStorage();

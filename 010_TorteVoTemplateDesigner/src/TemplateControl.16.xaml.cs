@@ -23,9 +23,9 @@ namespace TorteVo.TemplateDesigner
     {
         /// <summary>
         /// Rebuilds page 1's regions from a saved layout element, appending to the collections at
-        /// index 0 of the per-page lists on vm. Only ContourList[0] is cleared first; every other
-        /// list is only appended to, so loading twice into the same view model duplicates anchors,
-        /// choice and subjective questions, contour info and admission fields.
+        /// index 0 of the per-page lists on vm. Only ContourList[0] and ContourInfoList[0] are
+        /// cleared first; every other list is only appended to, so loading twice into the same view
+        /// model duplicates anchors, choice and subjective questions and admission fields.
         /// </summary>
         public void GetPage1ConfigNoLabel(XmlElement node, TemplateControlViewModel vm) 
         {
@@ -78,9 +78,9 @@ namespace TorteVo.TemplateDesigner
                         }
                         break;
                     case "ContourList":
-                        // Cleared here, but ContourInfoList[0] is not, so the two lists only line
-                        // up by index when the info list starts empty.
+                        // Both are cleared here, so the two lists line up by index.
                         vm.ContourList[0].Clear();
+                        vm.ContourInfoList[0].Clear();
                         foreach (var bitem in childNodeListSec)
                         {
                             var bchild = (XmlElement)bitem;
@@ -91,6 +91,10 @@ namespace TorteVo.TemplateDesigner
                                 // from one contour to the next. Point order in the XML is the
                                 // contour's order.
                                 List<Point> tempList = new List<Point>();
+                                // One info entry for each group, so contours and their info stay
+                                // in step by index: a group with no info adds a default one, and
+                                // with two the later values win.
+                                TorteVo.Core.Data.ContourInfo info = new Core.Data.ContourInfo();
                                 foreach (var citem in bchildNodeList)
                                 {
                                     var cchild = (XmlElement)citem;
@@ -105,12 +109,8 @@ namespace TorteVo.TemplateDesigner
 
                                         tempList.Add(point);
                                     }
-                                    // Each ContourInfo adds its own entry, so a group with no info
-                                    // adds none and a group with two adds two. Contours and their
-                                    // info therefore drift apart by index.
                                     if (cchild.Name == "ContourInfo")
                                     {
-                                        TorteVo.Core.Data.ContourInfo info = new Core.Data.ContourInfo();
                                         // Measurements are optional: a blank or missing attribute
                                         // leaves that field at its default, and a present but
                                         // malformed one throws.
@@ -135,9 +135,9 @@ namespace TorteVo.TemplateDesigner
                                         {
                                             info.Perimeter = Double.Parse(cchild.GetAttribute("Perimeter"));
                                         }
-                                        vm.ContourInfoList[0].Add(info);
                                     }
                                 }
+                                vm.ContourInfoList[0].Add(info);
                                 //轮廓由点构成
                                 MemStorage contourStorage = new MemStorage();
                                 Contour<Point> gcontour = new Contour<Point>(contourStorage);
