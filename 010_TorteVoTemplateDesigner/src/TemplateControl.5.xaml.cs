@@ -265,7 +265,7 @@ namespace TorteVo.TemplateDesigner
                     // down at X 200, pointer at 150 gives Left 150, width 50.
                     if (pos.X > modle.MouseDownPoint.X)
                     {
-                        th.Left = modle.CurrentItemLabel.Margin.Left;
+                        th.Left = modle.MouseDownPoint.X;
                         itemWidth = pos.X - modle.MouseDownPoint.X;
                     }
                     else
@@ -276,7 +276,7 @@ namespace TorteVo.TemplateDesigner
 
                     if (pos.Y > modle.MouseDownPoint.Y)
                     {
-                        th.Top = modle.CurrentItemLabel.Margin.Top;
+                        th.Top = modle.MouseDownPoint.Y;
                         itemHeight = pos.Y - modle.MouseDownPoint.Y;
                     }
                     else
@@ -323,7 +323,7 @@ namespace TorteVo.TemplateDesigner
                     // step so drawing behaves the same whichever label receives the event.
                     if (pos.X > modle.MouseDownPoint.X)
                     {
-                        th.Left = modle.CurrentItemLabel.Margin.Left;
+                        th.Left = modle.MouseDownPoint.X;
                         itemWidth = pos.X - modle.MouseDownPoint.X;
                     }
                     else
@@ -334,7 +334,7 @@ namespace TorteVo.TemplateDesigner
 
                     if (pos.Y > modle.MouseDownPoint.Y)
                     {
-                        th.Top = modle.CurrentItemLabel.Margin.Top;
+                        th.Top = modle.MouseDownPoint.Y;
                         itemHeight = pos.Y - modle.MouseDownPoint.Y;
                     }
                     else
