@@ -361,11 +361,20 @@ namespace TorteVo.TemplateDesigner
             if (vm == null)
                 return;
 
+            // A blank box keeps the default size; anything that is not a whole number is refused.
+            int markWidth = 20, markHeight = 16;
+            if ((!string.IsNullOrWhiteSpace(txbMarkWidth.Text) && !int.TryParse(txbMarkWidth.Text, out markWidth)) ||
+                (!string.IsNullOrWhiteSpace(txbMarkHeight.Text) && !int.TryParse(txbMarkHeight.Text, out markHeight)))
+            {
+                MessageBox.Show("标记宽高须为整数");
+                return;
+            }
+
             Label newLabel = new Label();
 
             //设置宽高
-            newLabel.Width = string.IsNullOrWhiteSpace(txbMarkWidth.Text) ? 20 : int.Parse(txbMarkWidth.Text);
-            newLabel.Height = string.IsNullOrWhiteSpace(txbMarkHeight.Text) ? 16 : int.Parse(txbMarkHeight.Text);
+            newLabel.Width = markWidth;
+            newLabel.Height = markHeight;
 
             //设置框
             newLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
