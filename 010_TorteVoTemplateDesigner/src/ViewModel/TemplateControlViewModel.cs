@@ -1070,9 +1070,8 @@ namespace TorteVo.TemplateDesigner.ViewModel
         {
             get
             {
-                // This reads CurrentObjectSignList.Count, so the current page's slot must already
-                // hold a list.
-                if (ObjectSignList != null && CurrentObjectSignList.Count != 0)
+                // A null or empty list on the current page collapses the objective panel.
+                if (CurrentObjectSignList != null && CurrentObjectSignList.Count != 0)
                 {
                     return Visibility.Visible;
                 }
@@ -1181,9 +1180,10 @@ namespace TorteVo.TemplateDesigner.ViewModel
 
                     if (cm != null)
                     {
-                        // This writes the field, not the property, so the signature list and its
-                        // visibility binding are not updated here.
-                        signAreaSign = null;
+                        // The property notifies the visibility binding; the list is emptied so the
+                        // rebound list box no longer shows the removed area.
+                        SignAreaSign = null;
+                        SignAreaSignList.Clear();
 
                         CurrentGrid.Children.Remove(CurrentLabel);
                     }
@@ -1348,12 +1348,13 @@ namespace TorteVo.TemplateDesigner.ViewModel
                     ObjectQuestionList[1] = new List<ObjectQuestionViewModel>();
                 }
 
+                //避免重复读取
+                ObjectQuestionList[0].Clear();
+                ObjectQuestionList[1].Clear();
+
                 //取第一张试卷正面客观题数据
                 if (ObjectSignList[0] != null && ObjectSignList[0].Count != 0)
                 {
-                    //避免重复读取
-                    ObjectQuestionList[0].Clear();
-
                     foreach (ObjectViewModel om in ObjectSignList[0])
                     {
                         int questionNum = 0;
@@ -1472,9 +1473,6 @@ namespace TorteVo.TemplateDesigner.ViewModel
                 //取第一张试卷背面客观题数据
                 if (TemplateFile.PageCount == "2" && ObjectSignList[1] != null && ObjectSignList[1].Count != 0)
                 {
-                    //避免重复读取
-                    ObjectQuestionList[1].Clear();
-
                     foreach (ObjectViewModel om in ObjectSignList[1])
                     {
                         int questionNum = 0;
@@ -2247,8 +2245,8 @@ namespace TorteVo.TemplateDesigner.ViewModel
 
             if (AnchorSignList != null && AnchorSignList.Length != 0)
             {
-                // Each page's anchor list is enumerated, so both slots must hold a list here.
-                foreach (var item in AnchorSignList)
+                // Each page's anchor list is enumerated; a slot with no list yet is skipped.
+                foreach (var item in AnchorSignList.Where(item => item != null))
                 {
                     foreach (AnchorViewModel am in item)
                     {
@@ -2267,8 +2265,8 @@ namespace TorteVo.TemplateDesigner.ViewModel
 
             if (ObjectSignList != null && ObjectSignList.Length != 0)
             {
-                // Each page's objective list is enumerated, so both slots must hold a list here.
-                foreach (ObjectViewModel om in ObjectSignList.SelectMany(item => item))
+                // Each page's objective list is enumerated; a slot with no list yet is skipped.
+                foreach (ObjectViewModel om in ObjectSignList.Where(item => item != null).SelectMany(item => item))
                 {
                     SetLabelPositionAndWH(om, newscale);
 
@@ -2292,8 +2290,8 @@ namespace TorteVo.TemplateDesigner.ViewModel
 
             if (SubjectSignList != null && SubjectSignList.Length != 0)
             {
-                // Each page's subjective list is enumerated, so both slots must hold a list here.
-                foreach (var item in SubjectSignList)
+                // Each page's subjective list is enumerated; a slot with no list yet is skipped.
+                foreach (var item in SubjectSignList.Where(item => item != null))
                 {
                     foreach (SubjectViewModel sm in item)
                     {
