@@ -211,17 +211,17 @@ namespace TorteVo.History
 
                 // The new list is written beside the old one first, so if serialization fails the
                 // old list stays.
-                FileStream fileStream = File.Create(strItemPath + ".new");
+                FileStream fileStream = File.Create(strItemPath + ".tmp");
                 if (null != fileStream)
                 {
                     fileStream.Close();
                 }
-                if (!XmlSerializerHelper<BackupData>.Serialize(strItemPath + ".new", backupDataList))
+                if (!XmlSerializerHelper<BackupData>.Serialize(strItemPath + ".tmp", backupDataList))
                 {
                     return false;
                 }
                 File.Delete(strItemPath);
-                File.Move(strItemPath + ".new", strItemPath);
+                File.Move(strItemPath + ".tmp", strItemPath);
             }
             catch (Exception ex)
             {

@@ -352,7 +352,7 @@ namespace TorteVo.TemplateDesigner
                     // width and height, with the margin at the smaller corner.
                     if (currentMousePoint.X > vm.MouseDownPoint.X)
                     {
-                        thickness.Left = vm.CurrentItemLabel.Margin.Left;
+                        thickness.Left = vm.MouseDownPoint.X;
                         width = currentMousePoint.X - vm.MouseDownPoint.X;
                     }
                     else
@@ -363,7 +363,7 @@ namespace TorteVo.TemplateDesigner
 
                     if (currentMousePoint.Y > vm.MouseDownPoint.Y)
                     {
-                        thickness.Top = vm.CurrentItemLabel.Margin.Top;
+                        thickness.Top = vm.MouseDownPoint.Y;
                         height = currentMousePoint.Y - vm.MouseDownPoint.Y;
                     }
                     else

@@ -346,7 +346,7 @@ namespace TorteVo.TemplateDesigner {
             {
                 if (!vm.TemplateFile.IsAutoAnchor)
                 {
-                    if (vm.AnchorSignList[1].Count == 0)
+                    if (vm.AnchorSignList[1] == null || vm.AnchorSignList[1].Count == 0)
                     {
                         MessageBox.Show("模板页数定义为2页，但背面未定义定位点");
                         return false;
@@ -499,7 +499,7 @@ namespace TorteVo.TemplateDesigner {
             {
                 if (!vm.TemplateFile.IsAutoAnchor)
                 {
-                    if (vm.AnchorSignList[1].Count == 0)
+                    if (vm.AnchorSignList[1] == null || vm.AnchorSignList[1].Count == 0)
                     {
                         MessageBox.Show("第" + (examPage + 1).ToString() + "张试卷的模板页数定义为2页，但背面未定义定位点");
                         return false;
