@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using TorteVo.Core;
 using TorteVo.Core.Data;
+using TorteVo.Core.Helper;
 using TorteVo.Core.ViewModel;
 using TorteVo.History;
 using TorteVo.PaperScanner.ViewModel;
@@ -88,6 +89,27 @@ namespace TorteVo.Tests
             Assert.True(wtManager.GetCorrectData(out correct));
             Assert.Equal(new[] { "false", "false" }, new[] { correct.Single().IsUpLoad, correct.Single().IsImageUpLoad });
             Assert.Equal("未上传", sheet.IsUoloadShowStr);
+        }
+
+        [Fact]
+        public void AnUploadAfterAFailedOneStoresTheFileUnchanged()
+        {
+            // Over one announced chunk, so each reply the server sends asks for a chunk.
+            byte[] data = new byte[1500000];
+            new Random(4).NextBytes(data);
+            string file = Path.Combine(folder, "big.jpg");
+            File.WriteAllBytes(file, data);
+            WebSocketHelper helper = new WebSocketHelper();
+            helper.Open();
+            string path;
+            using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                Assert.False(helper.UploadFile(new FileInfo(file), "big.jpg", out path));
+            }
+
+            Assert.True(helper.UploadFile(new FileInfo(file), "big.jpg", out path));
+            helper.Close();
+            Assert.Equal(data, File.ReadAllBytes(path));
         }
     }
 

@@ -115,6 +115,12 @@ namespace TorteVo.Core.Helper
             }
             catch (Exception e)
             {
+                // A failed open or send releases the handler and the file, as the wait loop does.
+                ws.OnMessage -= ws_OnMessage;
+                if (fileFS != null)
+                {
+                    fileFS.Close();
+                }
                 Log.WriteLog("Websocket_Log", "Websocket出错, 原因如下：" + e.ToString());
                 return false;
             }
