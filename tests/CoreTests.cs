@@ -1,8 +1,11 @@
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using TorteVo.Core.Config;
 using TorteVo.Core.Data;
 using TorteVo.Core.Helper;
+using TorteVo.Core.Imaging;
 using TorteVo.History;
 using Xunit;
 
@@ -58,6 +61,32 @@ namespace TorteVo.Tests
             {
                 MainConstantConfig.GetConfigData(saved);
                 XmlSerializerHelper<ConfigData>.Serialize(Path.Combine(TestEnv.TorteVoDir, "ConfigData.xml"), saved);
+            }
+        }
+
+        [Fact]
+        public void ExtractionCopiesThePixelsOfA32bppImage()
+        {
+            using (Bitmap image = new Bitmap(5, 4, PixelFormat.Format32bppArgb))
+            {
+                for (int x = 0; x < 5; x++)
+                {
+                    for (int y = 0; y < 4; y++)
+                    {
+                        image.SetPixel(x, y, Color.FromArgb(255, x * 40, y * 60, 200));
+                    }
+                }
+
+                using (Bitmap part = new RotateExtraction().RotateAndExtractionImage(0, 0, 1, 1, 3, 2, 0, 0, 0, image))
+                {
+                    for (int x = 0; x < 3; x++)
+                    {
+                        for (int y = 0; y < 2; y++)
+                        {
+                            Assert.Equal(image.GetPixel(x + 1, y + 1), part.GetPixel(x, y));
+                        }
+                    }
+                }
             }
         }
     }

@@ -35,6 +35,7 @@ namespace TorteVo.Core.Imaging
                 ImageLockMode.ReadOnly, image.PixelFormat);
 
             Bitmap returnBitmap = new Bitmap(width, height, image.PixelFormat);
+            bool extracted = false;
             try
             {
                 BitmapData returnBitmapData = returnBitmap.LockBits(new Rectangle(0, 0,
@@ -58,9 +59,11 @@ namespace TorteVo.Core.Imaging
 
                         // Padding bytes at the end of each row. For example, width 10 at 3 bytes
                         // per pixel gives 30 bytes; with a stride of 32, 2 bytes are skipped.
-                        // Every format other than 8bpp indexed is treated as 3 bytes per pixel.
+                        // Every format other than 8bpp indexed takes the bytes per pixel of its
+                        // format, 3 for 24bpp and 4 for 32bpp.
+                        int bytesPerPixel = Image.GetPixelFormatSize(returnBitmapData.PixelFormat) / 8;
                         int skip_offset = returnBitmapData.Stride -
-                            (returnBitmapData.PixelFormat == PixelFormat.Format8bppIndexed ? returnBitmapData.Width : returnBitmapData.Width * 3);
+                            (returnBitmapData.PixelFormat == PixelFormat.Format8bppIndexed ? returnBitmapData.Width : returnBitmapData.Width * bytesPerPixel);
 
                         #region 处理单色
                         if (returnBitmapData.PixelFormat == PixelFormat.Format8bppIndexed)
@@ -77,7 +80,8 @@ namespace TorteVo.Core.Imaging
                                     int newyi = (int)Math.Round(newy, MidpointRounding.ToEven) + offsetY + refy;
 
                                     // A single out-of-range pixel aborts the whole extraction. The
-                                    // finally blocks still unlock both bitmaps.
+                                    // finally blocks still unlock both bitmaps and dispose the
+                                    // result bitmap.
                                     if (newxi < 0 || newxi > imageData.Width - 1 || newyi < 0 || newyi > imageData.Height - 1)
                                     {
                                         return null; //如果越界，返回空
@@ -110,9 +114,8 @@ namespace TorteVo.Core.Imaging
                                     double newy = -1 * (xd + j) * Math.Sin(anglex) + (yd + i) * Math.Cos(anglex);
 
                                     int newxi = (int)Math.Round(newx, MidpointRounding.ToEven) + offsetX + refx;
-                                    // Byte offset of the pixel within its row, at 3 bytes per
-                                    // pixel.
-                                    int newxDrawColor = newxi * 3;
+                                    // Byte offset of the pixel within its row.
+                                    int newxDrawColor = newxi * bytesPerPixel;
                                     int newyi = (int)Math.Round(newy, MidpointRounding.ToEven) + offsetY + refy;
 
                                     if (newxi < 0 || newxi > imageData.Width - 1 || newyi < 0 || newyi > imageData.Height - 1)
@@ -122,14 +125,15 @@ namespace TorteVo.Core.Imaging
 
                                     long pos_source = newyi * imageData.Stride;
 
-                                    //多彩图像赋值方式必须要小心，一定要三个颜色RGB逐一进行赋值
+                                    //多彩图像赋值方式必须要小心，一定要每个字节逐一进行赋值
 
 
-                                    *imagePtr = *(imagePtr1 + newxDrawColor + pos_source);
-                                    *(imagePtr + 1) = *(imagePtr1 + newxDrawColor + pos_source + 1);
-                                    *(imagePtr + 2) = *(imagePtr1 + newxDrawColor + pos_source + 2);
+                                    for (int k = 0; k < bytesPerPixel; k++)
+                                    {
+                                        *(imagePtr + k) = *(imagePtr1 + newxDrawColor + pos_source + k);
+                                    }
 
-                                    imagePtr += 3;
+                                    imagePtr += bytesPerPixel;
                                 }//end of j
                                 imagePtr += skip_offset;
                             }//end of i
@@ -149,10 +153,15 @@ namespace TorteVo.Core.Imaging
                 {
                     returnBitmap.UnlockBits(returnBitmapData);
                 }
+                extracted = true;
             }
             finally
             {
                 image.UnlockBits(imageData);
+                if (!extracted)
+                {
+                    returnBitmap.Dispose();
+                }
             }
 
             return returnBitmap;

@@ -370,7 +370,7 @@ namespace TorteVo.Core.CoreOperation.PaperOperation
         }
 
         /// <summary>
-        /// RotateExtraction reads colour images as 3 bytes a pixel.
+        /// Sheets are cut out by RotateExtraction as 24bpp colour images.
         /// </summary>
         private static Bitmap To24bpp(Bitmap bm)
         {
