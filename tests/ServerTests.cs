@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Web;
 using TorteVo.Core;
 using TorteVo.Core.Data;
 using Xunit;
@@ -100,6 +101,14 @@ namespace TorteVo.Tests
             Assert.True(HttpProxy.Proxy.GetDetalExacInformation(listed, out detail, out result));
             Assert.Equal("初中-1年级", detail.GradeDetals.Single().Name);
             Assert.Contains(detail.GradeDetals[0].Kc, k => k.Kcmc == "数学");
+        }
+
+        [Fact]
+        public void ASignedLinkCarriesTheLinkWithItsOwnParameters()
+        {
+            SignIn();
+            string url = ServiceUtils.getSecurityUrl("paper/view.do?id=7&page=2");
+            Assert.Equal("paper/view.do?id=7&page=2", HttpUtility.ParseQueryString(new Uri(url).Query)["url"]);
         }
 
         [Fact]

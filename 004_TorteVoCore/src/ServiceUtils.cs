@@ -58,7 +58,7 @@ namespace TorteVo.Core
             String username = HttpProxy.Proxy.UserInfo.accountId;
             String param = "username=" + username
                                 + "&sign=" + GetMD5Hash(username + "THIRDPARTY_LOGIN_SECRET_PLACEHOLDER")
-                                + "&forwardUrl=" + linkUrl;
+                                + "&forwardUrl=" + Uri.EscapeDataString(linkUrl);
             serverUrl += param;
             defaultOpenBrowse(serverUrl);
         }
@@ -105,7 +105,7 @@ namespace TorteVo.Core
     */
         public static void openBrowseByUrlNotSecurity(String linkUrl, String text)
         {
-            if (linkUrl != null && linkUrl.IndexOf("http://") != -1)
+            if (linkUrl != null && (linkUrl.IndexOf("http://") != -1 || linkUrl.IndexOf("https://") != -1))
             {
                 defaultOpenBrowse(linkUrl);
                 return;
@@ -120,7 +120,7 @@ namespace TorteVo.Core
                 {
                     UTF8Encoding utf8 = new System.Text.UTF8Encoding();
                     text = Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(text));//每次解码都和之前一样，和值相关，
-                    linkUrl = linkUrl + "&t=" + text;
+                    linkUrl = linkUrl + "&t=" + Uri.EscapeDataString(text);
                 }
                 catch (Exception ex)
                 {
@@ -144,7 +144,7 @@ namespace TorteVo.Core
                 return;
             }
 
-            if (linkUrl.IndexOf("http://") == -1)
+            if (linkUrl.IndexOf("http://") == -1 && linkUrl.IndexOf("https://") == -1)
             {
                 linkUrl = "http://" + linkUrl;
             }
@@ -161,7 +161,7 @@ namespace TorteVo.Core
             string secutiryKey = getSecurityKey();
             string url = "";
 
-            url = getAppURL() + "/authentication/signLogin.do?key=" + secutiryKey + "&url=" + linkUrl;
+            url = getAppURL() + "/authentication/signLogin.do?key=" + secutiryKey + "&url=" + Uri.EscapeDataString(linkUrl);
             return url;
         }
 
