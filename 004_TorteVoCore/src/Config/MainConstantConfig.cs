@@ -337,8 +337,12 @@ namespace TorteVo.Core.Config
                     }
                     if (cfa.AppSettings.Settings.AllKeys.Contains("MaxThreadCount") && !string.IsNullOrWhiteSpace(cfa.AppSettings.Settings["MaxThreadCount"].Value))
                     {
-                        // On a failed parse TryParse sets maxThreadCount to 0, not the default 8.
-                        int.TryParse(cfa.AppSettings.Settings["MaxThreadCount"].Value, out maxThreadCount);
+                        // A value that is not an integer keeps the default 8.
+                        int count;
+                        if (int.TryParse(cfa.AppSettings.Settings["MaxThreadCount"].Value, out count))
+                        {
+                            maxThreadCount = count;
+                        }
                     }
                     if (cfa.AppSettings.Settings.AllKeys.Contains("IsUseScanner") && !string.IsNullOrWhiteSpace(cfa.AppSettings.Settings["IsUseScanner"].Value))
                     {

@@ -63,7 +63,7 @@ namespace TorteVo.Core.ViewModel
 
             ImageMemoryStream isClass = new ImageMemoryStream();
             ms.Flush();
-            isClass.ImageDate = ms.GetBuffer();
+            isClass.ImageDate = ms.ToArray();
 
             sClass.MethodName = "Init";
             // JavaScriptSerializer writes byte[] as an array of numbers, up to four characters per

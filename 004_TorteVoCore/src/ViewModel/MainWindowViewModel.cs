@@ -66,7 +66,7 @@ namespace TorteVo.Core.ViewModel
         public ExamInfoViewModel ExamInfo
         {
             get { return examInfo; }
-            set { examInfo = value; RaisePropertyChanged("ExamInfo"); }
+            set { examInfo = value; RaisePropertyChanged("ExamInfo"); RaisePropertyChanged("CurrentExamName"); }
         }
 
         public Core.Data.ExamDetailInfo ExamDetailInfo
