@@ -508,7 +508,11 @@ namespace TorteVo.Core.Config
                     var cfa = ConfigurationManager.OpenExeConfiguration(ExePath);
                     if (cfa.AppSettings.Settings.AllKeys.Contains("MaxThreadCount") && !string.IsNullOrWhiteSpace(cfa.AppSettings.Settings["MaxThreadCount"].Value))
                     {
-                        int.TryParse(cfa.AppSettings.Settings["MaxThreadCount"].Value, out maxThreadCount);
+                        int count;
+                        if (int.TryParse(cfa.AppSettings.Settings["MaxThreadCount"].Value, out count))
+                        {
+                            maxThreadCount = count;
+                        }
                     }
                     cfa.Save();
                 }
