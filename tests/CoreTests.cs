@@ -1,9 +1,12 @@
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using TorteVo.Core.Common;
 using TorteVo.Core.Config;
 using TorteVo.Core.Data;
 using TorteVo.Core.Helper;
+using TorteVo.Core.Imaging;
 using TorteVo.History;
 using Xunit;
 
@@ -76,6 +79,32 @@ namespace TorteVo.Tests
                 new CusZip().ZipFolder(folder, out zip);
             }
             Assert.Null(zip);
+        }
+
+        [Fact]
+        public void ExtractionCopiesThePixelsOfA32bppImage()
+        {
+            using (Bitmap image = new Bitmap(5, 4, PixelFormat.Format32bppArgb))
+            {
+                for (int x = 0; x < 5; x++)
+                {
+                    for (int y = 0; y < 4; y++)
+                    {
+                        image.SetPixel(x, y, Color.FromArgb(255, x * 40, y * 60, 200));
+                    }
+                }
+
+                using (Bitmap part = new RotateExtraction().RotateAndExtractionImage(0, 0, 1, 1, 3, 2, 0, 0, 0, image))
+                {
+                    for (int x = 0; x < 3; x++)
+                    {
+                        for (int y = 0; y < 2; y++)
+                        {
+                            Assert.Equal(image.GetPixel(x + 1, y + 1), part.GetPixel(x, y));
+                        }
+                    }
+                }
+            }
         }
     }
 }
