@@ -38,8 +38,8 @@ namespace TorteVo.Core.ViewModel
         JavaScriptSerializer ser = new JavaScriptSerializer();
         /// <summary>
         /// Starts a fresh helper and sends it the image in ms with "Init". Later calls work on that
-        /// image. Any exception from here, such as a connect timeout, reaches the caller, because
-        /// nothing is caught.
+        /// image. An exception in the exchange, such as a connect timeout, closes the pipe and the
+        /// started helper and then reaches the caller, which holds no instance to close.
         /// </summary>
         public ImageOcrHelper(MemoryStream ms)
         {
@@ -76,28 +76,36 @@ namespace TorteVo.Core.ViewModel
 
             string toSend = ser.Serialize(sClass);
 
-            // Waits up to 3000 ms for the new helper to open its pipe. Otherwise a
-            // TimeoutException is thrown.
-            pipeClient.Connect(3000);
-
-            sw = new StreamWriter(pipeClient);
-            sr = new StreamReader(pipeClient);
-            // Each message is flushed by hand after WriteLine. Without that flush the line could
-            // stay buffered while ReadLine waits for a reply, and neither side would move.
-            sw.AutoFlush = false;
-
-            sw.WriteLine(toSend);
-
-            sw.Flush();
-
-            // Only the exact reply "Yes" counts as a successful initialization.
-            if (sr.ReadLine() == "Yes")
+            try
             {
-                IsYes = true;
+                // Waits up to 3000 ms for the new helper to open its pipe. Otherwise a
+                // TimeoutException is thrown.
+                pipeClient.Connect(3000);
+
+                sw = new StreamWriter(pipeClient);
+                sr = new StreamReader(pipeClient);
+                // Each message is flushed by hand after WriteLine. Without that flush the line could
+                // stay buffered while ReadLine waits for a reply, and neither side would move.
+                sw.AutoFlush = false;
+
+                sw.WriteLine(toSend);
+
+                sw.Flush();
+
+                // Only the exact reply "Yes" counts as a successful initialization.
+                if (sr.ReadLine() == "Yes")
+                {
+                    IsYes = true;
+                }
+                else
+                {
+                    IsYes = false;
+                }
             }
-            else
+            catch
             {
-                IsYes = false;
+                Close();
+                throw;
             }
 
         }
