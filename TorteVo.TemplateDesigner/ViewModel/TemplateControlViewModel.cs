@@ -2318,14 +2318,14 @@ namespace TorteVo.TemplateDesigner.ViewModel
             // A marker with no LabelControl is left unchanged.
             if (markpoint != null && markpoint.LabelControl != null)
             {
-                markpoint.LabelControl.Width = (double)(markpoint.labeloriginalwidth * newscale);
-                markpoint.LabelControl.Height = (double)(markpoint.labeloriginalheight * newscale);
+                markpoint.LabelControl.Width = markpoint.labeloriginalwidth * newscale;
+                markpoint.LabelControl.Height = markpoint.labeloriginalheight * newscale;
 
                 // Margin is a struct, so it is copied, edited, and then assigned back as a whole.
                 // Editing it in place would not reach the control.
                 var margin = markpoint.LabelControl.Margin;
-                margin.Left = (double)(markpoint.labeloriginalleft * newscale);
-                margin.Top = (double)(markpoint.labeloriginaltop * newscale);
+                margin.Left = markpoint.labeloriginalleft * newscale;
+                margin.Top = markpoint.labeloriginaltop * newscale;
 
                 markpoint.LabelControl.Margin = margin;
             }
