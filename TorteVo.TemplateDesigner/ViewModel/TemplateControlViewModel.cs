@@ -1176,9 +1176,9 @@ namespace TorteVo.TemplateDesigner.ViewModel
                 }
                 else if (CurrentLabel.DataContext is SignAreaViewModel)
                 {
-                    SignAreaViewModel cm = CurrentLabel.DataContext as SignAreaViewModel;
+                    SignAreaViewModel sa = CurrentLabel.DataContext as SignAreaViewModel;
 
-                    if (cm != null)
+                    if (sa != null)
                     {
                         // The property notifies the visibility binding; the list is emptied so the
                         // rebound list box no longer shows the removed area.
@@ -1614,8 +1614,8 @@ namespace TorteVo.TemplateDesigner.ViewModel
 
                         }
 
-                        var result1 = from question in ObjectQuestionList[1] where question.QuestionNum == questionNum select question;
-                        if (result1 != null && result1.Count() != 0)
+                        var resultBack = from question in ObjectQuestionList[1] where question.QuestionNum == questionNum select question;
+                        if (resultBack != null && resultBack.Count() != 0)
                         {
                             MessageBox.Show(sm.MarkPointName + "区域的题号与客观题重复");
                             return false;
@@ -1632,11 +1632,11 @@ namespace TorteVo.TemplateDesigner.ViewModel
                         // Looks for an existing subjective question with this number. If one
                         // exists, the area is appended to it as an extra item. If not, a new
                         // question is created.
-                        var re = from p in SubjectQuestionList where p.QuestionNum == questionNum select p;
+                        var sameNumber = from p in SubjectQuestionList where p.QuestionNum == questionNum select p;
 
-                        if (re != null && re.Count() != 0)
+                        if (sameNumber != null && sameNumber.Count() != 0)
                         {
-                            SubjectQuestionViewModel sq = re.ElementAt(0);
+                            SubjectQuestionViewModel sq = sameNumber.ElementAt(0);
                             sq.ItemList.Add(item);
                         }
                         else
@@ -1669,8 +1669,8 @@ namespace TorteVo.TemplateDesigner.ViewModel
 
                         }
 
-                        var result1 = from question in ObjectQuestionList[1] where question.QuestionNum == questionNum select question;
-                        if (result1 != null && result1.Count() != 0)
+                        var resultBack = from question in ObjectQuestionList[1] where question.QuestionNum == questionNum select question;
+                        if (resultBack != null && resultBack.Count() != 0)
                         {
                             MessageBox.Show(sm.MarkPointName + "区域的题号与客观题重复");
                             return false;
@@ -1684,11 +1684,11 @@ namespace TorteVo.TemplateDesigner.ViewModel
                         item.Rec.Width = int.Parse(sm.MarkPointWidth);
                         item.Rec.Height = int.Parse(sm.MarkPointHeight);
 
-                        var re = from p in SubjectQuestionList where p.QuestionNum == questionNum select p;
+                        var sameNumber = from p in SubjectQuestionList where p.QuestionNum == questionNum select p;
 
-                        if (re != null && re.Count() != 0)
+                        if (sameNumber != null && sameNumber.Count() != 0)
                         {
-                            SubjectQuestionViewModel sq = re.ElementAt(0);
+                            SubjectQuestionViewModel sq = sameNumber.ElementAt(0);
                             sq.ItemList.Add(item);
                         }
                         else
@@ -1996,11 +1996,11 @@ namespace TorteVo.TemplateDesigner.ViewModel
                         item.Rec.Width = int.Parse(sm.MarkPointWidth);
                         item.Rec.Height = int.Parse(sm.MarkPointHeight);
 
-                        var re = from p in SubjectQuestionList where p.QuestionNum == questionNum select p;
+                        var sameNumber = from p in SubjectQuestionList where p.QuestionNum == questionNum select p;
 
-                        if (re != null && re.Count() != 0)
+                        if (sameNumber != null && sameNumber.Count() != 0)
                         {
-                            SubjectQuestionViewModel sq = re.ElementAt(0);
+                            SubjectQuestionViewModel sq = sameNumber.ElementAt(0);
                             sq.ItemList.Add(item);
                         }
                         else
@@ -2038,11 +2038,11 @@ namespace TorteVo.TemplateDesigner.ViewModel
                         item.Rec.Width = int.Parse(sm.MarkPointWidth);
                         item.Rec.Height = int.Parse(sm.MarkPointHeight);
 
-                        var re = from p in SubjectQuestionList where p.QuestionNum == questionNum select p;
+                        var sameNumber = from p in SubjectQuestionList where p.QuestionNum == questionNum select p;
 
-                        if (re != null && re.Count() != 0)
+                        if (sameNumber != null && sameNumber.Count() != 0)
                         {
-                            SubjectQuestionViewModel sq = re.ElementAt(0);
+                            SubjectQuestionViewModel sq = sameNumber.ElementAt(0);
                             sq.ItemList.Add(item);
                         }
                         else
