@@ -178,18 +178,18 @@ namespace TorteVo.TemplateDesigner
 
             // Rows are built top-down: the label with the smallest Top starts the row, and every
             // label whose vertical span overlaps it joins that row.
-            var list1 = source.OrderBy(item => item.Margin.Top);
-            var targetLabel = list1.ElementAt(0);
+            var byTop = source.OrderBy(item => item.Margin.Top);
+            var targetLabel = byTop.ElementAt(0);
             // For example, a target at Top 10 with Height 16 and a label at Top 20 give 20 < 26,
             // so they share a row. A target with Height 0 fails the test even against itself,
             // which leaves the row empty.
-            var list2 = list1.Where(item =>
+            var row = byTop.Where(item =>
                 (item.Margin.Top + item.Height > targetLabel.Margin.Top &&
                  item.Margin.Top < targetLabel.Margin.Top + targetLabel.Height));
 
             // An empty row can only come from a zero-height target, because any label with Height
             // > 0 overlaps itself.
-            if (list2 == null || list2.Count() == 0)
+            if (row == null || row.Count() == 0)
             {
                 return 1;
             }
@@ -198,22 +198,22 @@ namespace TorteVo.TemplateDesigner
             // the label count of the bottom row.
             if (obVMTemp!=null)
             {
-                obVMTemp.ColumnCount = list2.Count();
+                obVMTemp.ColumnCount = row.Count();
             }
             else
             {
                 // An exam-number block must have exactly one label per row, which makes it a
                 // single column.
-                if (list2.Count() != 1)
+                if (row.Count() != 1)
                 {
                     return 2;
                 }
             }
-            var list2sort = list2.OrderBy((item) => item.Margin.Left);
+            var sortedRow = row.OrderBy((item) => item.Margin.Left);
             // The sorted row is copied to a list first because the loop removes labels from
             // source, and the lazy query is built on source.
-            var copyList2 = new List<Label>(list2sort);
-            foreach (Label tempLabel in copyList2)
+            var rowCopy = new List<Label>(sortedRow);
+            foreach (Label tempLabel in rowCopy)
             {
                 newList.Add(tempLabel);
                 source.Remove(tempLabel);
