@@ -117,11 +117,9 @@ namespace TorteVo.Core.Common
         /// <summary>
         /// 获取日志文件路径
         /// </summary>
-        private static string GetCurrentLogText(String strLogFileName, int iCount)
+        private static string GetCurrentLogPath(String strLogFileName, int iCount)
         {
-            string strLogPath = strAppDataLogDir + "\\" + strLogFileName + "\\" + DateTime.Now.ToLongDateString() + ".log";
-
-            return strLogPath;
+            return strAppDataLogDir + "\\" + strLogFileName + "\\" + DateTime.Now.ToLongDateString() + ".log";
         }
 
         /// <summary>
