@@ -11,7 +11,7 @@ namespace TorteVo.Core.Common
       private static ulong availablePhysicalMemory=0;//可获取的物理内存
       private static ulong availableVirtualMemory=0;//可获取的虚拟内存
 
-      public static ulong TotalPhysivalMemory
+      public static ulong TotalPhysicalMemory
       {
           get { return MemoryMonitor.totalPhysicalMemory; }
           set { MemoryMonitor.totalPhysicalMemory = value; }
