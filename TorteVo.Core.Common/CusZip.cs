@@ -70,18 +70,18 @@ namespace TorteVo.Core.Common
         private void CompressDirectory(string root, string path, ZipOutputStream s, byte[] buffer)
         {
             string[] files = Directory.GetFiles(path);
-            string[] directoryes = Directory.GetDirectories(path);
+            string[] directories = Directory.GetDirectories(path);
             // The part of path after root. It stays empty for the root itself, so no prefix is
             // added.
-            string strAppPath = path.Replace(root, "");
-            if (strAppPath != "")
+            string relativePath = path.Replace(root, "");
+            if (relativePath != "")
             {
                 // Folder prefixes end in "/" so a file name can be appended directly.
-                strAppPath = strAppPath.Replace(("\\"), "/").TrimStart('/') + "/";
+                relativePath = relativePath.Replace(("\\"), "/").TrimStart('/') + "/";
             }
             foreach (string file in files)
             {
-                ZipEntry fileEntry = new ZipEntry(strAppPath + Path.GetFileName(file));
+                ZipEntry fileEntry = new ZipEntry(relativePath + Path.GetFileName(file));
                 // Entries carry the time of zipping, not the file's own modified time.
                 fileEntry.DateTime = DateTime.Now;
                 s.PutNextEntry(fileEntry);
@@ -99,11 +99,11 @@ namespace TorteVo.Core.Common
             }
             // Files go in before subfolders. Each subfolder gets its own entry ending in "/", so
             // empty folders survive in the archive.
-            foreach (string dir in directoryes)
+            foreach (string dir in directories)
             {
-                string strTemp = dir.Replace(root, "");
-                ZipEntry Entry = new ZipEntry(strTemp.Replace(("\\"), "/").TrimStart('/') + "/");
-                s.PutNextEntry(Entry);
+                string relativeDir = dir.Replace(root, "");
+                ZipEntry dirEntry = new ZipEntry(relativeDir.Replace(("\\"), "/").TrimStart('/') + "/");
+                s.PutNextEntry(dirEntry);
                 CompressDirectory(root, dir, s, buffer);
             }
         }
