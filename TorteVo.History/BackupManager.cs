@@ -19,13 +19,13 @@ namespace TorteVo.History
         /// <summary>
         /// 备份数据的根目录
         /// </summary>
-        private string strBcakupFilePath;
+        private string strBackupFilePath;
 
         private string strBackupRecordPath;
 
         public BackupManager()
         {
-            strBcakupFilePath  = ApplicationDataCacheDir.AppDataCacheDir;
+            strBackupFilePath  = ApplicationDataCacheDir.AppDataCacheDir;
             strBackupRecordPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData)
                            + "\\TorteVo";
         }
@@ -51,9 +51,9 @@ namespace TorteVo.History
 
                 // The whole AutoBackup tree is removed, including auto backups that are not in the
                 // list passed in.
-                if (Directory.Exists(strBcakupFilePath + "\\AutoBackup"))
+                if (Directory.Exists(strBackupFilePath + "\\AutoBackup"))
                 {
-                    Directory.Delete(strBcakupFilePath + "\\AutoBackup", true);
+                    Directory.Delete(strBackupFilePath + "\\AutoBackup", true);
                 }
             }
             catch (Exception ex)
@@ -105,12 +105,12 @@ namespace TorteVo.History
             {
                 // The exam folder under the cache root is the source; a missing folder returns
                 // false without creating anything.
-                if (!Directory.Exists(strBcakupFilePath + "\\" + examID))
+                if (!Directory.Exists(strBackupFilePath + "\\" + examID))
                 {
                     return false;
                 }
 
-                CopyFolder(strBcakupFilePath + "\\" + examID, sourceDirect, paperIDList);
+                CopyFolder(strBackupFilePath + "\\" + examID, sourceDirect, paperIDList);
             }
             catch (Exception ex)
             {
@@ -125,7 +125,7 @@ namespace TorteVo.History
         {
             try
             {
-                if (!Directory.Exists(strBcakupFilePath + "\\" + examID + "\\" + PaperID))
+                if (!Directory.Exists(strBackupFilePath + "\\" + examID + "\\" + PaperID))
                 {
                     return false;
                 }
@@ -245,12 +245,12 @@ namespace TorteVo.History
 
                 // Restoring replaces the whole exam folder: papers not in paperIDList are deleted
                 // and not brought back.
-                if (Directory.Exists(strBcakupFilePath + "\\" + examID))
+                if (Directory.Exists(strBackupFilePath + "\\" + examID))
                 {
-                    Directory.Delete(strBcakupFilePath + "\\" + examID,true);
+                    Directory.Delete(strBackupFilePath + "\\" + examID,true);
                 }
 
-                CopyFolder(sourceDirect, strBcakupFilePath + "\\" + examID, paperIDList);
+                CopyFolder(sourceDirect, strBackupFilePath + "\\" + examID, paperIDList);
             }
             catch (Exception ex)
             {
@@ -331,12 +331,12 @@ namespace TorteVo.History
         {
             // The name is the current time as an OLE Automation date, e.g. 45000.5 for midday,
             // with a "_N" suffix.
-            string strPathAutoSaveBackupData = strBcakupFilePath + "\\AutoBackup\\" + DateTime.Now.ToOADate().ToString();
+            string strPathAutoSaveBackupData = strBackupFilePath + "\\AutoBackup\\" + DateTime.Now.ToOADate().ToString();
             sourceDirect = strPathAutoSaveBackupData + "_0";
 
             try
             {
-                if (!Directory.Exists(strBcakupFilePath + "\\" + examID))
+                if (!Directory.Exists(strBackupFilePath + "\\" + examID))
                 {
                     return false;
                 }
@@ -352,7 +352,7 @@ namespace TorteVo.History
 
                 // sourceDirect is set even when false is returned, so callers must check the
                 // result before using the path.
-                CopyFolder(strBcakupFilePath + "\\" + examID, sourceDirect, paperIDList);
+                CopyFolder(strBackupFilePath + "\\" + examID, sourceDirect, paperIDList);
             }
             catch (Exception ex)
             {
