@@ -162,7 +162,7 @@ namespace TorteVo.DataBackup
                     // to be checked. Only papers whose files exist are kept in the backup record.
                     if (paperIDList.Count != 0)
                         for (int i = paperIDList.Count - 1; i >= 0; i--)
-                            if (!bgr.IsExitFile(MainWindowViewModel.ExamID, paperIDList[i]))
+                            if (!bgr.IsExistFile(MainWindowViewModel.ExamID, paperIDList[i]))
                                 paperIDList.RemoveAt(i);
                     //对paperIDList进行修改即可，寄存完成之后再赋值给beData.PaperIDList
                     beData.PaperIDList = paperIDList;

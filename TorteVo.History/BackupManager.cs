@@ -121,7 +121,7 @@ namespace TorteVo.History
             return true;
         }
 
-        public bool IsExitFile(string examID, string PaperID)
+        public bool IsExistFile(string examID, string PaperID)
         {
             try
             {
