@@ -634,7 +634,7 @@ namespace TorteVo.History
                 // Up to five attempts with 500 ms between them, so about 2 s in all, because the
                 // file may still be locked or half-written by another writer. DoEvents keeps the
                 // UI responsive while this waits on the UI thread.
-                for (int countPath = 0; countPath < 5 && imageRead == null; countPath++)
+                for (int attempt = 0; attempt < 5 && imageRead == null; attempt++)
                 {
                     try
                     {
@@ -729,7 +729,7 @@ namespace TorteVo.History
 
 
                 System.Drawing.Bitmap imageRead = null;
-                for (int countPath = 0; countPath < 5 && imageRead == null; countPath++)
+                for (int attempt = 0; attempt < 5 && imageRead == null; attempt++)
                 {
                     try
                     {
@@ -789,7 +789,7 @@ namespace TorteVo.History
 
 
                 System.Drawing.Bitmap imageRead = null;
-                for (int countPath = 0; countPath < 5 && imageRead == null; countPath++)
+                for (int attempt = 0; attempt < 5 && imageRead == null; attempt++)
                 {
                     try
                     {
@@ -850,7 +850,7 @@ namespace TorteVo.History
 
 
                 System.Drawing.Bitmap imageRead = null;
-                for (int countPath = 0; countPath < 5 && imageRead == null; countPath++)
+                for (int attempt = 0; attempt < 5 && imageRead == null; attempt++)
                 {
                     try
                     {
@@ -916,7 +916,7 @@ namespace TorteVo.History
                 
                 
                 System.Drawing.Bitmap imageRead = null;
-                for (int countPath = 0; countPath < 5 && imageRead == null; countPath++)
+                for (int attempt = 0; attempt < 5 && imageRead == null; attempt++)
                 {
                     try
                     {
