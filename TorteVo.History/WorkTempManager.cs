@@ -771,21 +771,21 @@ namespace TorteVo.History
         /// <param name="savePath">路径</param>
         /// <param name="bmFace">图片</param>
         /// <returns></returns>
-        public bool GetFaceImageWithIndex(string savePath, int paceCount, out System.Drawing.Bitmap bmFace)
+        public bool GetFaceImageWithIndex(string savePath, int sheetIndex, out System.Drawing.Bitmap bmFace)
         {
-            // Reads "<paceCount>_Face.jpg" under ExamImage. Here paceCount is the sheet index, not
-            // the page count used in GetManualAnchorImageWithIndex.
+            // Reads "<sheetIndex>_Face.jpg" under ExamImage. Here the index counts sheets, not the
+            // pages counted in GetManualAnchorImageWithIndex.
             bmFace = new System.Drawing.Bitmap(1, 1);
             try
             {
-                if (!System.IO.File.Exists(savePath + "\\ExamImage\\" + paceCount.ToString() + "_Face.jpg"))
+                if (!System.IO.File.Exists(savePath + "\\ExamImage\\" + sheetIndex.ToString() + "_Face.jpg"))
                 {
                     return false;
                 }
                 bmFace.Dispose();
 
 
-                string filepath = savePath + "\\ExamImage\\" + paceCount.ToString() + "_Face.jpg";
+                string filepath = savePath + "\\ExamImage\\" + sheetIndex.ToString() + "_Face.jpg";
 
 
                 System.Drawing.Bitmap imageRead = null;
@@ -832,21 +832,21 @@ namespace TorteVo.History
         /// <param name="savePath">路径</param>
         /// <param name="bmBack">图片</param>
         /// <returns></returns>
-        public bool GetBackImageWithIndex(string savePath, int paceCount, out System.Drawing.Bitmap bmBack)
+        public bool GetBackImageWithIndex(string savePath, int sheetIndex, out System.Drawing.Bitmap bmBack)
         {
             // The back-side counterpart of GetFaceImageWithIndex, with the same placeholder, retry
             // and copy steps.
             bmBack = new System.Drawing.Bitmap(1, 1);
             try
             {
-                if (!System.IO.File.Exists(savePath + "\\ExamImage\\" + paceCount.ToString() + "_Back.jpg"))
+                if (!System.IO.File.Exists(savePath + "\\ExamImage\\" + sheetIndex.ToString() + "_Back.jpg"))
                 {
                     return false;
                 }
                 bmBack.Dispose();
 
 
-                string filepath = savePath + "\\ExamImage\\" + paceCount.ToString() + "_Back.jpg";
+                string filepath = savePath + "\\ExamImage\\" + sheetIndex.ToString() + "_Back.jpg";
 
 
                 System.Drawing.Bitmap imageRead = null;
@@ -892,7 +892,7 @@ namespace TorteVo.History
         /// <param name="savePath">路径</param>
         /// <param name="bm">图片</param>
         /// <returns></returns>
-        public bool GetManualAnchorImageWithIndex(string savePath, int paceCount, out System.Drawing.Bitmap bm, out string imagePath)
+        public bool GetManualAnchorImageWithIndex(string savePath, int pageIndex, out System.Drawing.Bitmap bm, out string imagePath)
         {
             // imagePath is set only once the file is found to exist, so it stays null when the
             // method returns false for a missing file.
@@ -900,18 +900,18 @@ namespace TorteVo.History
             imagePath = null;
             try
             {
-                // paceCount counts pages across both sides: even values map to the face and odd
-                // values to the back of sheet paceCount/2. For example, 5 maps to "2_Back.jpg" and
+                // pageIndex counts pages across both sides: even values map to the face and odd
+                // values to the back of sheet pageIndex/2. For example, 5 maps to "2_Back.jpg" and
                 // 4 to "2_Face.jpg".
-                int index = paceCount / 2;
-                string addStr = paceCount % 2 == 0 ? "_Face.jpg" : "_Back.jpg";
-                if (!System.IO.File.Exists(savePath + "\\ExamImage\\" + index.ToString() + addStr))
+                int index = pageIndex / 2;
+                string sideSuffix = pageIndex % 2 == 0 ? "_Face.jpg" : "_Back.jpg";
+                if (!System.IO.File.Exists(savePath + "\\ExamImage\\" + index.ToString() + sideSuffix))
                 {
                     return false;
                 }
                 bm.Dispose();
 
-                string filepath = savePath + "\\ExamImage\\" + index.ToString() + addStr;
+                string filepath = savePath + "\\ExamImage\\" + index.ToString() + sideSuffix;
                 imagePath = filepath;
                 
                 
@@ -954,10 +954,10 @@ namespace TorteVo.History
         /// <summary>
         /// 交换图片
         /// </summary>
-        /// <param name="paceCount"></param>
+        /// <param name="sheetIndex"></param>
         /// <param name="isDoublePage"></param>
         /// <returns></returns>
-        public bool ExchangeImagesWithIndex(string path1, string path2, int paceCount, Boolean isDoublePage = true)
+        public bool ExchangeImagesWithIndex(string path1, string path2, int sheetIndex, Boolean isDoublePage = true)
         {
             try
             {
@@ -965,8 +965,8 @@ namespace TorteVo.History
                 {
                     // All four files must exist before anything moves. That keeps a missing back
                     // page from being found after the faces have already been exchanged.
-                    if (!System.IO.File.Exists(path1 + "\\ExamImage\\" + paceCount.ToString() + "_Face.jpg") || !System.IO.File.Exists(path1 + "\\ExamImage\\" + paceCount.ToString() + "_Back.jpg")
-                            || !System.IO.File.Exists(path2 + "\\ExamImage\\" + paceCount.ToString() + "_Face.jpg") || !System.IO.File.Exists(path2 + "\\ExamImage\\" + paceCount.ToString() + "_Back.jpg"))
+                    if (!System.IO.File.Exists(path1 + "\\ExamImage\\" + sheetIndex.ToString() + "_Face.jpg") || !System.IO.File.Exists(path1 + "\\ExamImage\\" + sheetIndex.ToString() + "_Back.jpg")
+                            || !System.IO.File.Exists(path2 + "\\ExamImage\\" + sheetIndex.ToString() + "_Face.jpg") || !System.IO.File.Exists(path2 + "\\ExamImage\\" + sheetIndex.ToString() + "_Back.jpg"))
                     {
                         return false;
                     }
@@ -974,28 +974,28 @@ namespace TorteVo.History
                     // "_FaceTemp", path2's face takes path1's slot, then the parked file takes
                     // path2's slot. File.Move fails if the target exists, so the order matters. A
                     // failure partway leaves the pair half-swapped, with no rollback.
-                    System.IO.File.Move(path1 + "\\ExamImage\\" + paceCount.ToString() + "_Face.jpg", path2 + "\\ExamImage\\" + paceCount.ToString() + "_FaceTemp.jpg");
-                    System.IO.File.Move(path2 + "\\ExamImage\\" + paceCount.ToString() + "_Face.jpg", path1 + "\\ExamImage\\" + paceCount.ToString() + "_Face.jpg");
-                    System.IO.File.Move(path2 + "\\ExamImage\\" + paceCount.ToString() + "_FaceTemp.jpg", path2 + "\\ExamImage\\" + paceCount.ToString() + "_Face.jpg");
+                    System.IO.File.Move(path1 + "\\ExamImage\\" + sheetIndex.ToString() + "_Face.jpg", path2 + "\\ExamImage\\" + sheetIndex.ToString() + "_FaceTemp.jpg");
+                    System.IO.File.Move(path2 + "\\ExamImage\\" + sheetIndex.ToString() + "_Face.jpg", path1 + "\\ExamImage\\" + sheetIndex.ToString() + "_Face.jpg");
+                    System.IO.File.Move(path2 + "\\ExamImage\\" + sheetIndex.ToString() + "_FaceTemp.jpg", path2 + "\\ExamImage\\" + sheetIndex.ToString() + "_Face.jpg");
 
                     // The back pages are swapped the same way and only after the faces. If the
                     // face swap succeeds and a back move then throws, the faces stay swapped and
                     // the method returns false.
-                    System.IO.File.Move(path1 + "\\ExamImage\\" + paceCount.ToString() + "_Back.jpg", path2 + "\\ExamImage\\" + paceCount.ToString() + "_BackTemp.jpg");
-                    System.IO.File.Move(path2 + "\\ExamImage\\" + paceCount.ToString() + "_Back.jpg", path1 + "\\ExamImage\\" + paceCount.ToString() + "_Back.jpg");
-                    System.IO.File.Move(path2 + "\\ExamImage\\" + paceCount.ToString() + "_BackTemp.jpg", path2 + "\\ExamImage\\" + paceCount.ToString() + "_Back.jpg");
+                    System.IO.File.Move(path1 + "\\ExamImage\\" + sheetIndex.ToString() + "_Back.jpg", path2 + "\\ExamImage\\" + sheetIndex.ToString() + "_BackTemp.jpg");
+                    System.IO.File.Move(path2 + "\\ExamImage\\" + sheetIndex.ToString() + "_Back.jpg", path1 + "\\ExamImage\\" + sheetIndex.ToString() + "_Back.jpg");
+                    System.IO.File.Move(path2 + "\\ExamImage\\" + sheetIndex.ToString() + "_BackTemp.jpg", path2 + "\\ExamImage\\" + sheetIndex.ToString() + "_Back.jpg");
                 }
                 else
                 {
                     // In single-page mode only the face images are checked and swapped. Any
                     // "_Back.jpg" files are left where they are.
-                    if (!System.IO.File.Exists(path1 + "\\ExamImage\\" + paceCount.ToString() + "_Face.jpg") || !System.IO.File.Exists(path2 + "\\ExamImage\\" + paceCount.ToString() + "_Face.jpg"))
+                    if (!System.IO.File.Exists(path1 + "\\ExamImage\\" + sheetIndex.ToString() + "_Face.jpg") || !System.IO.File.Exists(path2 + "\\ExamImage\\" + sheetIndex.ToString() + "_Face.jpg"))
                     {
                         return false;
                     }
-                    System.IO.File.Move(path1 + "\\ExamImage\\" + paceCount.ToString() + "_Face.jpg", path2 + "\\ExamImage\\" + paceCount.ToString() + "_FaceTemp.jpg");
-                    System.IO.File.Move(path2 + "\\ExamImage\\" + paceCount.ToString() + "_Face.jpg", path1 + "\\ExamImage\\" + paceCount.ToString() + "_Face.jpg");
-                    System.IO.File.Move(path2 + "\\ExamImage\\" + paceCount.ToString() + "_FaceTemp.jpg", path2 + "\\ExamImage\\" + paceCount.ToString() + "_Face.jpg");
+                    System.IO.File.Move(path1 + "\\ExamImage\\" + sheetIndex.ToString() + "_Face.jpg", path2 + "\\ExamImage\\" + sheetIndex.ToString() + "_FaceTemp.jpg");
+                    System.IO.File.Move(path2 + "\\ExamImage\\" + sheetIndex.ToString() + "_Face.jpg", path1 + "\\ExamImage\\" + sheetIndex.ToString() + "_Face.jpg");
+                    System.IO.File.Move(path2 + "\\ExamImage\\" + sheetIndex.ToString() + "_FaceTemp.jpg", path2 + "\\ExamImage\\" + sheetIndex.ToString() + "_Face.jpg");
                 }
 
             }
