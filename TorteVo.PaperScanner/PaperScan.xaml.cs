@@ -127,8 +127,8 @@ namespace TorteVo.PaperScanner
 
                     WorkTempManager wtManager = new WorkTempManager(MainWindowViewModel.ExamID, vm.SelectedDiscipline.PaperID);
 
-                    int nornalCount = 0;
-                    int abnornalCount = 0;
+                    int normalCount = 0;
+                    int abnormalCount = 0;
                     int lackTestCount = 0;
 
                     // Serial numbers run across both groups: correct records first, then error
@@ -142,12 +142,12 @@ namespace TorteVo.PaperScanner
 
                     // The same list variable receives both the correct and the error data through
                     // out.
-                    List<PaperScanInfoData> dataLter = null;
+                    List<PaperScanInfoData> dataList = null;
 
                     // 显示正确数据
-                    if (wtManager.GetCorrectData(out dataLter))
+                    if (wtManager.GetCorrectData(out dataList))
                     {
-                        foreach (var item in dataLter)
+                        foreach (var item in dataList)
                         {
                             PaperScanInfoViewModel temp = new PaperScanInfoViewModel(sn, vm.MainVM);
                             temp.isOldData = true;
@@ -158,9 +158,9 @@ namespace TorteVo.PaperScanner
                         }
                     }
                     // 显示错误数据
-                    if (wtManager.GetAllErrorData(out dataLter))
+                    if (wtManager.GetAllErrorData(out dataList))
                     {
-                        foreach (var item in dataLter)
+                        foreach (var item in dataList)
                         {
                             PaperScanInfoViewModel temp = new PaperScanInfoViewModel(sn, vm.MainVM);
                             temp.isOldData = true;
@@ -176,11 +176,11 @@ namespace TorteVo.PaperScanner
                     {
                         if (item.StateDescribe == "正常")
                         {
-                            nornalCount += 1;
+                            normalCount += 1;
                         }
                         else if (item.StateDescribe == "异常")
                         {
-                            abnornalCount += 1;
+                            abnormalCount += 1;
                         }
 
                         if (item.LackTest == "是")
@@ -212,9 +212,9 @@ namespace TorteVo.PaperScanner
 
                     vm.TotalLackTestCount = lackTestCount;
                     // The last and total normal counts both start from the loaded value.
-                    vm.LastNormalCount = nornalCount;
-                    vm.TotalNormalCount = nornalCount;
-                    vm.TotalAbnormalCount = abnornalCount;
+                    vm.LastNormalCount = normalCount;
+                    vm.TotalNormalCount = normalCount;
+                    vm.TotalAbnormalCount = abnormalCount;
 
 
                     dgScanedPaperList.ItemsSource = vm.ScanInfoList;
@@ -359,7 +359,7 @@ namespace TorteVo.PaperScanner
             // check of the sorted column are posted to the dispatcher to run once it has sorted.
             dataGrid.Dispatcher.BeginInvoke(new Action(() =>
             {
-                bool flag = true;
+                bool renumber = true;
                 for (int i = 0; i < dataGrid.Columns.Count; i++)
                 {
                     // Arrows from an earlier sort are stripped from every header first, so each
@@ -370,7 +370,7 @@ namespace TorteVo.PaperScanner
                     {
                         if (dataGrid.Columns[i].Header.ToString() == "序号")
                         {
-                            flag = false;
+                            renumber = false;
                         }
                         dataGrid.Columns[i].Header += "▲";
                     }
@@ -378,14 +378,14 @@ namespace TorteVo.PaperScanner
                     {
                         if (dataGrid.Columns[i].Header.ToString() == "序号")
                         {
-                            flag = false;
+                            renumber = false;
                         }
                         dataGrid.Columns[i].Header += "▼";
                     }
                 }
                 // Row numbers are rewritten only when the serial-number column is not the sorted
                 // column; sorting by that column keeps the numbers as they were.
-                if (flag)
+                if (renumber)
                 {
                     this.Sorted -= new Action(RecreateSN);
                     this.Sorted += new Action(RecreateSN);
