@@ -100,7 +100,6 @@ namespace TorteVo.PaperScanner
                     return;
                 }
                 SelectDisciplineWindow selectDisciplineWindow = new SelectDisciplineWindow(vm);
-                string oldPaperID = vm.SelectedDiscipline != null ? vm.SelectedDiscipline.PaperID : default(string);
 
                 // A cancelled dialog keeps the previous list but rebinds it so the grid refreshes;
                 // the counters are left untouched.
@@ -241,7 +240,7 @@ namespace TorteVo.PaperScanner
             // Card type maps "1" to A and every other value to B.
             psiVM.CardType = psiData.CardType == "1" ? "A" : "B"; psiVM.ObjectResultList = psiData.ObjectResultList;
             psiVM.ObjectResultStr = psiData.ObjectResultStr; psiVM.OtherTip = psiData.OtherTip;
-            psiVM.ScanState = (psiData.ScanState); psiVM.StateDescribe = psiData.StateDescribe;
+            psiVM.ScanState = psiData.ScanState; psiVM.StateDescribe = psiData.StateDescribe;
             psiVM.ScanTime = psiData.ScanTime; psiVM.AdmissionState = psiData.AdmissionState;
             psiVM.ProcessState = psiData.ProcessState; psiVM.CheckPerson = psiData.CheckPerson;
             psiVM.CheckTime = psiData.CheckTime; psiVM.DistributionState = psiData.DistributionState;
