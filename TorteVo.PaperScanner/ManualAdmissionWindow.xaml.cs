@@ -87,12 +87,12 @@ namespace TorteVo.PaperScanner
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             PaperScanInfoViewModel vm = this.DataContext as PaperScanInfoViewModel;
-            WorkTempManager chm = new WorkTempManager("","");
+            WorkTempManager wtManager = new WorkTempManager("","");
 
             txtAdmission.Text = vm.AdmissionNumber;
             // If the image is missing, the dialog closes without setting DialogResult, so
             // ShowDialog returns false.
-            if (!chm.GetAdmissionImage(vm.SourcePath, out bmAdmission))
+            if (!wtManager.GetAdmissionImage(vm.SourcePath, out bmAdmission))
             {
                 MessageBox.Show("准考证号扫描图片丢失");
                 Close();

@@ -99,16 +99,16 @@ namespace TorteVo.PaperScanner.ViewModel
         public bool LoadSignData()
         {
             this.SignDataClassList = new List<SignDataClass>();
-            WorkTempManager chm = new WorkTempManager("", "");
+            WorkTempManager wtManager = new WorkTempManager("", "");
             System.Drawing.Bitmap face;
-            for (int k = 0; chm.GetFaceImageWithIndex(psiVMTemp.SourcePath, k, out face); k++)
+            for (int k = 0; wtManager.GetFaceImageWithIndex(psiVMTemp.SourcePath, k, out face); k++)
             {
                 SignDataClass signData = new SignDataClass();
                 signData.paperImageClass = new PaperImageClass();
                 signData.paperImageClass.pageCount = k;
                 signData.paperImageClass.examImage1 = face;
                 System.Drawing.Bitmap back;
-                if (chm.GetBackImageWithIndex(psiVMTemp.SourcePath, k, out back))
+                if (wtManager.GetBackImageWithIndex(psiVMTemp.SourcePath, k, out back))
                 {
                     signData.paperImageClass.examImage2 = back;
                 }
