@@ -106,8 +106,7 @@ namespace TorteVo.PaperScanner
             bi.BeginInit();
             // The bytes are copied into a second stream so the first stream and the GDI bitmap can
             // be released. The second stream stays referenced by the BitmapImage.
-            byte[] b = file.ToArray();
-            bi.StreamSource = new MemoryStream(b);
+            bi.StreamSource = new MemoryStream(file.ToArray());
             bi.EndInit();
             file.Close();
             // The GDI bitmap is no longer needed once it has been encoded into the byte array.
