@@ -96,8 +96,8 @@ namespace TorteVo.PaperScanner
                 if (sequence != null && sequence.Count()!=0)
                 {
                     vm.SelectedGrade = sequence.ElementAt(0);
-                    List<DetailDisciplineInfo> cbiList = sequence.ElementAt(0).DetailDisciplineInfoList;
-                    var disciplineSeq = cbiList.Where(item => item.Discipline == (this.cbxDiscipline.SelectedItem as RadComboBoxItem)?.Content.ToString());
+                    List<DetailDisciplineInfo> disciplineList = sequence.ElementAt(0).DetailDisciplineInfoList;
+                    var disciplineSeq = disciplineList.Where(item => item.Discipline == (this.cbxDiscipline.SelectedItem as RadComboBoxItem)?.Content.ToString());
                     if (disciplineSeq != null && disciplineSeq.Count() != 0)
                     {
                         if (vm.SelectedDiscipline != null)
