@@ -13,7 +13,7 @@ namespace TorteVo.PaperScanner.ViewModel{
         private int pageCount;
         public Label AnchorPoint2;
         public Label SignArea;
-        private Visibility signAreaGropVisibility;
+        private Visibility signAreaGroupVisibility;
 
         public Point MouseDownPoint;
         public Point MarkPointPosition;
@@ -67,21 +67,21 @@ namespace TorteVo.PaperScanner.ViewModel{
                 // Even pages collapse both the sign area group and the sign area label; odd pages
                 // show them.
                 if (pageCount%2 == 0){
-                    SignAreaGropVisibility = Visibility.Collapsed;
+                    SignAreaGroupVisibility = Visibility.Collapsed;
                     SignArea.Visibility = Visibility.Collapsed;
                 }else{
-                    SignAreaGropVisibility = Visibility.Visible;
+                    SignAreaGroupVisibility = Visibility.Visible;
                     SignArea.Visibility = Visibility.Visible;
                 }
                 RaisePropertyChanged("PageCount");
             }
         }
 
-        public Visibility SignAreaGropVisibility{
-            get { return signAreaGropVisibility; }
+        public Visibility SignAreaGroupVisibility{
+            get { return signAreaGroupVisibility; }
             set{
-                signAreaGropVisibility = value;
-                RaisePropertyChanged("SignAreaGropVisibility");
+                signAreaGroupVisibility = value;
+                RaisePropertyChanged("SignAreaGroupVisibility");
             }
         }
 
