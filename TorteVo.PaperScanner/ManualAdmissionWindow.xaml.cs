@@ -87,12 +87,12 @@ namespace TorteVo.PaperScanner
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             PaperScanInfoViewModel vm = this.DataContext as PaperScanInfoViewModel;
-            WorkTempManager chm = new WorkTempManager("","");
+            WorkTempManager wtManager = new WorkTempManager("","");
 
             txtAdmission.Text = vm.AdmissionNumber;
             // If the image is missing, the dialog closes without setting DialogResult, so
             // ShowDialog returns false.
-            if (!chm.GetAdmissionImage(vm.SourcePath, out bmAdmission))
+            if (!wtManager.GetAdmissionImage(vm.SourcePath, out bmAdmission))
             {
                 MessageBox.Show("准考证号扫描图片丢失");
                 Close();
@@ -106,8 +106,7 @@ namespace TorteVo.PaperScanner
             bi.BeginInit();
             // The bytes are copied into a second stream so the first stream and the GDI bitmap can
             // be released. The second stream stays referenced by the BitmapImage.
-            byte[] b = file.ToArray();
-            bi.StreamSource = new MemoryStream(b);
+            bi.StreamSource = new MemoryStream(file.ToArray());
             bi.EndInit();
             file.Close();
             // The GDI bitmap is no longer needed once it has been encoded into the byte array.
