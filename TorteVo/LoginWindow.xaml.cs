@@ -42,9 +42,9 @@ namespace TorteVo
         /// on the UI thread when input validation fails, so every UI change here goes through the
         /// Dispatcher.
         /// </summary>
-        private void vm_HttpLoginComplate(bool arg1, string arg2) 
+        private void vm_HttpLoginComplate(bool success, string message) 
         {
-            if (arg1)
+            if (success)
             {
                 LoginWindowViewModel vm = null;
 
@@ -70,7 +70,7 @@ namespace TorteVo
                        gridlogin.Visibility = System.Windows.Visibility.Visible;
 
                        LoginWindowViewModel vm = this.DataContext as LoginWindowViewModel;
-                       vm.ErrorTip = arg2;
+                       vm.ErrorTip = message;
                    }));
             }
         }
@@ -78,9 +78,9 @@ namespace TorteVo
         /// Runs on the thread that fetched the exam information. StartWindowViewModel is built
         /// here, off the UI thread, and is handed to the new window only through the Dispatcher.
         /// </summary>
-        private void vm_HttpGetExamInfoComplate(bool arg1, string arg2)
+        private void vm_HttpGetExamInfoComplate(bool success, string message)
         {
-            if (arg1)
+            if (success)
             {
                 StartWindowViewModel vm = new StartWindowViewModel();
                 if (!vm.InitData(HttpProxy.Proxy.ExamInfos))
@@ -161,7 +161,7 @@ namespace TorteVo
                       gridlogin.Visibility = System.Windows.Visibility.Visible;
 
                       LoginWindowViewModel vm = this.DataContext as LoginWindowViewModel;
-                      vm.ErrorTip = arg2;
+                      vm.ErrorTip = message;
                   }));
             }
         }
