@@ -109,18 +109,18 @@ namespace TorteVo
 
                 System.Diagnostics.Process  process=System.Diagnostics.Process .Start(System.Windows.Forms.Application.StartupPath + "\\TorteVo.OcrProcesss.exe");
 
-                string sI = null;
+                string request = null;
                 try
                 {
                     pipeClient.Connect(3000);
                     sw = new System.IO.StreamWriter(pipeClient);
                     sr = new System.IO.StreamReader( pipeClient);
                     sw.AutoFlush = false;
-                    // sI is null, so WriteLine sends only a line terminator. With AutoFlush off,
+                    // request is null, so WriteLine sends only a line terminator. With AutoFlush off,
                     // the explicit Flush is what actually pushes it through the pipe.
-                    sw.WriteLine(sI);
+                    sw.WriteLine(request);
                     sw.Flush();
-                    string xx = sr.ReadLine();
+                    sr.ReadLine();
                 }
                 catch (Exception ex) when (ex is TimeoutException || ex is System.IO.IOException)
                 {
