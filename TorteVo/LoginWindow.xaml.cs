@@ -183,9 +183,9 @@ namespace TorteVo
         {
             // The Handle is only valid after the window is loaded, which is why the message hook
             // is added here and not in the constructor.
-            IntPtr intptr = new System.Windows.Interop.WindowInteropHelper(this).Handle;
+            IntPtr hwnd = new System.Windows.Interop.WindowInteropHelper(this).Handle;
 
-            System.Windows.Interop.HwndSource.FromHwnd(intptr).AddHook(WndPrc);
+            System.Windows.Interop.HwndSource.FromHwnd(hwnd).AddHook(WndPrc);
 
             LoginWindowViewModel vm = this.DataContext as LoginWindowViewModel;
             // InitData can start an automatic sign-in straight away. The password box is filled
