@@ -22,9 +22,9 @@ namespace TorteVo
             
             LoginWindowViewModel vm = new LoginWindowViewModel();
 
-            vm.HttpLoginComplate += vm_HttpLoginComplate;
+            vm.HttpLoginComplete += vm_HttpLoginComplete;
             vm.BeginLogin += vm_BeginLogin;
-            vm.HttpGetExamInfoComplate += vm_HttpGetExamInfoComplate;
+            vm.HttpGetExamInfoComplete += vm_HttpGetExamInfoComplete;
 
             this.DataContext = vm;
         }
@@ -42,7 +42,7 @@ namespace TorteVo
         /// on the UI thread when input validation fails, so every UI change here goes through the
         /// Dispatcher.
         /// </summary>
-        private void vm_HttpLoginComplate(bool success, string message) 
+        private void vm_HttpLoginComplete(bool success, string message) 
         {
             if (success)
             {
@@ -78,7 +78,7 @@ namespace TorteVo
         /// Runs on the thread that fetched the exam information. StartWindowViewModel is built
         /// here, off the UI thread, and is handed to the new window only through the Dispatcher.
         /// </summary>
-        private void vm_HttpGetExamInfoComplate(bool success, string message)
+        private void vm_HttpGetExamInfoComplete(bool success, string message)
         {
             if (success)
             {
@@ -124,7 +124,7 @@ namespace TorteVo
                 }
                 catch (Exception ex) when (ex is TimeoutException || ex is System.IO.IOException)
                 {
-                    vm_HttpGetExamInfoComplate(false, "*启动识别程序失败。");
+                    vm_HttpGetExamInfoComplete(false, "*启动识别程序失败。");
                     return;
                 }
                 finally

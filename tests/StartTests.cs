@@ -44,7 +44,7 @@ namespace TorteVo.Tests
             public LoginDriver()
             {
                 Vm.BeginLogin += () => { };
-                Vm.HttpLoginComplate += (ok, message) =>
+                Vm.HttpLoginComplete += (ok, message) =>
                 {
                     LoginResult = ok;
                     Message = message;
@@ -57,7 +57,7 @@ namespace TorteVo.Tests
                         done.Set();
                     }
                 };
-                Vm.HttpGetExamInfoComplate += (ok, message) =>
+                Vm.HttpGetExamInfoComplete += (ok, message) =>
                 {
                     ExamResult = ok;
                     Message = message;

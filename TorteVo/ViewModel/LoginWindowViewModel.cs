@@ -18,11 +18,11 @@ namespace TorteVo.ViewModel
     public class LoginWindowViewModel : GalaSoft.MvvmLight.ViewModelBase
     { 
         //http请求登陆返回处理
-        public event Action<bool, string> HttpLoginComplate;
+        public event Action<bool, string> HttpLoginComplete;
         //开始登陆
         public event Action BeginLogin;
         //http请求获取考试信息处理
-        public event Action<bool, string> HttpGetExamInfoComplate;
+        public event Action<bool, string> HttpGetExamInfoComplete;
 
         #region 私有变量
         private string loginAppName = "";
@@ -136,7 +136,7 @@ namespace TorteVo.ViewModel
 
                 // The events are invoked without a null check, so a handler must be attached
                 // before AsyncLogin runs.
-                HttpLoginComplate.Invoke(false, errorTip);
+                HttpLoginComplete.Invoke(false, errorTip);
                 return;
             }
 
@@ -144,7 +144,7 @@ namespace TorteVo.ViewModel
             {
                 errorTip = "*请输入账号。";
 
-                HttpLoginComplate.Invoke(false, errorTip);
+                HttpLoginComplete.Invoke(false, errorTip);
                 return;
             }
 
@@ -152,7 +152,7 @@ namespace TorteVo.ViewModel
             {
                 errorTip = "*请输入密码。";
 
-                HttpLoginComplate.Invoke(false, errorTip);
+                HttpLoginComplete.Invoke(false, errorTip);
                 return;
             }
 
@@ -176,7 +176,7 @@ namespace TorteVo.ViewModel
             if (!HttpProxy.Proxy.GetExamInformation(out examjson, out httpresult))
             {
                 IsBusy = false;
-                if (HttpGetExamInfoComplate != null)
+                if (HttpGetExamInfoComplete != null)
                 {
                     string value = string.Empty;
                     // httpresult is read even on failure, so GetExamInformation must fill it in.
@@ -190,13 +190,13 @@ namespace TorteVo.ViewModel
                     {
                         value = "*连接服务器失败。";
                     }
-                    HttpGetExamInfoComplate.Invoke(false, value);
+                    HttpGetExamInfoComplete.Invoke(false, value);
                 }
                 return;
             }
 
             IsBusy = false;
-            HttpGetExamInfoComplate.Invoke(true, null);
+            HttpGetExamInfoComplete.Invoke(true, null);
         }
         #endregion 
 
@@ -217,7 +217,7 @@ namespace TorteVo.ViewModel
             if (!HttpProxy.Proxy.Login(UserName, Password, out httpresult))
             {
                 IsBusy = false;
-                if (HttpLoginComplate != null)
+                if (HttpLoginComplete != null)
                 {
                     string value = string.Empty;
                     if (httpresult.StatusCode == System.Net.HttpStatusCode.OK)
@@ -228,7 +228,7 @@ namespace TorteVo.ViewModel
                     {
                         value = "*连接服务器失败。";
                     }
-                    HttpLoginComplate.Invoke(false, value);
+                    HttpLoginComplete.Invoke(false, value);
                 }
                 return;
             }
@@ -241,26 +241,26 @@ namespace TorteVo.ViewModel
                 PurchaseInfo purchaseInfo = HttpProxy.Proxy.GetGetPurchaseInfo();
                 string value = string.Empty;
 
-                if (purchaseInfo == null && HttpLoginComplate != null)
+                if (purchaseInfo == null && HttpLoginComplete != null)
                 {
                     IsBusy = false;
                     value = "*获取购买信息错误。";
-                    HttpLoginComplate.Invoke(false, value);
+                    HttpLoginComplete.Invoke(false, value);
                     return;
                 }
 
-                // When HttpLoginComplate is null, a null purchaseInfo falls through to this line
+                // When HttpLoginComplete is null, a null purchaseInfo falls through to this line
                 // and throws.
-                if (!purchaseInfo.Success && HttpLoginComplate != null)
+                if (!purchaseInfo.Success && HttpLoginComplete != null)
                 {
                     IsBusy = false;
                     value = purchaseInfo.Message;
-                    HttpLoginComplate.Invoke(false, value);
+                    HttpLoginComplete.Invoke(false, value);
                     return;
                 }
             }
 
-            if (HttpLoginComplate != null)
+            if (HttpLoginComplete != null)
             {
                 string value = string.Empty;
                 // A successful Login call whose status is not OK is still reported as a connection
@@ -270,12 +270,12 @@ namespace TorteVo.ViewModel
                     IsBusy = false;
                     value = "*连接服务器失败。";
 
-                    HttpLoginComplate.Invoke(false, value);
+                    HttpLoginComplete.Invoke(false, value);
                     return;
                 }
 
                 Log.WriteLog("Remote_Log", "http服务器登录成功\r\n");
-                HttpLoginComplate.Invoke(true, null);
+                HttpLoginComplete.Invoke(true, null);
             }
         }
 
