@@ -57,7 +57,7 @@ namespace TorteVo
         {
             if (isOpen)
             {
-                // A reused window keeps its lists from the first GreateData call; only the view
+                // A reused window keeps its lists from the first CreateData call; only the view
                 // model is swapped.
                 createWin.DataContext = vm;
                 createWin.Show();
@@ -68,13 +68,13 @@ namespace TorteVo
             createWin = new CreateExamWindow();
             createWin.Closed += createWin_Closed;
             createWin.DataContext = vm;
-            createWin.GreateData(vm.GroupSystem, vm.TestAnalysis);
+            createWin.CreateData(vm.GroupSystem, vm.TestAnalysis);
             createWin.Show();
             createWin.Activate();
         }
 
         //生成Item集合
-        private void GreateData(ExamItem[] groupSystem, ExamItem[] testAnalysis)
+        private void CreateData(ExamItem[] groupSystem, ExamItem[] testAnalysis)
         {
             GroupSystemList.Clear();
             TestAnalysisList.Clear();
@@ -113,13 +113,13 @@ namespace TorteVo
                 item.XN = (cbxExamYear.SelectedItem as RadComboBoxItem).Content.ToString();
                 item.XQ = (cbxExamSemesters.SelectedItem as RadComboBoxItem).Content.ToString();
                 item.KSNJNAME = "";
-                foreach (AcademicYearItem school in ChoiceSubWindow.academicYearList)
+                foreach (AcademicYearItem grade in ChoiceSubWindow.academicYearList)
                 {
-                    if (school.IsCheck)
+                    if (grade.IsCheck)
                     {
                         // Each checked grade is appended with a full-width separator, so the
                         // result always ends with one; no checked grade gives an empty string.
-                        item.KSNJNAME += school.ExamGrade + "；";
+                        item.KSNJNAME += grade.ExamGrade + "；";
                     }
                 }
                 AddExamItem(item);
@@ -173,20 +173,20 @@ namespace TorteVo
                 var sourceItem = e.AddedItems[0] as RadComboBoxItem;
                 if (sourceItem != null && sourceItem.Content != null)
                 {
-                    string evalute = sourceItem.Content.ToString();
-                    if (evalute == "组卷系统")
+                    string sourceName = sourceItem.Content.ToString();
+                    if (sourceName == "组卷系统")
                     {
                         txtSelectedExamName.Text = GetSelectExamString(GroupSystemList);
                         gridWithSource.Visibility = Visibility.Visible;
                         gridNoSource.Visibility = Visibility.Hidden;
                     }
-                    else if (evalute == "试题分析")
+                    else if (sourceName == "试题分析")
                     {
                         txtSelectedExamName.Text = GetSelectExamString(TestAnalysisList);
                         gridWithSource.Visibility = Visibility.Visible;
                         gridNoSource.Visibility = Visibility.Hidden;
                     }
-                    else if (evalute == "新建")
+                    else if (sourceName == "新建")
                     {
                         // The three combos are rebuilt on every switch to "新建", so earlier choices
                         // in them are lost.
@@ -241,11 +241,11 @@ namespace TorteVo
         private string GetSelectExamString(List<ExamLibItem> examLibItemList)
         {
             string selectedExamName = "";
-            foreach (ExamLibItem examLiberitem in examLibItemList)
+            foreach (ExamLibItem examLibItem in examLibItemList)
             {
-                if (examLiberitem.IsChecked)
+                if (examLibItem.IsChecked)
                 {
-                    selectedExamName += examLiberitem.ExamName + "\r\n";
+                    selectedExamName += examLibItem.ExamName + "\r\n";
                 }
             }
             // Drops only the trailing line break, e.g. "A\r\nB\r\n" becomes "A\r\nB"; with nothing
@@ -276,10 +276,10 @@ namespace TorteVo
                     if (ChoiceSubWindow.academicYearList != null)
                     {
                         ExamSubjects.Text = "";
-                        foreach (AcademicYearItem school in ChoiceSubWindow.academicYearList)
+                        foreach (AcademicYearItem grade in ChoiceSubWindow.academicYearList)
                         {
                             string subName = "";
-                            foreach (SubItem sub in school.SubItems)
+                            foreach (SubItem sub in grade.SubItems)
                             {
                                 if (sub.IsCheck)
                                 {
@@ -288,7 +288,7 @@ namespace TorteVo
                             }
                             if (subName != "")
                             {
-                                ExamSubjects.Text += school.ExamGrade + ":  ";
+                                ExamSubjects.Text += grade.ExamGrade + ":  ";
                                 ExamSubjects.Text += subName;
                                 ExamSubjects.Text += "\r\n";
                             }
