@@ -52,10 +52,8 @@ namespace TorteVo
             LoginWindow loginWindow = new LoginWindow();
             // The control panel is given the login window so the tray menu can read and change its
             // auto-login setting.
-            ControlPanel cp = new ControlPanel(loginWindow);
-
             //保存控制面板实例
-            ControlPanel.cp = cp;
+            ControlPanel.cp = new ControlPanel(loginWindow);
 
             loginWindow.Show();
         }

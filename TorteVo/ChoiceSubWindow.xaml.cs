@@ -151,8 +151,7 @@ namespace TorteVo
             Telerik.Windows.Controls.RadListBoxItem item = VisualUpwardSearch<Telerik.Windows.Controls.RadListBoxItem>(e.OriginalSource as DependencyObject) as Telerik.Windows.Controls.RadListBoxItem;
             if (item != null)
             {
-                AcademicYearItem aciTemp = item.DataContext as AcademicYearItem;
-                lboSubjects.SelectedItem = aciTemp;
+                lboSubjects.SelectedItem = item.DataContext as AcademicYearItem;
             }
         }
 

@@ -25,8 +25,7 @@ namespace TorteVo
         public ControlPanel(LoginWindow loginWin)
         {
             InitializeComponent();
-            ControlPanelViewModel CPVM = new ControlPanelViewModel();
-            this.DataContext = CPVM;
+            this.DataContext = new ControlPanelViewModel();
             _loginWin = loginWin;
         }
 

@@ -80,13 +80,11 @@ namespace TorteVo
             TestAnalysisList.Clear();
             foreach (ExamItem exam in groupSystem)
             {
-                ExamLibItem item = new ExamLibItem(exam);
-                GroupSystemList.Add(item);
+                GroupSystemList.Add(new ExamLibItem(exam));
             }
             foreach (ExamItem exam in testAnalysis)
             {
-                ExamLibItem item = new ExamLibItem(exam);
-                TestAnalysisList.Add(item);
+                TestAnalysisList.Add(new ExamLibItem(exam));
             }
         }
 
