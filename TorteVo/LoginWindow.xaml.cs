@@ -22,9 +22,9 @@ namespace TorteVo
             
             LoginWindowViewModel vm = new LoginWindowViewModel();
 
-            vm.HttpLoginComplate += vm_HttpLoginComplate;
+            vm.HttpLoginComplete += vm_HttpLoginComplete;
             vm.BeginLogin += vm_BeginLogin;
-            vm.HttpGetExamInfoComplate += vm_HttpGetExamInfoComplate;
+            vm.HttpGetExamInfoComplete += vm_HttpGetExamInfoComplete;
 
             this.DataContext = vm;
         }
@@ -42,9 +42,9 @@ namespace TorteVo
         /// on the UI thread when input validation fails, so every UI change here goes through the
         /// Dispatcher.
         /// </summary>
-        private void vm_HttpLoginComplate(bool arg1, string arg2) 
+        private void vm_HttpLoginComplete(bool success, string message) 
         {
-            if (arg1)
+            if (success)
             {
                 LoginWindowViewModel vm = null;
 
@@ -70,7 +70,7 @@ namespace TorteVo
                        gridlogin.Visibility = System.Windows.Visibility.Visible;
 
                        LoginWindowViewModel vm = this.DataContext as LoginWindowViewModel;
-                       vm.ErrorTip = arg2;
+                       vm.ErrorTip = message;
                    }));
             }
         }
@@ -78,9 +78,9 @@ namespace TorteVo
         /// Runs on the thread that fetched the exam information. StartWindowViewModel is built
         /// here, off the UI thread, and is handed to the new window only through the Dispatcher.
         /// </summary>
-        private void vm_HttpGetExamInfoComplate(bool arg1, string arg2)
+        private void vm_HttpGetExamInfoComplete(bool success, string message)
         {
-            if (arg1)
+            if (success)
             {
                 StartWindowViewModel vm = new StartWindowViewModel();
                 if (!vm.InitData(HttpProxy.Proxy.ExamInfos))
@@ -109,22 +109,22 @@ namespace TorteVo
 
                 System.Diagnostics.Process  process=System.Diagnostics.Process .Start(System.Windows.Forms.Application.StartupPath + "\\TorteVo.OcrProcesss.exe");
 
-                string sI = null;
+                string request = null;
                 try
                 {
                     pipeClient.Connect(3000);
                     sw = new System.IO.StreamWriter(pipeClient);
                     sr = new System.IO.StreamReader( pipeClient);
                     sw.AutoFlush = false;
-                    // sI is null, so WriteLine sends only a line terminator. With AutoFlush off,
+                    // request is null, so WriteLine sends only a line terminator. With AutoFlush off,
                     // the explicit Flush is what actually pushes it through the pipe.
-                    sw.WriteLine(sI);
+                    sw.WriteLine(request);
                     sw.Flush();
-                    string xx = sr.ReadLine();
+                    sr.ReadLine();
                 }
                 catch (Exception ex) when (ex is TimeoutException || ex is System.IO.IOException)
                 {
-                    vm_HttpGetExamInfoComplate(false, "*启动识别程序失败。");
+                    vm_HttpGetExamInfoComplete(false, "*启动识别程序失败。");
                     return;
                 }
                 finally
@@ -161,7 +161,7 @@ namespace TorteVo
                       gridlogin.Visibility = System.Windows.Visibility.Visible;
 
                       LoginWindowViewModel vm = this.DataContext as LoginWindowViewModel;
-                      vm.ErrorTip = arg2;
+                      vm.ErrorTip = message;
                   }));
             }
         }
@@ -183,9 +183,9 @@ namespace TorteVo
         {
             // The Handle is only valid after the window is loaded, which is why the message hook
             // is added here and not in the constructor.
-            IntPtr intptr = new System.Windows.Interop.WindowInteropHelper(this).Handle;
+            IntPtr hwnd = new System.Windows.Interop.WindowInteropHelper(this).Handle;
 
-            System.Windows.Interop.HwndSource.FromHwnd(intptr).AddHook(WndPrc);
+            System.Windows.Interop.HwndSource.FromHwnd(hwnd).AddHook(WndPrc);
 
             LoginWindowViewModel vm = this.DataContext as LoginWindowViewModel;
             // InitData can start an automatic sign-in straight away. The password box is filled
