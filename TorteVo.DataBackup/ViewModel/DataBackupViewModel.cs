@@ -21,10 +21,10 @@ namespace TorteVo.DataBackup.ViewModel
             this.paperIDList = backupExamData.PaperIDList;
             // Only folders named by paper IDs directly under the save path are counted; other
             // content of the save path is ignored.
-            long a = GetDirectoryLength(this.savePath, this.paperIDList);
+            long length = GetDirectoryLength(this.savePath, this.paperIDList);
             // Bytes to MB with two decimals: 5,242,880 bytes gives "5.00MB", 1,572,864 gives
             // "1.50MB".
-            this.datasize = (a / (1024.0 * 1024.0)).ToString("0.00") + "MB";
+            this.datasize = (length / (1024.0 * 1024.0)).ToString("0.00") + "MB";
         }
 
         /// <summary>
@@ -189,8 +189,8 @@ namespace TorteVo.DataBackup.ViewModel
         /// </summary>
         public void GetSize()
         {
-            long a = GetDirectoryLength(this.savePath, this.paperIDList);
-            Datasize = (a / (1024.0 * 1024.0)).ToString("0.00") + "MB";
+            long length = GetDirectoryLength(this.savePath, this.paperIDList);
+            Datasize = (length / (1024.0 * 1024.0)).ToString("0.00") + "MB";
         }
     }
 }
