@@ -31,11 +31,11 @@ namespace TorteVo.DataBackup
         /// </summary>
         private void btnOk_Click(object sender, RoutedEventArgs e)
         {
-            DataBackupViewModel oldScoreSetVM = this.DataContext as DataBackupViewModel;
+            DataBackupViewModel backupVM = this.DataContext as DataBackupViewModel;
 
             // The as-cast result is used without a check, so a DataContext that is not a
             // DataBackupViewModel fails here.
-            oldScoreSetVM.Discription = txtDiscription.Text;
+            backupVM.Discription = txtDiscription.Text;
             this.DialogResult = true;
             this.Close();
         }
