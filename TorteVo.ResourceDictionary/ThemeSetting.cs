@@ -26,8 +26,7 @@ namespace TorteVo.ResourceDictionary
             Windows8Palette.Palette.FontSizeXXL = 12;
             Windows8Palette.Palette.FontSizeXXXL = 12;
             //设置特定Theme的基色
-            Color color = (Color)ColorConverter.ConvertFromString("#77C1DAFF");
-            Windows8Palette.Palette.BasicColor = color;
+            Windows8Palette.Palette.BasicColor = (Color)ColorConverter.ConvertFromString("#77C1DAFF");
 
             // With a null app only the theme and palette are set and no dictionaries are merged.
             if(app != null)
