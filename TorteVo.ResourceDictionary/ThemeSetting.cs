@@ -31,19 +31,19 @@ namespace TorteVo.ResourceDictionary
             // With a null app only the theme and palette are set and no dictionaries are merged.
             if(app != null)
             {
-                var dict1 = new System.Windows.ResourceDictionary();
-                dict1.Source = new Uri("TorteVo.ResourceDictionary;component/System.Windows.xaml", UriKind.Relative);
-                app.Resources.MergedDictionaries.Add(dict1);
+                var systemWindowsDict = new System.Windows.ResourceDictionary();
+                systemWindowsDict.Source = new Uri("TorteVo.ResourceDictionary;component/System.Windows.xaml", UriKind.Relative);
+                app.Resources.MergedDictionaries.Add(systemWindowsDict);
 
-                System.Windows.ResourceDictionary dict2 = new System.Windows.ResourceDictionary();
-                dict2.Source = new Uri("TorteVo.ResourceDictionary;component/Telerik.Windows.Controls.xaml", UriKind.Relative);
-                app.Resources.MergedDictionaries.Add(dict2);
+                System.Windows.ResourceDictionary telerikControlsDict = new System.Windows.ResourceDictionary();
+                telerikControlsDict.Source = new Uri("TorteVo.ResourceDictionary;component/Telerik.Windows.Controls.xaml", UriKind.Relative);
+                app.Resources.MergedDictionaries.Add(telerikControlsDict);
 
                 // Added last, so its styles take precedence over the two dictionaries above when
                 // keys clash.
-                System.Windows.ResourceDictionary dict3 = new System.Windows.ResourceDictionary();
-                dict3.Source = new Uri("TorteVo.ResourceDictionary;component/Telerik.Windows.Controls.Input.xaml", UriKind.Relative);
-                app.Resources.MergedDictionaries.Add(dict3);
+                System.Windows.ResourceDictionary telerikInputDict = new System.Windows.ResourceDictionary();
+                telerikInputDict.Source = new Uri("TorteVo.ResourceDictionary;component/Telerik.Windows.Controls.Input.xaml", UriKind.Relative);
+                app.Resources.MergedDictionaries.Add(telerikInputDict);
             }
             
         }
