@@ -118,18 +118,18 @@ namespace TorteVo.MainWindowInfoControl
                 {
                     // Grades are matched by name and subjects by PaperID. If the server sends
                     // duplicates, only the first match is used.
-                    var temp = serverList.GradeDetals.Where(findItem => findItem.Name == item.Grade);
-                    if (temp != null && temp.Count() != 0)
+                    var matchedGrades = serverList.GradeDetals.Where(findItem => findItem.Name == item.Grade);
+                    if (matchedGrades != null && matchedGrades.Count() != 0)
                     {
-                        hadList.Add(temp.ElementAt(0));
+                        hadList.Add(matchedGrades.ElementAt(0));
                         List<DetailDisciplineInfo> removeChild = new List<DetailDisciplineInfo>();
                         List<TorteVo.Core.Data.DisciplineDetail> hadChild = new List<TorteVo.Core.Data.DisciplineDetail>();
                         foreach (var childItem in item.DetailDisciplineInfoList)
                         {
-                            var tempDis = temp.ElementAt(0).Kc.Where(findChildItem => findChildItem.PaperID == childItem.PaperID);
-                            if (tempDis != null && tempDis.Count() != 0)
+                            var matchedSubjects = matchedGrades.ElementAt(0).Kc.Where(findChildItem => findChildItem.PaperID == childItem.PaperID);
+                            if (matchedSubjects != null && matchedSubjects.Count() != 0)
                             {
-                                hadChild.Add(tempDis.ElementAt(0));
+                                hadChild.Add(matchedSubjects.ElementAt(0));
                             }
                             else
                             {
@@ -143,14 +143,14 @@ namespace TorteVo.MainWindowInfoControl
                         // hadChild holds the same server instances found above, so Except leaves
                         // only the server subjects that have no local entry. Except also drops
                         // duplicates.
-                        var serverChild = temp.ElementAt(0).Kc.Except(hadChild);
+                        var serverChild = matchedGrades.ElementAt(0).Kc.Except(hadChild);
                         if (serverChild != null && serverChild.Count() != 0)
                         {
                             foreach (var items in serverChild)
                             {
                                 // A new subject takes its grade name and student data from the
                                 // server grade, not from the local item.
-                                TorteVo.Core.ViewModel.DetailDisciplineInfo newChild = new Core.ViewModel.DetailDisciplineInfo(temp.ElementAt(0).Name, items, temp.ElementAt(0).Stu);
+                                TorteVo.Core.ViewModel.DetailDisciplineInfo newChild = new Core.ViewModel.DetailDisciplineInfo(matchedGrades.ElementAt(0).Name, items, matchedGrades.ElementAt(0).Stu);
                                 item.DetailDisciplineInfoList.Add(newChild);
                             }
                         }
