@@ -205,7 +205,7 @@ namespace TorteVo.MainWindowInfoControl
                         {
                             int getCount = 0;
                             int matchCount = 0;
-                            int finshCount = 0;
+                            int finishCount = 0;
                             int uploadCount = 0;
                             List<PaperScanInfoData> tempList;
                             // Correct sheets add to scanned, matched, processed and uploaded
@@ -224,7 +224,7 @@ namespace TorteVo.MainWindowInfoControl
                                     }
                                     if (itm.ProcessState == "已处理")
                                     {
-                                        finshCount++;
+                                        finishCount++;
                                     }
                                     if (itm.IsUpLoad == "true")
                                     {
@@ -242,7 +242,7 @@ namespace TorteVo.MainWindowInfoControl
                                     getCount++;
                                     if (itm.ProcessState == "已处理")
                                     {
-                                        finshCount++;
+                                        finishCount++;
                                     }
                                     if (itm.IsUpLoad == "true")
                                     {
@@ -253,7 +253,7 @@ namespace TorteVo.MainWindowInfoControl
                             // The subject is checked only when processed sheets equal StudentsNum
                             // exactly. With 40 students, 40 processed checks it, while 39 or 41
                             // leave it unchecked.
-                            if (finshCount == items.StudentsNum)
+                            if (finishCount == items.StudentsNum)
                             {
                                 items.IsChecked = true;
                             }
