@@ -45,9 +45,9 @@ namespace TorteVo.MainWindowInfoControl
                     {
                         if (item.DetailDisciplineInfoList != null && item.DetailDisciplineInfoList.Count != 0)
                         {
-                            foreach (var items in item.DetailDisciplineInfoList)
+                            foreach (var subject in item.DetailDisciplineInfoList)
                             {
-                                items.IsHightLight = false;
+                                subject.IsHightLight = false;
                             }
                         }
                     }
@@ -146,11 +146,11 @@ namespace TorteVo.MainWindowInfoControl
                         var serverChild = matchedGrades.ElementAt(0).Kc.Except(hadChild);
                         if (serverChild != null && serverChild.Count() != 0)
                         {
-                            foreach (var items in serverChild)
+                            foreach (var subject in serverChild)
                             {
                                 // A new subject takes its grade name and student data from the
                                 // server grade, not from the local item.
-                                TorteVo.Core.ViewModel.DetailDisciplineInfo newChild = new Core.ViewModel.DetailDisciplineInfo(matchedGrades.ElementAt(0).Name, items, matchedGrades.ElementAt(0).Stu);
+                                TorteVo.Core.ViewModel.DetailDisciplineInfo newChild = new Core.ViewModel.DetailDisciplineInfo(matchedGrades.ElementAt(0).Name, subject, matchedGrades.ElementAt(0).Stu);
                                 item.DetailDisciplineInfoList.Add(newChild);
                             }
                         }
@@ -195,12 +195,12 @@ namespace TorteVo.MainWindowInfoControl
             {
                 foreach (var item in viewMode.DetailGradeInfoList)
                 {
-                    foreach (var items in item.DetailDisciplineInfoList)
+                    foreach (var subject in item.DetailDisciplineInfoList)
                     {
                         // Cache layout is cache dir, then exam ID, then paper ID. With no such
                         // directory, nothing has been scanned, and all counts reset to zero in the
                         // else branch.
-                        string tempDir = ApplicationDataCacheDir.AppDataCacheDir + "\\" + MainWindowViewModel.ExamID + "\\" + items.PaperID;
+                        string tempDir = ApplicationDataCacheDir.AppDataCacheDir + "\\" + MainWindowViewModel.ExamID + "\\" + subject.PaperID;
                         if (Directory.Exists(tempDir))
                         {
                             int getCount = 0;
@@ -212,7 +212,7 @@ namespace TorteVo.MainWindowInfoControl
                             // counts. Error sheets below never count as matched, so matched never
                             // exceeds scanned. For example, 30 correct sheets with 25 matched plus
                             // 5 error sheets give 35 scanned and 25 matched.
-                            bool results = items.GetCorrectData(out tempList, tempDir);
+                            bool results = subject.GetCorrectData(out tempList, tempDir);
                             if (results)
                             {
                                 foreach (var itm in tempList)
@@ -234,7 +234,7 @@ namespace TorteVo.MainWindowInfoControl
                             }
                             // tempList is reassigned by the out parameter. The counters keep
                             // running totals across both passes.
-                            results = items.GetAllErrorData(out tempList, tempDir);
+                            results = subject.GetAllErrorData(out tempList, tempDir);
                             if (results)
                             {
                                 foreach (var itm in tempList)
@@ -253,24 +253,24 @@ namespace TorteVo.MainWindowInfoControl
                             // The subject is checked only when processed sheets equal StudentsNum
                             // exactly. With 40 students, 40 processed checks it, while 39 or 41
                             // leave it unchecked.
-                            if (finishCount == items.StudentsNum)
+                            if (finishCount == subject.StudentsNum)
                             {
-                                items.IsChecked = true;
+                                subject.IsChecked = true;
                             }
                             else
                             {
-                                items.IsChecked = false;
+                                subject.IsChecked = false;
                             }
-                            items.ScanedstudentsNum = getCount;
-                            items.UploadedStuNum = uploadCount;
-                            items.MatchStudentNum = matchCount;
+                            subject.ScanedstudentsNum = getCount;
+                            subject.UploadedStuNum = uploadCount;
+                            subject.MatchStudentNum = matchCount;
                         }
                         else
                         {
-                            items.ScanedstudentsNum = 0;
-                            items.MatchStudentNum = 0;
-                            items.IsChecked = false;
-                            items.UploadedStuNum = 0;
+                            subject.ScanedstudentsNum = 0;
+                            subject.MatchStudentNum = 0;
+                            subject.IsChecked = false;
+                            subject.UploadedStuNum = 0;
                         }
                     }
                 }
