@@ -35,13 +35,13 @@ namespace TorteVo.MainWindowInfoControl
         {
             // Highlight is cleared across every grade, not just the current one, so at most one
             // subject in the whole list stays highlighted.
-            MainWindowViewModel viewMode = this.DataContext as MainWindowViewModel;
+            MainWindowViewModel viewModel = this.DataContext as MainWindowViewModel;
             WrapPanel subjectPanel = sender as WrapPanel;
-            if (viewMode != null && subjectPanel != null)
+            if (viewModel != null && subjectPanel != null)
             {
-                if (viewMode.DetailGradeInfoList != null && viewMode.DetailGradeInfoList.Count != 0)
+                if (viewModel.DetailGradeInfoList != null && viewModel.DetailGradeInfoList.Count != 0)
                 {
-                    foreach (var item in viewMode.DetailGradeInfoList)
+                    foreach (var item in viewModel.DetailGradeInfoList)
                     {
                         if (item.DetailDisciplineInfoList != null && item.DetailDisciplineInfoList.Count != 0)
                         {
@@ -55,11 +55,11 @@ namespace TorteVo.MainWindowInfoControl
                 DetailDisciplineInfo selectData = subjectPanel.DataContext as DetailDisciplineInfo;
                 if (selectData != null)
                 {
-                    viewMode.SelectSemester = selectData.Discipline;
+                    viewModel.SelectSemester = selectData.Discipline;
                     // This relies on SelectGrade already being the clicked subject's grade. The
                     // list box's PreviewMouseLeftButtonDown tunnels and so runs before this
                     // bubbling handler, setting SelectGrade from the same click.
-                    viewMode.SelectGrade.SelectDiscipline = selectData;
+                    viewModel.SelectGrade.SelectDiscipline = selectData;
                     selectData.IsHightLight = true;
                 }
             }
@@ -71,17 +71,17 @@ namespace TorteVo.MainWindowInfoControl
         /// <param name="e">事件</param>
         private void lboExamProcess_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            MainWindowViewModel viewMode = this.DataContext as MainWindowViewModel;
+            MainWindowViewModel viewModel = this.DataContext as MainWindowViewModel;
             // The search starts from the clicked visual, which may be deep inside the item
             // template, and walks up to the enclosing list item.
             Telerik.Windows.Controls.RadListBoxItem currentItem = VisualUpwardSearch<Telerik.Windows.Controls.RadListBoxItem>(e.OriginalSource as DependencyObject) as Telerik.Windows.Controls.RadListBoxItem;
-            if (viewMode != null && currentItem != null)
+            if (viewModel != null && currentItem != null)
             {
                 DetailGradeInfo selectItem = currentItem.DataContext as DetailGradeInfo;
                 if (selectItem != null)
                 {
-                    viewMode.Grade = selectItem.Grade;
-                    viewMode.SelectGrade = selectItem;
+                    viewModel.Grade = selectItem.Grade;
+                    viewModel.SelectGrade = selectItem;
                 }
             }
         }
@@ -102,19 +102,19 @@ namespace TorteVo.MainWindowInfoControl
 
         private void btnRefreshList_Click(object sender, RoutedEventArgs e)
         {
-            MainWindowViewModel viewMode = this.DataContext as MainWindowViewModel;
+            MainWindowViewModel viewModel = this.DataContext as MainWindowViewModel;
             ExamDetailInfo serverList = null;
             HttpResult result = null;
             // The server list is merged into the existing collections rather than replacing them.
             // Kept grade and subject objects therefore keep their counts, highlight and selection.
-            if (HttpProxy.Proxy.GetDetalExacInformation(viewMode.ExamInfo.ExamItem, out serverList, out result))
+            if (HttpProxy.Proxy.GetDetalExacInformation(viewModel.ExamInfo.ExamItem, out serverList, out result))
             {
-                viewMode.ExamDetailInfo = serverList;
+                viewModel.ExamDetailInfo = serverList;
                 // Removals are collected here and applied after the loop, because removing from a
                 // collection while it is being enumerated throws.
                 List<DetailGradeInfo> removeList = new List<DetailGradeInfo>();
                 List<TorteVo.Core.Data.GradeDetail> hadList = new List<TorteVo.Core.Data.GradeDetail>();
-                foreach (var item in viewMode.DetailGradeInfoList)
+                foreach (var item in viewModel.DetailGradeInfoList)
                 {
                     // Grades are matched by name and subjects by PaperID. If the server sends
                     // duplicates, only the first match is used.
@@ -162,7 +162,7 @@ namespace TorteVo.MainWindowInfoControl
                 }
                 foreach (var item in removeList)
                 {
-                    viewMode.DetailGradeInfoList.Remove(item);
+                    viewModel.DetailGradeInfoList.Remove(item);
                 }
                 var serverGrade = serverList.GradeDetals.Except(hadList);
                 if (serverGrade != null && serverGrade.Count() != 0)
@@ -170,7 +170,7 @@ namespace TorteVo.MainWindowInfoControl
                     foreach (var item in serverGrade)
                     {
                         DetailGradeInfo grade = new DetailGradeInfo(item);
-                        viewMode.DetailGradeInfoList.Add(grade);
+                        viewModel.DetailGradeInfoList.Add(grade);
                     }
                 }
             }
@@ -190,10 +190,10 @@ namespace TorteVo.MainWindowInfoControl
             {
                 return;
             }
-            MainWindowViewModel viewMode = this.DataContext as MainWindowViewModel;
-            if (viewMode != null)
+            MainWindowViewModel viewModel = this.DataContext as MainWindowViewModel;
+            if (viewModel != null)
             {
-                foreach (var item in viewMode.DetailGradeInfoList)
+                foreach (var item in viewModel.DetailGradeInfoList)
                 {
                     foreach (var subject in item.DetailDisciplineInfoList)
                     {
