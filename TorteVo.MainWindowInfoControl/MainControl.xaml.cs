@@ -35,19 +35,19 @@ namespace TorteVo.MainWindowInfoControl
         {
             // Highlight is cleared across every grade, not just the current one, so at most one
             // subject in the whole list stays highlighted.
-            MainWindowViewModel viewMode = this.DataContext as MainWindowViewModel;
+            MainWindowViewModel viewModel = this.DataContext as MainWindowViewModel;
             WrapPanel subjectPanel = sender as WrapPanel;
-            if (viewMode != null && subjectPanel != null)
+            if (viewModel != null && subjectPanel != null)
             {
-                if (viewMode.DetailGradeInfoList != null && viewMode.DetailGradeInfoList.Count != 0)
+                if (viewModel.DetailGradeInfoList != null && viewModel.DetailGradeInfoList.Count != 0)
                 {
-                    foreach (var item in viewMode.DetailGradeInfoList)
+                    foreach (var item in viewModel.DetailGradeInfoList)
                     {
                         if (item.DetailDisciplineInfoList != null && item.DetailDisciplineInfoList.Count != 0)
                         {
-                            foreach (var items in item.DetailDisciplineInfoList)
+                            foreach (var subject in item.DetailDisciplineInfoList)
                             {
-                                items.IsHightLight = false;
+                                subject.IsHightLight = false;
                             }
                         }
                     }
@@ -55,11 +55,11 @@ namespace TorteVo.MainWindowInfoControl
                 DetailDisciplineInfo selectData = subjectPanel.DataContext as DetailDisciplineInfo;
                 if (selectData != null)
                 {
-                    viewMode.SelectSemester = selectData.Discipline;
+                    viewModel.SelectSemester = selectData.Discipline;
                     // This relies on SelectGrade already being the clicked subject's grade. The
                     // list box's PreviewMouseLeftButtonDown tunnels and so runs before this
                     // bubbling handler, setting SelectGrade from the same click.
-                    viewMode.SelectGrade.SelectDiscipline = selectData;
+                    viewModel.SelectGrade.SelectDiscipline = selectData;
                     selectData.IsHightLight = true;
                 }
             }
@@ -71,17 +71,17 @@ namespace TorteVo.MainWindowInfoControl
         /// <param name="e">事件</param>
         private void lboExamProcess_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            MainWindowViewModel viewMode = this.DataContext as MainWindowViewModel;
+            MainWindowViewModel viewModel = this.DataContext as MainWindowViewModel;
             // The search starts from the clicked visual, which may be deep inside the item
             // template, and walks up to the enclosing list item.
             Telerik.Windows.Controls.RadListBoxItem currentItem = VisualUpwardSearch<Telerik.Windows.Controls.RadListBoxItem>(e.OriginalSource as DependencyObject) as Telerik.Windows.Controls.RadListBoxItem;
-            if (viewMode != null && currentItem != null)
+            if (viewModel != null && currentItem != null)
             {
                 DetailGradeInfo selectItem = currentItem.DataContext as DetailGradeInfo;
                 if (selectItem != null)
                 {
-                    viewMode.Grade = selectItem.Grade;
-                    viewMode.SelectGrade = selectItem;
+                    viewModel.Grade = selectItem.Grade;
+                    viewModel.SelectGrade = selectItem;
                 }
             }
         }
@@ -102,34 +102,34 @@ namespace TorteVo.MainWindowInfoControl
 
         private void btnRefreshList_Click(object sender, RoutedEventArgs e)
         {
-            MainWindowViewModel viewMode = this.DataContext as MainWindowViewModel;
+            MainWindowViewModel viewModel = this.DataContext as MainWindowViewModel;
             ExamDetailInfo serverList = null;
             HttpResult result = null;
             // The server list is merged into the existing collections rather than replacing them.
             // Kept grade and subject objects therefore keep their counts, highlight and selection.
-            if (HttpProxy.Proxy.GetDetalExacInformation(viewMode.ExamInfo.ExamItem, out serverList, out result))
+            if (HttpProxy.Proxy.GetDetalExacInformation(viewModel.ExamInfo.ExamItem, out serverList, out result))
             {
-                viewMode.ExamDetailInfo = serverList;
+                viewModel.ExamDetailInfo = serverList;
                 // Removals are collected here and applied after the loop, because removing from a
                 // collection while it is being enumerated throws.
                 List<DetailGradeInfo> removeList = new List<DetailGradeInfo>();
                 List<TorteVo.Core.Data.GradeDetail> hadList = new List<TorteVo.Core.Data.GradeDetail>();
-                foreach (var item in viewMode.DetailGradeInfoList)
+                foreach (var item in viewModel.DetailGradeInfoList)
                 {
                     // Grades are matched by name and subjects by PaperID. If the server sends
                     // duplicates, only the first match is used.
-                    var temp = serverList.GradeDetals.Where(findItem => findItem.Name == item.Grade);
-                    if (temp != null && temp.Count() != 0)
+                    var matchedGrades = serverList.GradeDetals.Where(findItem => findItem.Name == item.Grade);
+                    if (matchedGrades != null && matchedGrades.Count() != 0)
                     {
-                        hadList.Add(temp.ElementAt(0));
+                        hadList.Add(matchedGrades.ElementAt(0));
                         List<DetailDisciplineInfo> removeChild = new List<DetailDisciplineInfo>();
                         List<TorteVo.Core.Data.DisciplineDetail> hadChild = new List<TorteVo.Core.Data.DisciplineDetail>();
                         foreach (var childItem in item.DetailDisciplineInfoList)
                         {
-                            var tempDis = temp.ElementAt(0).Kc.Where(findChildItem => findChildItem.PaperID == childItem.PaperID);
-                            if (tempDis != null && tempDis.Count() != 0)
+                            var matchedSubjects = matchedGrades.ElementAt(0).Kc.Where(findChildItem => findChildItem.PaperID == childItem.PaperID);
+                            if (matchedSubjects != null && matchedSubjects.Count() != 0)
                             {
-                                hadChild.Add(tempDis.ElementAt(0));
+                                hadChild.Add(matchedSubjects.ElementAt(0));
                             }
                             else
                             {
@@ -143,14 +143,14 @@ namespace TorteVo.MainWindowInfoControl
                         // hadChild holds the same server instances found above, so Except leaves
                         // only the server subjects that have no local entry. Except also drops
                         // duplicates.
-                        var serverChild = temp.ElementAt(0).Kc.Except(hadChild);
+                        var serverChild = matchedGrades.ElementAt(0).Kc.Except(hadChild);
                         if (serverChild != null && serverChild.Count() != 0)
                         {
-                            foreach (var items in serverChild)
+                            foreach (var subject in serverChild)
                             {
                                 // A new subject takes its grade name and student data from the
                                 // server grade, not from the local item.
-                                TorteVo.Core.ViewModel.DetailDisciplineInfo newChild = new Core.ViewModel.DetailDisciplineInfo(temp.ElementAt(0).Name, items, temp.ElementAt(0).Stu);
+                                TorteVo.Core.ViewModel.DetailDisciplineInfo newChild = new Core.ViewModel.DetailDisciplineInfo(matchedGrades.ElementAt(0).Name, subject, matchedGrades.ElementAt(0).Stu);
                                 item.DetailDisciplineInfoList.Add(newChild);
                             }
                         }
@@ -162,7 +162,7 @@ namespace TorteVo.MainWindowInfoControl
                 }
                 foreach (var item in removeList)
                 {
-                    viewMode.DetailGradeInfoList.Remove(item);
+                    viewModel.DetailGradeInfoList.Remove(item);
                 }
                 var serverGrade = serverList.GradeDetals.Except(hadList);
                 if (serverGrade != null && serverGrade.Count() != 0)
@@ -170,7 +170,7 @@ namespace TorteVo.MainWindowInfoControl
                     foreach (var item in serverGrade)
                     {
                         DetailGradeInfo grade = new DetailGradeInfo(item);
-                        viewMode.DetailGradeInfoList.Add(grade);
+                        viewModel.DetailGradeInfoList.Add(grade);
                     }
                 }
             }
@@ -190,29 +190,29 @@ namespace TorteVo.MainWindowInfoControl
             {
                 return;
             }
-            MainWindowViewModel viewMode = this.DataContext as MainWindowViewModel;
-            if (viewMode != null)
+            MainWindowViewModel viewModel = this.DataContext as MainWindowViewModel;
+            if (viewModel != null)
             {
-                foreach (var item in viewMode.DetailGradeInfoList)
+                foreach (var item in viewModel.DetailGradeInfoList)
                 {
-                    foreach (var items in item.DetailDisciplineInfoList)
+                    foreach (var subject in item.DetailDisciplineInfoList)
                     {
                         // Cache layout is cache dir, then exam ID, then paper ID. With no such
                         // directory, nothing has been scanned, and all counts reset to zero in the
                         // else branch.
-                        string tempDir = ApplicationDataCacheDir.AppDataCacheDir + "\\" + MainWindowViewModel.ExamID + "\\" + items.PaperID;
+                        string tempDir = ApplicationDataCacheDir.AppDataCacheDir + "\\" + MainWindowViewModel.ExamID + "\\" + subject.PaperID;
                         if (Directory.Exists(tempDir))
                         {
                             int getCount = 0;
                             int matchCount = 0;
-                            int finshCount = 0;
+                            int finishCount = 0;
                             int uploadCount = 0;
                             List<PaperScanInfoData> tempList;
                             // Correct sheets add to scanned, matched, processed and uploaded
                             // counts. Error sheets below never count as matched, so matched never
                             // exceeds scanned. For example, 30 correct sheets with 25 matched plus
                             // 5 error sheets give 35 scanned and 25 matched.
-                            bool results = items.GetCorrectData(out tempList, tempDir);
+                            bool results = subject.GetCorrectData(out tempList, tempDir);
                             if (results)
                             {
                                 foreach (var itm in tempList)
@@ -224,7 +224,7 @@ namespace TorteVo.MainWindowInfoControl
                                     }
                                     if (itm.ProcessState == "已处理")
                                     {
-                                        finshCount++;
+                                        finishCount++;
                                     }
                                     if (itm.IsUpLoad == "true")
                                     {
@@ -234,7 +234,7 @@ namespace TorteVo.MainWindowInfoControl
                             }
                             // tempList is reassigned by the out parameter. The counters keep
                             // running totals across both passes.
-                            results = items.GetAllErrorData(out tempList, tempDir);
+                            results = subject.GetAllErrorData(out tempList, tempDir);
                             if (results)
                             {
                                 foreach (var itm in tempList)
@@ -242,7 +242,7 @@ namespace TorteVo.MainWindowInfoControl
                                     getCount++;
                                     if (itm.ProcessState == "已处理")
                                     {
-                                        finshCount++;
+                                        finishCount++;
                                     }
                                     if (itm.IsUpLoad == "true")
                                     {
@@ -253,24 +253,24 @@ namespace TorteVo.MainWindowInfoControl
                             // The subject is checked only when processed sheets equal StudentsNum
                             // exactly. With 40 students, 40 processed checks it, while 39 or 41
                             // leave it unchecked.
-                            if (finshCount == items.StudentsNum)
+                            if (finishCount == subject.StudentsNum)
                             {
-                                items.IsChecked = true;
+                                subject.IsChecked = true;
                             }
                             else
                             {
-                                items.IsChecked = false;
+                                subject.IsChecked = false;
                             }
-                            items.ScanedstudentsNum = getCount;
-                            items.UploadedStuNum = uploadCount;
-                            items.MatchStudentNum = matchCount;
+                            subject.ScanedstudentsNum = getCount;
+                            subject.UploadedStuNum = uploadCount;
+                            subject.MatchStudentNum = matchCount;
                         }
                         else
                         {
-                            items.ScanedstudentsNum = 0;
-                            items.MatchStudentNum = 0;
-                            items.IsChecked = false;
-                            items.UploadedStuNum = 0;
+                            subject.ScanedstudentsNum = 0;
+                            subject.MatchStudentNum = 0;
+                            subject.IsChecked = false;
+                            subject.UploadedStuNum = 0;
                         }
                     }
                 }
