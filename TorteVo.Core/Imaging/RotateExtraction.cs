@@ -54,8 +54,8 @@ namespace TorteVo.Core.Imaging
 
                     unsafe
                     {
-                        byte* imagePtr1 = (byte*)imageData.Scan0;
-                        byte* imagePtr = (byte*)returnBitmapData.Scan0;
+                        byte* sourcePtr = (byte*)imageData.Scan0;
+                        byte* returnPtr = (byte*)returnBitmapData.Scan0;
 
                         // Padding bytes at the end of each row. For example, width 10 at 3 bytes
                         // per pixel gives 30 bytes; with a stride of 32, 2 bytes are skipped.
@@ -89,17 +89,17 @@ namespace TorteVo.Core.Imaging
 
                                     // Rows are addressed by stride, not by width, because rows are
                                     // padded.
-                                    long pos2 = newyi * imageData.Stride;
+                                    long pos_source = newyi * imageData.Stride;
 
 
                                     //单一的单色带调色板图像方式的赋值型是非常快的
                                     //但是一旦不是单色图像，用当前的赋值方式就容易溢出
                                     //此处智能为Format1bppIndexed/Format4bppIndexed/Format8bppIndexed
-                                    *imagePtr = *((byte*)(imagePtr1 + newxi + pos2));
+                                    *returnPtr = *(sourcePtr + newxi + pos_source);
 
-                                    imagePtr += 1;
+                                    returnPtr += 1;
                                 }//end of j
-                                imagePtr += skip_offset;
+                                returnPtr += skip_offset;
                             }//end of i
                         }
                         #endregion
@@ -130,12 +130,12 @@ namespace TorteVo.Core.Imaging
 
                                     for (int k = 0; k < bytesPerPixel; k++)
                                     {
-                                        *(imagePtr + k) = *(imagePtr1 + newxDrawColor + pos_source + k);
+                                        *(returnPtr + k) = *(sourcePtr + newxDrawColor + pos_source + k);
                                     }
 
-                                    imagePtr += bytesPerPixel;
+                                    returnPtr += bytesPerPixel;
                                 }//end of j
-                                imagePtr += skip_offset;
+                                returnPtr += skip_offset;
                             }//end of i
                         }
                         #endregion
