@@ -165,14 +165,12 @@ namespace TorteVo.Core.Imaging
         /// <param name="invert"> if true, 彩到黑(正常二值图)；若false,彩到白(形态学高帽变换)</param>
         public static Bitmap ConvertToGray(Bitmap bm,bool invert = true,bool harder = false)
         {
-            Bitmap gray = RgbToGrayScale(bm, invert:invert, harder: harder);
-            return gray;
+            return RgbToGrayScale(bm, invert:invert, harder: harder);
         }
 
         public static Bitmap ConvertToGray(Bitmap bm,int redThreshold,int greenThreshold,int blueThreshold)
         {
-            Bitmap gray = RgbToGrayScale(bm, redThreshold, greenThreshold, blueThreshold);
-            return gray;
+            return RgbToGrayScale(bm, redThreshold, greenThreshold, blueThreshold);
         }
 
         public static Bitmap RgbToGrayScale(Bitmap original,bool invert,bool harder)
@@ -197,7 +195,7 @@ namespace TorteVo.Core.Imaging
                 var imgBytesArr = new byte[length];
                 Marshal.Copy(buffer,imgBytesArr,0,length);
 
-                // The result is tightly packed with no row padding; BuiltGrayBitmap adds the
+                // The result is tightly packed with no row padding; BuildGrayBitmap adds the
                 // padding the 8-bit bitmap needs.
                 var resultBytesArr = new byte[width*height];
                 for (int y = 0; y < height; y++)
@@ -235,8 +233,7 @@ namespace TorteVo.Core.Imaging
                 Marshal.Copy(imgBytesArr, 0, buffer, length);
                 // The source must be unlocked before it can be locked or drawn again.
                 original.UnlockBits(srcData);
-                Bitmap gray = BuiltGrayBitmap(resultBytesArr, width, height);
-                return gray;
+                return BuildGrayBitmap(resultBytesArr, width, height);
             }
             return null;
         }
@@ -277,8 +274,7 @@ namespace TorteVo.Core.Imaging
                 Marshal.Copy(imgBytesArr, 0, buffer, length);
                 original.UnlockBits(srcData);
 
-                Bitmap gray = BuiltGrayBitmap(resultBytesArr, width, height);
-                return gray;
+                return BuildGrayBitmap(resultBytesArr, width, height);
             }
             return null;
         }
@@ -287,7 +283,7 @@ namespace TorteVo.Core.Imaging
         /// <summary>
         /// rawValues must hold exactly width * height bytes, one row after another without padding.
         /// </summary>
-        private static Bitmap BuiltGrayBitmap(byte[] rawValues, int width, int height)
+        private static Bitmap BuildGrayBitmap(byte[] rawValues, int width, int height)
         {
             //first build the pic info
             Bitmap bmpTemp = new Bitmap(width, height, PixelFormat.Format8bppIndexed);
