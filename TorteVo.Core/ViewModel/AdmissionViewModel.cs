@@ -64,34 +64,34 @@ namespace TorteVo.Core.ViewModel
             {
                 if (!string.IsNullOrWhiteSpace(value) && this.LabelControl != null)
                 {
-                    double intValue = 0;//返回为true返回可操作值，false为0
-                    bool result = double.TryParse(value, out intValue);
-                    if (result && intValue >= 0)
+                    double parsedValue = 0;//返回为true返回可操作值，false为0
+                    bool result = double.TryParse(value, out parsedValue);
+                    if (result && parsedValue >= 0)
                     {
-                        Thickness t = this.LabelControl.Margin;
-                        t.Left = (int)intValue;
+                        Thickness thick = this.LabelControl.Margin;
+                        thick.Left = (int)parsedValue;
 
                         //子项跟随移动
-                        MoveItemsX(intValue - LabelControl.Margin.Left);
+                        MoveItemsX(parsedValue - LabelControl.Margin.Left);
 
                         // Children are shifted before this assignment because the delta passed to
                         // MoveItemsX is measured against the old Margin.Left. Assigning first
                         // would make the delta zero.
-                        this.LabelControl.Margin = t;
+                        this.LabelControl.Margin = thick;
 
                         // Stores the left position at scale 1. For example, Left 150 at scale 0.75
                         // is stored as 200.
                         if (MarkPointViewModel.scale == 1)
                         {
-                            labeloriginalleft = t.Left;
+                            labeloriginalleft = thick.Left;
                         }
                         else if (MarkPointViewModel.scale == 0.75)
                         {
-                            labeloriginalleft = t.Left / 0.75;
+                            labeloriginalleft = thick.Left / 0.75;
                         }
                         else
                         {
-                            labeloriginalleft = t.Left / MarkPointViewModel.scale;
+                            labeloriginalleft = thick.Left / MarkPointViewModel.scale;
                         }
                         RaisePropertyChanged("MarkPointX");
                     }
@@ -111,30 +111,30 @@ namespace TorteVo.Core.ViewModel
             {
                 if (!string.IsNullOrWhiteSpace(value) && this.LabelControl != null)
                 {
-                    double intValue = 0;//返回为true返回可操作值，false为0
-                    bool result = double.TryParse(value, out intValue);
-                    if (result && intValue >= 0)
+                    double parsedValue = 0;//返回为true返回可操作值，false为0
+                    bool result = double.TryParse(value, out parsedValue);
+                    if (result && parsedValue >= 0)
                     {
-                        Thickness t = this.LabelControl.Margin;
-                        t.Top = (int)intValue;
+                        Thickness thick = this.LabelControl.Margin;
+                        thick.Top = (int)parsedValue;
 
                         // Must run before Margin is reassigned, for the same reason as the X move.
-                        MoveItemsY(intValue - LabelControl.Margin.Top);
+                        MoveItemsY(parsedValue - LabelControl.Margin.Top);
 
-                        this.LabelControl.Margin = t;
+                        this.LabelControl.Margin = thick;
 
                         // Unscaled top. For example, Top 60 at scale 0.5 is stored as 120.
                         if (MarkPointViewModel.scale == 1)
                         {
-                            labeloriginaltop = t.Top;
+                            labeloriginaltop = thick.Top;
                         }
                         else if (MarkPointViewModel.scale == 0.75)
                         {
-                            labeloriginaltop = t.Top / 0.75;
+                            labeloriginaltop = thick.Top / 0.75;
                         }
                         else
                         {
-                            labeloriginaltop = t.Top / MarkPointViewModel.scale;
+                            labeloriginaltop = thick.Top / MarkPointViewModel.scale;
                         }
 
 
