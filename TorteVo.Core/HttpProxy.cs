@@ -267,7 +267,7 @@ namespace TorteVo.Core
         /// 获取考试详情
         /// </summary>
         /// <returns></returns>
-        public bool GetDetalExacInformation(ExamItem examItem, out ExamDetailInfo Json,out HttpResult result)
+        public bool GetExamDetailInformation(ExamItem examItem, out ExamDetailInfo Json,out HttpResult result)
         {
             Json = null;
             result = null;

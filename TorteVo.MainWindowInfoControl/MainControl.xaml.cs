@@ -107,7 +107,7 @@ namespace TorteVo.MainWindowInfoControl
             HttpResult result = null;
             // The server list is merged into the existing collections rather than replacing them.
             // Kept grade and subject objects therefore keep their counts, highlight and selection.
-            if (HttpProxy.Proxy.GetDetalExacInformation(viewMode.ExamInfo.ExamItem, out serverList, out result))
+            if (HttpProxy.Proxy.GetExamDetailInformation(viewMode.ExamInfo.ExamItem, out serverList, out result))
             {
                 viewMode.ExamDetailInfo = serverList;
                 // Removals are collected here and applied after the loop, because removing from a

@@ -64,7 +64,7 @@ namespace TorteVo
             {
                 ExamDetailInfo examDetailInfo = null;
                 HttpResult httpresult = null;
-                bool success = HttpProxy.Proxy.GetDetalExacInformation(exam.ExamItem, out examDetailInfo, out httpresult);
+                bool success = HttpProxy.Proxy.GetExamDetailInformation(exam.ExamItem, out examDetailInfo, out httpresult);
 
                 this.Dispatcher.BeginInvoke(
                     new Action(() =>

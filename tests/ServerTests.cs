@@ -69,7 +69,7 @@ namespace TorteVo.Tests
             HttpResult result;
             Assert.True(HttpProxy.Proxy.GetExamInformation(out exams, out result));
             ExamItem exam = exams.ExamItems.Single(e => e.ID == "5cb38327b6f84370b754a553ddbb81f2");
-            Assert.True(HttpProxy.Proxy.GetDetalExacInformation(exam, out detail, out result));
+            Assert.True(HttpProxy.Proxy.GetExamDetailInformation(exam, out detail, out result));
 
             Assert.Equal(new[] { "小学-1年级", "小学-3年级" }, detail.GradeDetals.Select(g => g.Name));
             Assert.Equal(new[] { "10001001", "10001002", "10001003", "10001004" }, detail.GradeDetals[0].Stu);
@@ -98,7 +98,7 @@ namespace TorteVo.Tests
             Assert.True(HttpProxy.Proxy.GetExamInformation(out exams, out result));
             ExamItem listed = exams.ExamItems.Single(e => e.ID == created.ID);
             Assert.Equal("初一数学周测", listed.KSMC);
-            Assert.True(HttpProxy.Proxy.GetDetalExacInformation(listed, out detail, out result));
+            Assert.True(HttpProxy.Proxy.GetExamDetailInformation(listed, out detail, out result));
             Assert.Equal("初中-1年级", detail.GradeDetals.Single().Name);
             Assert.Contains(detail.GradeDetals[0].Kc, k => k.Kcmc == "数学");
         }
@@ -123,7 +123,7 @@ namespace TorteVo.Tests
             Assert.NotEqual(HttpStatusCode.OK, result.StatusCode);
 
             SignIn();
-            Assert.False(HttpProxy.Proxy.GetDetalExacInformation(new ExamItem { ID = "no-such-exam" }, out detail, out result));
+            Assert.False(HttpProxy.Proxy.GetExamDetailInformation(new ExamItem { ID = "no-such-exam" }, out detail, out result));
 
             server.Stop();
             Assert.False(HttpProxy.Proxy.GetExamInformation(out exams, out result));

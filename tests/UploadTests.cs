@@ -53,7 +53,7 @@ namespace TorteVo.Tests
         {
             ExamDetailInfo detail;
             HttpResult result;
-            Assert.True(HttpProxy.Proxy.GetDetalExacInformation(new ExamItem { ID = ExamId }, out detail, out result));
+            Assert.True(HttpProxy.Proxy.GetExamDetailInformation(new ExamItem { ID = ExamId }, out detail, out result));
             return detail.GradeDetals[0].Kc.Single(kc => kc.PaperID == PaperId).Complete;
         }
 
