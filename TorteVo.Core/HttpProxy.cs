@@ -339,9 +339,7 @@ namespace TorteVo.Core
                 Hashtable htPost = new Hashtable();
                 htPost.Add("filePaths", paths);
                 _httpitem.ResultType = TorteVo.Core.ResultType.String;
-                HttpResult ret = _httphelper.PostHtml(MainConstantConfig.NotifyServer_URL, _httpitem, htPost);
-
-                result = ret;
+                result = _httphelper.PostHtml(MainConstantConfig.NotifyServer_URL, _httpitem, htPost);
             }
             catch (Exception ex)
             {
@@ -365,9 +363,7 @@ namespace TorteVo.Core
                 Hashtable htPost = new Hashtable();
                 htPost.Add("uploadData", uploadData);
                 _httpitem.ResultType = TorteVo.Core.ResultType.String;
-                HttpResult ret = _httphelper.PostHtml(MainConstantConfig.UploadObjectResult, _httpitem, htPost);
-
-                result = ret;
+                result = _httphelper.PostHtml(MainConstantConfig.UploadObjectResult, _httpitem, htPost);
                 if (result.StatusCode != System.Net.HttpStatusCode.OK)
                 {
                     return false;
@@ -396,9 +392,7 @@ namespace TorteVo.Core
                 htPost.Add("paperId", paperID);
                 htPost.Add("examId", examID);
                 _httpitem.ResultType = TorteVo.Core.ResultType.String;
-                HttpResult ret = _httphelper.PostHtml(MainConstantConfig.ClearServerData_URL, _httpitem, htPost);
-
-                result = ret;
+                result = _httphelper.PostHtml(MainConstantConfig.ClearServerData_URL, _httpitem, htPost);
             }
             catch (Exception ex)
             {
