@@ -305,8 +305,7 @@ namespace TorteVo.Core.Config
                 else
                 {
                     
-                    string ExePath = Application.ExecutablePath;
-                    var cfa = ConfigurationManager.OpenExeConfiguration(ExePath);
+                    var cfa = ConfigurationManager.OpenExeConfiguration(Application.ExecutablePath);
                     if (cfa.AppSettings.Settings.AllKeys.Contains("Version"))
                     {
                         // Version is lower-cased when read from appSettings, but not when read
@@ -504,8 +503,7 @@ namespace TorteVo.Core.Config
                 }
                 else
                 {
-                    string ExePath = Application.ExecutablePath;
-                    var cfa = ConfigurationManager.OpenExeConfiguration(ExePath);
+                    var cfa = ConfigurationManager.OpenExeConfiguration(Application.ExecutablePath);
                     if (cfa.AppSettings.Settings.AllKeys.Contains("MaxThreadCount") && !string.IsNullOrWhiteSpace(cfa.AppSettings.Settings["MaxThreadCount"].Value))
                     {
                         int count;
@@ -552,8 +550,7 @@ namespace TorteVo.Core.Config
                 }
                 else
                 {
-                    string ExePath = Application.ExecutablePath;
-                    var cfa = ConfigurationManager.OpenExeConfiguration(ExePath);
+                    var cfa = ConfigurationManager.OpenExeConfiguration(Application.ExecutablePath);
                     if (cfa.AppSettings.Settings.AllKeys.Contains("UserTempDirect"))
                     {
                         cfa.AppSettings.Settings["UserTempDirect"].Value = newDirect + "\\TorteVo";
