@@ -77,7 +77,6 @@ namespace TorteVo.Core
             {
                 try
                 {
-                    UTF8Encoding utf8 = new System.Text.UTF8Encoding();
                     text = Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(text));//每次解码都和之前一样，和值相关，
                 }
                 catch (Exception ex)
@@ -118,7 +117,6 @@ namespace TorteVo.Core
             {
                 try
                 {
-                    UTF8Encoding utf8 = new System.Text.UTF8Encoding();
                     text = Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(text));//每次解码都和之前一样，和值相关，
                     linkUrl = linkUrl + "&t=" + Uri.EscapeDataString(text);
                 }
@@ -158,11 +156,8 @@ namespace TorteVo.Core
     */
         public static string getSecurityUrl(String linkUrl)
         {
-            string secutiryKey = getSecurityKey();
-            string url = "";
-
-            url = getAppURL() + "/authentication/signLogin.do?key=" + secutiryKey + "&url=" + Uri.EscapeDataString(linkUrl);
-            return url;
+            string securityKey = getSecurityKey();
+            return getAppURL() + "/authentication/signLogin.do?key=" + securityKey + "&url=" + Uri.EscapeDataString(linkUrl);
         }
 
         /**
@@ -181,8 +176,7 @@ namespace TorteVo.Core
 
             string val = authKey + ";" + paramstr;
             val = CryptUtil.Encrypt(val);
-            string url = getAppURL() + MainConstantConfig.CLICK_APP_URL + val;
-            return url;
+            return getAppURL() + MainConstantConfig.CLICK_APP_URL + val;
 
         }
 
@@ -194,8 +188,7 @@ namespace TorteVo.Core
             {
                 time = HttpProxy.Proxy.GetServerTime();
             }
-            String key = username + ";" + GetMD5Hash("SIGN_SECRET_PLACEHOLDER") + ";" + time;
-            return key;
+            return username + ";" + GetMD5Hash("SIGN_SECRET_PLACEHOLDER") + ";" + time;
         }
         private static String getAuthenticationSecurityKey(Boolean cipher)
         {
@@ -232,8 +225,7 @@ namespace TorteVo.Core
     */
         public static String GetMD5String(String username)
         {
-            String key = GetMD5Hash(username + THIRDPARTY_AUTO_LOGIN_SECRETY_KEY);
-            return key;
+            return GetMD5Hash(username + THIRDPARTY_AUTO_LOGIN_SECRETY_KEY);
         }
 
 
@@ -270,7 +262,7 @@ namespace TorteVo.Core
 
         private static Boolean checkDate()
         {
-            long epoch = (DateTime.Now.Subtract(new DateTime(1970, 1, 1)).Ticks / (10000));
+            long epoch = (DateTime.Now.Subtract(new DateTime(1970, 1, 1)).Ticks / TimeSpan.TicksPerMillisecond);
             if ((epoch - systemTime) <= 10 * 60 * 1000.0f)
             {
                 return false;
@@ -287,8 +279,8 @@ namespace TorteVo.Core
         /// <returns>加密后字符串</returns>
         private static string GetMD5Hash(string strInput)
         {
-            MD5 get = MD5.Create();
-            byte[] data = get.ComputeHash(Encoding.Default.GetBytes(strInput));
+            MD5 md5 = MD5.Create();
+            byte[] data = md5.ComputeHash(Encoding.Default.GetBytes(strInput));
 
             StringBuilder sb = new StringBuilder();
 
