@@ -99,14 +99,12 @@ namespace TorteVo.Core.ViewModel
             singleObjectNumberList.Clear();
             if (!string.IsNullOrWhiteSpace(disciplineDetail.thtmlx_1))
             {
-                string[] strsigleobj = disciplineDetail.thtmlx_1.Split(new char[] { ',' });
-                singleObjectNumberList = new List<string>(strsigleobj);
+                singleObjectNumberList = new List<string>(disciplineDetail.thtmlx_1.Split(new char[] { ',' }));
             }
             multipleObjectNumberList.Clear();
             if (!string.IsNullOrWhiteSpace(disciplineDetail.thtmlx_2))
             {
-                string[] strmultipeobj = disciplineDetail.thtmlx_2.Split(new char[] { ',' });
-                multipleObjectNumberList = new List<string>(strmultipeobj);
+                multipleObjectNumberList = new List<string>(disciplineDetail.thtmlx_2.Split(new char[] { ',' }));
             }
             objectNumberList.Clear();
             objectNumberList.AddRange(singleObjectNumberList);
