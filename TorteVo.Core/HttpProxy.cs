@@ -282,8 +282,7 @@ namespace TorteVo.Core
                 {
                     JavaScriptSerializer serializer = new JavaScriptSerializer();
 
-                    GradeDetail[] jsonArray = null;
-                    jsonArray = serializer.Deserialize<GradeDetail[]>(ret.Html);
+                    GradeDetail[] jsonArray = serializer.Deserialize<GradeDetail[]>(ret.Html);
                     Json = new ExamDetailInfo();
                     Json.GradeDetals = jsonArray;
                     // Json was just created, so only the array checks can fail here.
