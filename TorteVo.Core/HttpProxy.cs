@@ -267,7 +267,7 @@ namespace TorteVo.Core
         /// 获取考试详情
         /// </summary>
         /// <returns></returns>
-        public bool GetDetalExacInformation(ExamItem examItem, out ExamDetailInfo Json,out HttpResult result)
+        public bool GetExamDetailInformation(ExamItem examItem, out ExamDetailInfo Json,out HttpResult result)
         {
             Json = null;
             result = null;
@@ -282,8 +282,7 @@ namespace TorteVo.Core
                 {
                     JavaScriptSerializer serializer = new JavaScriptSerializer();
 
-                    GradeDetail[] jsonArray = null;
-                    jsonArray = serializer.Deserialize<GradeDetail[]>(ret.Html);
+                    GradeDetail[] jsonArray = serializer.Deserialize<GradeDetail[]>(ret.Html);
                     Json = new ExamDetailInfo();
                     Json.GradeDetals = jsonArray;
                     // Json was just created, so only the array checks can fail here.
@@ -339,9 +338,7 @@ namespace TorteVo.Core
                 Hashtable htPost = new Hashtable();
                 htPost.Add("filePaths", paths);
                 _httpitem.ResultType = TorteVo.Core.ResultType.String;
-                HttpResult ret = _httphelper.PostHtml(MainConstantConfig.NotifyServer_URL, _httpitem, htPost);
-
-                result = ret;
+                result = _httphelper.PostHtml(MainConstantConfig.NotifyServer_URL, _httpitem, htPost);
             }
             catch (Exception ex)
             {
@@ -365,9 +362,7 @@ namespace TorteVo.Core
                 Hashtable htPost = new Hashtable();
                 htPost.Add("uploadData", uploadData);
                 _httpitem.ResultType = TorteVo.Core.ResultType.String;
-                HttpResult ret = _httphelper.PostHtml(MainConstantConfig.UploadObjectResult, _httpitem, htPost);
-
-                result = ret;
+                result = _httphelper.PostHtml(MainConstantConfig.UploadObjectResult, _httpitem, htPost);
                 if (result.StatusCode != System.Net.HttpStatusCode.OK)
                 {
                     return false;
@@ -396,9 +391,7 @@ namespace TorteVo.Core
                 htPost.Add("paperId", paperID);
                 htPost.Add("examId", examID);
                 _httpitem.ResultType = TorteVo.Core.ResultType.String;
-                HttpResult ret = _httphelper.PostHtml(MainConstantConfig.ClearServerData_URL, _httpitem, htPost);
-
-                result = ret;
+                result = _httphelper.PostHtml(MainConstantConfig.ClearServerData_URL, _httpitem, htPost);
             }
             catch (Exception ex)
             {
