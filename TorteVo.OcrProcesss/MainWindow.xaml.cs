@@ -26,7 +26,7 @@ namespace TorteVo.OcrProcesss
 
         private Tesseract ocr;
         private Bitmap bm;
-        private Bitmap bm2;
+        private Bitmap bmDoubled;
 
         /// <summary>
         /// The pipe allows up to 4 server instances, but only this one stream is created and waited
@@ -280,12 +280,12 @@ namespace TorteVo.OcrProcesss
                                 if (arg != null)
                                 {
                                     List<System.Windows.Rect> result = null;
-                                    // GetObjectItemRecList reads bm2, a doubled copy of the sheet,
+                                    // GetObjectItemRecList reads bmDoubled, a doubled copy of the sheet,
                                     // so it must exist before the call. It is built on the first
                                     // request after each new image (Init drops the previous one).
-                                    if (bm2 == null)
+                                    if (bmDoubled == null)
                                     {
-                                        bm2 = ResizeBitmap(this.bm, new Rectangle(0, 0, bm.Width, bm.Height),
+                                        bmDoubled = ResizeBitmap(this.bm, new Rectangle(0, 0, bm.Width, bm.Height),
                                                                     new Rectangle(0, 0, bm.Width * 2, bm.Height * 2));
                                     }
                                     // Coordinates in the result are in the original page's pixels,
@@ -440,17 +440,17 @@ namespace TorteVo.OcrProcesss
             // This local decodes the stream. A Bitmap made from a stream needs that stream to stay
             // open, so a copy is taken into the field before the stream and this local are
             // disposed.
-            Bitmap bm2 = new Bitmap(mem);
-            bm = new Bitmap(bm2);
+            Bitmap decoded = new Bitmap(mem);
+            bm = new Bitmap(decoded);
             // Cloning to 24bpp RGB gives every later crop and OCR call the same pixel format,
             // whatever format the uploaded image used.
             bm = bm.Clone(new Rectangle(0, 0, bm.Width, bm.Height), PixelFormat.Format24bppRgb);
             //释放内存
             mem.Close();
             mem.Dispose();
-            bm2.Dispose();
+            decoded.Dispose();
             // The doubled copy of the previous image is dropped; GetObjectItemRecList rebuilds it from this one.
-            this.bm2 = null;
+            this.bmDoubled = null;
 
             ocr = new Tesseract();
 
@@ -485,13 +485,13 @@ namespace TorteVo.OcrProcesss
                 // A fixed 350×350 window is searched, starting 740 px right of the anchor's right
                 // edge and 20 px above its top. For example, with anchor Right=100 and Top=200,
                 // the crop starts at (840,180).
-                Bitmap bm2 = this.bm.Clone(new Rectangle(anchorRectangle.Right + 740, anchorRectangle.Top - 20, 350, 350), bm.PixelFormat);
+                Bitmap crop = this.bm.Clone(new Rectangle(anchorRectangle.Right + 740, anchorRectangle.Top - 20, 350, 350), bm.PixelFormat);
 
                 // Admission boxes are given a fixed 30×20 size in page pixels, rather than the
                 // size OCR measured.
                 double width = 30, height = 20;
 
-                result = ocr.DoOCR(bm2, Rectangle.Empty);
+                result = ocr.DoOCR(crop, Rectangle.Empty);
 
                 // Positions found here are relative to the crop.
                 List<System.Windows.Rect> resultSuppose = SupposeAdmissionRec(result, width, height);
@@ -1130,7 +1130,7 @@ namespace TorteVo.OcrProcesss
             {
                 List<Word> result = new List<Word>();
                 //改成两倍尺寸识别
-                result = ocr.DoOCR(bm2, new Rectangle(objectBlokRec.Left * 2, objectBlokRec.Top * 2, objectBlokRec.Width * 2, objectBlokRec.Height * 2));
+                result = ocr.DoOCR(bmDoubled, new Rectangle(objectBlokRec.Left * 2, objectBlokRec.Top * 2, objectBlokRec.Width * 2, objectBlokRec.Height * 2));
                 //对识别的结果进行归类
                 result = ParseWordList(result);
                 // Generated boxes are a fixed 25×20 page pixels, whatever size OCR measured.
