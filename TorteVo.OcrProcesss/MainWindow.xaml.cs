@@ -178,9 +178,8 @@ namespace TorteVo.OcrProcesss
 
                                     // 序列化
 
-                                    string Result = ser.Serialize(arg);
                                     //写到服务器上
-                                    sw.WriteLine(Result);
+                                    sw.WriteLine(ser.Serialize(arg));
                                     sw.Flush();
                                 }
                             }                         
@@ -218,9 +217,8 @@ namespace TorteVo.OcrProcesss
 
                                     // 序列化
 
-                                    string Result = ser.Serialize(arg);
                                     //写到服务器上
-                                    sw.WriteLine(Result);
+                                    sw.WriteLine(ser.Serialize(arg));
                                     sw.Flush();
                                 }
                             }                           
@@ -258,9 +256,8 @@ namespace TorteVo.OcrProcesss
 
                                     // 序列化
 
-                                    string Result = ser.Serialize(arg);
                                     //写到服务器上
-                                    sw.WriteLine(Result);
+                                    sw.WriteLine(ser.Serialize(arg));
                                     sw.Flush();
                                 }
                             }                           
@@ -301,9 +298,8 @@ namespace TorteVo.OcrProcesss
                                         arg.RecList = result;
 
                                         // 序列化
-                                        string Result = ser.Serialize(arg);
                                         //写到服务器上
-                                        sw.WriteLine(Result);
+                                        sw.WriteLine(ser.Serialize(arg));
                                         sw.Flush();
                                     }
 
@@ -347,9 +343,8 @@ namespace TorteVo.OcrProcesss
                                     arg.RecList = result;
 
                                     // 序列化
-                                    string Result = ser.Serialize(arg);
                                     //写到服务器上
-                                    sw.WriteLine(Result);
+                                    sw.WriteLine(ser.Serialize(arg));
                                     sw.Flush();
                                 }
                             }
@@ -387,9 +382,8 @@ namespace TorteVo.OcrProcesss
                                     arg.RecList = result;
 
                                     // 序列化
-                                    string Result = ser.Serialize(arg);
                                     //写到服务器上
-                                    sw.WriteLine(Result);
+                                    sw.WriteLine(ser.Serialize(arg));
                                     sw.Flush();
                                 }
                             }
@@ -456,8 +450,7 @@ namespace TorteVo.OcrProcesss
 
             // OCR may only return these characters. The searches below depend on this: violation
             // marks are found by "W", and missing-test marks by "Q", "[", "]" or "1".
-            String CurrentWord = @"0123456789ABCDQW[]";
-            ocr.SetVariable("tessedit_char_whitelist", CurrentWord);
+            ocr.SetVariable("tessedit_char_whitelist", @"0123456789ABCDQW[]");
             // Language data is loaded from the "tmpe" folder next to the executable. Init fails if
             // that folder or its "eng" data is absent.
             ocr.Init(System.Windows.Forms.Application.StartupPath + @"\tmpe", "eng", false);
@@ -750,11 +743,9 @@ namespace TorteVo.OcrProcesss
                 }
                 // The walks add boxes outward in both directions, so the row is sorted by X and
                 // the column by Y before returning.
-                var result1 = recRow.OrderBy(item => item.X);
-                recRow = new System.Collections.Generic.List<System.Windows.Rect>(result1);
+                recRow = new System.Collections.Generic.List<System.Windows.Rect>(recRow.OrderBy(item => item.X));
 
-                var result2 = recCol.OrderBy(item => item.Y);
-                recCol = new System.Collections.Generic.List<System.Windows.Rect>(result2);
+                recCol = new System.Collections.Generic.List<System.Windows.Rect>(recCol.OrderBy(item => item.Y));
 
                 return true;
             }
@@ -815,8 +806,7 @@ namespace TorteVo.OcrProcesss
                                 // are generated straight from the raw OCR words instead.
                                 if (CharWordList.Count < 10)//说明不足10分
                                 {
-                                    List<System.Windows.Rect> resultSuppose = SupposeWordList(wordTemp, recWidth, recHeight);
-                                    return resultSuppose;
+                                    return SupposeWordList(wordTemp, recWidth, recHeight);
                                 }
                                 //去除掉重复的字母
                                 List<Character> CharWordListParse = new List<Character>();
@@ -872,8 +862,7 @@ namespace TorteVo.OcrProcesss
                                 }
                                 else
                                 {
-                                    List<System.Windows.Rect> resultSuppose = SupposeWordList(wordTemp, recWidth, recHeight);
-                                    return resultSuppose;
+                                    return SupposeWordList(wordTemp, recWidth, recHeight);
 
                                 }
                             }
@@ -887,13 +876,11 @@ namespace TorteVo.OcrProcesss
                                 if (Math.Abs((item.Right - item.Left) - recWidth * 2) > 14)
                                 {
                                     //用手动生成一个table
-                                    List<System.Windows.Rect> resultSuppose = SupposeWordList(wordTemp, recWidth, recHeight);
-                                    return resultSuppose;
+                                    return SupposeWordList(wordTemp, recWidth, recHeight);
                                 }
                                 if (Math.Abs((item.Bottom - item.Top) - recHeight * 2) > 14)
                                 {
-                                    List<System.Windows.Rect> resultSuppose = SupposeWordList(wordTemp, recWidth, recHeight);
-                                    return resultSuppose;
+                                    return SupposeWordList(wordTemp, recWidth, recHeight);
                                 }
                             }
 
@@ -912,13 +899,11 @@ namespace TorteVo.OcrProcesss
                                 {
                                     if (Math.Abs(result[i * row + j].Top - topOrigin) > 14)
                                     {
-                                        List<System.Windows.Rect> resultSuppose = SupposeWordList(wordTemp, recWidth, recHeight);
-                                        return resultSuppose;
+                                        return SupposeWordList(wordTemp, recWidth, recHeight);
                                     }
                                     if (Math.Abs(result[i * row + j].Bottom - bottomOrigin) > 14)
                                     {
-                                        List<System.Windows.Rect> resultSuppose = SupposeWordList(wordTemp, recWidth, recHeight);
-                                        return resultSuppose;
+                                        return SupposeWordList(wordTemp, recWidth, recHeight);
                                     }
                                 }
                             }
@@ -932,13 +917,11 @@ namespace TorteVo.OcrProcesss
                                     if (Math.Abs(result[i + j * row].Left - leftOrigin) > 14)
                                     {
                                         //宽未对齐
-                                        List<System.Windows.Rect> resultSuppose = SupposeWordList(wordTemp, recWidth, recHeight);
-                                        return resultSuppose;
+                                        return SupposeWordList(wordTemp, recWidth, recHeight);
                                     }
                                     if (Math.Abs(result[i + j * row].Right - rightOrigin) > 14)
                                     {
-                                        List<System.Windows.Rect> resultSuppose = SupposeWordList(wordTemp, recWidth, recHeight);
-                                        return resultSuppose;
+                                        return SupposeWordList(wordTemp, recWidth, recHeight);
                                     }
                                 }
                             }
