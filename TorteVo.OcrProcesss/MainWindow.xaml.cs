@@ -1237,10 +1237,10 @@ namespace TorteVo.OcrProcesss
                     foreach (var item in result)
                     {
                         System.Windows.Rect Rec = new System.Windows.Rect();
-                        // Casting to int rounds down the halved position; for example, a doubled
+                        // Halving in whole numbers rounds down the position; for example, a doubled
                         // Left of 205 becomes 102.
-                        Rec.X = (int)(item.Left / 2);
-                        Rec.Y = (int)(item.Top / 2);
+                        Rec.X = item.Left / 2;
+                        Rec.Y = item.Top / 2;
                         Rec.Width = (item.Right - item.Left) / 2;
                         Rec.Height = (item.Bottom - item.Top) / 2;
                         recList.Add(Rec);
