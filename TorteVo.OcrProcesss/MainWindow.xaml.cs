@@ -1549,22 +1549,22 @@ namespace TorteVo.OcrProcesss
                         word.CharList = new List<Character>();
                         // Bounds start at extreme values so the first character sets them; each
                         // piece always holds at least one character.
-                        int top1 = int.MaxValue;
-                        int bottom1 = 0;
-                        int left1 = int.MaxValue;
-                        int right1 = 0;
+                        int top = int.MaxValue;
+                        int bottom = 0;
+                        int left = int.MaxValue;
+                        int right = 0;
                         for (int j = 0; j < 3 && j + i * 3 < item.CharList.Count; j++)
                         {
-                            if (item.CharList[j + i * 3].Top < top1) top1 = item.CharList[j + i * 3].Top;
-                            if (item.CharList[j + i * 3].Bottom > bottom1) bottom1 = item.CharList[j + i * 3].Bottom;
-                            if (item.CharList[j + i * 3].Left < left1) left1 = item.CharList[j + i * 3].Left;
-                            if (item.CharList[j + i * 3].Right > right1) right1 = item.CharList[j + i * 3].Right;
+                            if (item.CharList[j + i * 3].Top < top) top = item.CharList[j + i * 3].Top;
+                            if (item.CharList[j + i * 3].Bottom > bottom) bottom = item.CharList[j + i * 3].Bottom;
+                            if (item.CharList[j + i * 3].Left < left) left = item.CharList[j + i * 3].Left;
+                            if (item.CharList[j + i * 3].Right > right) right = item.CharList[j + i * 3].Right;
                             word.CharList.Add(item.CharList[j + i * 3]);
                         }
-                        word.Top = top1;
-                        word.Bottom = bottom1;
-                        word.Left = left1;
-                        word.Right = right1;
+                        word.Top = top;
+                        word.Bottom = bottom;
+                        word.Left = left;
+                        word.Right = right;
                         res.Add(word);
                     }
                 }
