@@ -977,16 +977,16 @@ namespace TorteVo.OcrProcesss
                 List<Word> result = new List<Word>();
                 int posXTemp = 0; int posYTemp = 0;
                 // The column count leaves a 50 px margin after the anchor. For example, with
-                // findRight=500 and anchor Right=100, w=(500-100-50)/32=10, so windows start at
-                // x=438 down to x=150. A w of zero or less means nothing is scanned and 1 is
+                // findRight=500 and anchor Right=100, columns=(500-100-50)/32=10, so windows start at
+                // x=438 down to x=150. Zero or fewer columns mean nothing is scanned and 1 is
                 // returned.
-                int w = (findRight - anchorRectangle.Right - 50) / 32;
-                int h = 6;
+                int columns = (findRight - anchorRectangle.Right - 50) / 32;
+                int rows = 6;
                 bool isBrak = false;
 
-                for (int j = w - 1; j >= 0 && !isBrak; j--)
+                for (int j = columns - 1; j >= 0 && !isBrak; j--)
                 {
-                    for (int i = 0; i < h && !isBrak; i++)
+                    for (int i = 0; i < rows && !isBrak; i++)
                     {
                         //设置偏移量
                         posXTemp = j * 32 + anchorRectangle.Right + 50;
@@ -1048,12 +1048,12 @@ namespace TorteVo.OcrProcesss
                 List<Word> result = new List<Word>();
                 int posXTemp = 0; int posYTemp = 0;
                 // 120 px before the violation mark is left unscanned. For example, with violation
-                // Left=600 and anchor Right=100, w=(600-100-120)/32=11, so windows start at x=420
+                // Left=600 and anchor Right=100, columns=(600-100-120)/32=11, so windows start at x=420
                 // down to x=100. Unlike the violation search, no margin is added after the anchor.
-                int w = (violationRec.Left - anchorRectangle.Right - 120) / 32;
+                int columns = (violationRec.Left - anchorRectangle.Right - 120) / 32;
                 bool isBrak = false;
 
-                for (int j = w - 1; j >= 0 && !isBrak; j--)
+                for (int j = columns - 1; j >= 0 && !isBrak; j--)
                 {
                     //设置偏移量
                     posXTemp = j * 32 + anchorRectangle.Right;
