@@ -813,7 +813,7 @@ namespace TorteVo.OcrProcesss
                                 CharWordListParse.Add(CharWordList[0]);
                                 for (int j = 1; j < CharWordList.Count; j++)
                                 {
-                                    bool isBrak = false;
+                                    bool isBreak = false;
                                     foreach (Character charWord in CharWordListParse)
                                     {
                                         //除重复
@@ -826,10 +826,10 @@ namespace TorteVo.OcrProcesss
                                             charWord.Right = Math.Max(charWord.Right, CharWordList[j].Right);
                                             charWord.Top = Math.Min(charWord.Top, CharWordList[j].Top);
                                             charWord.Bottom = Math.Max(charWord.Bottom, CharWordList[j].Bottom);
-                                            isBrak = true;
+                                            isBreak = true;
                                         }
                                     }
-                                    if (!isBrak) CharWordListParse.Add(CharWordList[j]);
+                                    if (!isBreak) CharWordListParse.Add(CharWordList[j]);
                                 }
                                 //判断是否可以生成标志
                                 if (CharWordListParse.Count % 30 == 0)
@@ -982,11 +982,11 @@ namespace TorteVo.OcrProcesss
                 // returned.
                 int columns = (findRight - anchorRectangle.Right - 50) / 32;
                 int rows = 6;
-                bool isBrak = false;
+                bool isBreak = false;
 
-                for (int j = columns - 1; j >= 0 && !isBrak; j--)
+                for (int j = columns - 1; j >= 0 && !isBreak; j--)
                 {
-                    for (int i = 0; i < rows && !isBrak; i++)
+                    for (int i = 0; i < rows && !isBreak; i++)
                     {
                         //设置偏移量
                         posXTemp = j * 32 + anchorRectangle.Right + 50;
@@ -1007,14 +1007,14 @@ namespace TorteVo.OcrProcesss
                                 violationRec.Y = value.Top + posYTemp;
                                 violationRec.Width = value.Right - value.Left;
                                 violationRec.Height = value.Bottom - value.Top;
-                                isBrak = true;
+                                isBreak = true;
                                 break;
                             }
                         }
                     }
                 }
 
-                if (isBrak)
+                if (isBreak)
                 {
                     return 0;
                 }
@@ -1051,9 +1051,9 @@ namespace TorteVo.OcrProcesss
                 // Left=600 and anchor Right=100, columns=(600-100-120)/32=11, so windows start at x=420
                 // down to x=100. Unlike the violation search, no margin is added after the anchor.
                 int columns = (violationRec.Left - anchorRectangle.Right - 120) / 32;
-                bool isBrak = false;
+                bool isBreak = false;
 
-                for (int j = columns - 1; j >= 0 && !isBrak; j--)
+                for (int j = columns - 1; j >= 0 && !isBreak; j--)
                 {
                     //设置偏移量
                     posXTemp = j * 32 + anchorRectangle.Right;
@@ -1077,14 +1077,14 @@ namespace TorteVo.OcrProcesss
                                 lackTestRec.Y = value.Top + posYTemp;
                                 lackTestRec.Width = value.Right - value.Left;
                                 lackTestRec.Height = value.Bottom - value.Top;
-                                isBrak = true;
+                                isBreak = true;
                                 break;
                             }
                         }
                     }
                 }
 
-                if (isBrak)
+                if (isBreak)
                 {
                     return 0;
                 }
@@ -1320,19 +1320,19 @@ namespace TorteVo.OcrProcesss
                 wordTemp.Add(wordTempSingle);
                 for (int i = 1; i < result.Count; i++)
                 {
-                    bool isBrak = false;
+                    bool isBreak = false;
                     foreach (var item in wordTemp)
                     {
                         // A word joins the first cluster whose first member is within 8 px of its
                         // width. Each cluster's width is therefore set by its first word.
                         if (Math.Abs(result[i].Right - result[i].Left - (item[0].Right - item[0].Left)) < 8)
                         {
-                            isBrak = true;
+                            isBreak = true;
                             item.Add(result[i]);
                             break;
                         }
                     }
-                    if (!isBrak)
+                    if (!isBreak)
                     {
                         wordTempSingle = new List<Word>();
                         wordTempSingle.Add(result[i]);
