@@ -65,14 +65,14 @@ namespace TorteVo.OcrProcesss
             // through.
             ser.MaxJsonLength = Int32.MaxValue;
 
-            ThreadPool.QueueUserWorkItem(w =>
+            ThreadPool.QueueUserWorkItem(state =>
             {
                 // The callback runs once, when the first client connects. After that, the thread
                 // stays in the read loop below and serves one client at a time.
-                pipeServer.BeginWaitForConnection(o =>
+                pipeServer.BeginWaitForConnection(asyncResult =>
             {
-                NamedPipeServerStream pipeServerTemp = (NamedPipeServerStream)o.AsyncState;
-                pipeServerTemp.EndWaitForConnection(o);
+                NamedPipeServerStream pipeServerTemp = (NamedPipeServerStream)asyncResult.AsyncState;
+                pipeServerTemp.EndWaitForConnection(asyncResult);
                 //初始化一个管道连接的客户端的连接信息读取器与写入器
                 sr = new System.IO.StreamReader(pipeServerTemp);
                 sw = new System.IO.StreamWriter(pipeServerTemp);
