@@ -26,7 +26,7 @@ namespace TorteVo.OcrProcesss
 
         private Tesseract ocr;
         private Bitmap bm;
-        private Bitmap bm2;
+        private Bitmap bmDoubled;
 
         /// <summary>
         /// The pipe allows up to 4 server instances, but only this one stream is created and waited
@@ -65,14 +65,14 @@ namespace TorteVo.OcrProcesss
             // through.
             ser.MaxJsonLength = Int32.MaxValue;
 
-            ThreadPool.QueueUserWorkItem(w =>
+            ThreadPool.QueueUserWorkItem(state =>
             {
                 // The callback runs once, when the first client connects. After that, the thread
                 // stays in the read loop below and serves one client at a time.
-                pipeServer.BeginWaitForConnection(o =>
+                pipeServer.BeginWaitForConnection(asyncResult =>
             {
-                NamedPipeServerStream pipeServerTemp = (NamedPipeServerStream)o.AsyncState;
-                pipeServerTemp.EndWaitForConnection(o);
+                NamedPipeServerStream pipeServerTemp = (NamedPipeServerStream)asyncResult.AsyncState;
+                pipeServerTemp.EndWaitForConnection(asyncResult);
                 //初始化一个管道连接的客户端的连接信息读取器与写入器
                 sr = new System.IO.StreamReader(pipeServerTemp);
                 sw = new System.IO.StreamWriter(pipeServerTemp);
@@ -178,9 +178,8 @@ namespace TorteVo.OcrProcesss
 
                                     // 序列化
 
-                                    string Result = ser.Serialize(arg);
                                     //写到服务器上
-                                    sw.WriteLine(Result);
+                                    sw.WriteLine(ser.Serialize(arg));
                                     sw.Flush();
                                 }
                             }                         
@@ -218,9 +217,8 @@ namespace TorteVo.OcrProcesss
 
                                     // 序列化
 
-                                    string Result = ser.Serialize(arg);
                                     //写到服务器上
-                                    sw.WriteLine(Result);
+                                    sw.WriteLine(ser.Serialize(arg));
                                     sw.Flush();
                                 }
                             }                           
@@ -258,9 +256,8 @@ namespace TorteVo.OcrProcesss
 
                                     // 序列化
 
-                                    string Result = ser.Serialize(arg);
                                     //写到服务器上
-                                    sw.WriteLine(Result);
+                                    sw.WriteLine(ser.Serialize(arg));
                                     sw.Flush();
                                 }
                             }                           
@@ -280,12 +277,12 @@ namespace TorteVo.OcrProcesss
                                 if (arg != null)
                                 {
                                     List<System.Windows.Rect> result = null;
-                                    // GetObjectItemRecList reads bm2, a doubled copy of the sheet,
+                                    // GetObjectItemRecList reads bmDoubled, a doubled copy of the sheet,
                                     // so it must exist before the call. It is built on the first
                                     // request after each new image (Init drops the previous one).
-                                    if (bm2 == null)
+                                    if (bmDoubled == null)
                                     {
-                                        bm2 = ResizeBitmap(this.bm, new Rectangle(0, 0, bm.Width, bm.Height),
+                                        bmDoubled = ResizeBitmap(this.bm, new Rectangle(0, 0, bm.Width, bm.Height),
                                                                     new Rectangle(0, 0, bm.Width * 2, bm.Height * 2));
                                     }
                                     // Coordinates in the result are in the original page's pixels,
@@ -301,9 +298,8 @@ namespace TorteVo.OcrProcesss
                                         arg.RecList = result;
 
                                         // 序列化
-                                        string Result = ser.Serialize(arg);
                                         //写到服务器上
-                                        sw.WriteLine(Result);
+                                        sw.WriteLine(ser.Serialize(arg));
                                         sw.Flush();
                                     }
 
@@ -347,9 +343,8 @@ namespace TorteVo.OcrProcesss
                                     arg.RecList = result;
 
                                     // 序列化
-                                    string Result = ser.Serialize(arg);
                                     //写到服务器上
-                                    sw.WriteLine(Result);
+                                    sw.WriteLine(ser.Serialize(arg));
                                     sw.Flush();
                                 }
                             }
@@ -387,9 +382,8 @@ namespace TorteVo.OcrProcesss
                                     arg.RecList = result;
 
                                     // 序列化
-                                    string Result = ser.Serialize(arg);
                                     //写到服务器上
-                                    sw.WriteLine(Result);
+                                    sw.WriteLine(ser.Serialize(arg));
                                     sw.Flush();
                                 }
                             }
@@ -440,24 +434,23 @@ namespace TorteVo.OcrProcesss
             // This local decodes the stream. A Bitmap made from a stream needs that stream to stay
             // open, so a copy is taken into the field before the stream and this local are
             // disposed.
-            Bitmap bm2 = new Bitmap(mem);
-            bm = new Bitmap(bm2);
+            Bitmap decoded = new Bitmap(mem);
+            bm = new Bitmap(decoded);
             // Cloning to 24bpp RGB gives every later crop and OCR call the same pixel format,
             // whatever format the uploaded image used.
             bm = bm.Clone(new Rectangle(0, 0, bm.Width, bm.Height), PixelFormat.Format24bppRgb);
             //释放内存
             mem.Close();
             mem.Dispose();
-            bm2.Dispose();
+            decoded.Dispose();
             // The doubled copy of the previous image is dropped; GetObjectItemRecList rebuilds it from this one.
-            this.bm2 = null;
+            this.bmDoubled = null;
 
             ocr = new Tesseract();
 
             // OCR may only return these characters. The searches below depend on this: violation
             // marks are found by "W", and missing-test marks by "Q", "[", "]" or "1".
-            String CurrentWord = @"0123456789ABCDQW[]";
-            ocr.SetVariable("tessedit_char_whitelist", CurrentWord);
+            ocr.SetVariable("tessedit_char_whitelist", @"0123456789ABCDQW[]");
             // Language data is loaded from the "tmpe" folder next to the executable. Init fails if
             // that folder or its "eng" data is absent.
             ocr.Init(System.Windows.Forms.Application.StartupPath + @"\tmpe", "eng", false);
@@ -485,13 +478,13 @@ namespace TorteVo.OcrProcesss
                 // A fixed 350×350 window is searched, starting 740 px right of the anchor's right
                 // edge and 20 px above its top. For example, with anchor Right=100 and Top=200,
                 // the crop starts at (840,180).
-                Bitmap bm2 = this.bm.Clone(new Rectangle(anchorRectangle.Right + 740, anchorRectangle.Top - 20, 350, 350), bm.PixelFormat);
+                Bitmap crop = this.bm.Clone(new Rectangle(anchorRectangle.Right + 740, anchorRectangle.Top - 20, 350, 350), bm.PixelFormat);
 
                 // Admission boxes are given a fixed 30×20 size in page pixels, rather than the
                 // size OCR measured.
                 double width = 30, height = 20;
 
-                result = ocr.DoOCR(bm2, Rectangle.Empty);
+                result = ocr.DoOCR(crop, Rectangle.Empty);
 
                 // Positions found here are relative to the crop.
                 List<System.Windows.Rect> resultSuppose = SupposeAdmissionRec(result, width, height);
@@ -750,11 +743,9 @@ namespace TorteVo.OcrProcesss
                 }
                 // The walks add boxes outward in both directions, so the row is sorted by X and
                 // the column by Y before returning.
-                var result1 = recRow.OrderBy(item => item.X);
-                recRow = new System.Collections.Generic.List<System.Windows.Rect>(result1);
+                recRow = new System.Collections.Generic.List<System.Windows.Rect>(recRow.OrderBy(item => item.X));
 
-                var result2 = recCol.OrderBy(item => item.Y);
-                recCol = new System.Collections.Generic.List<System.Windows.Rect>(result2);
+                recCol = new System.Collections.Generic.List<System.Windows.Rect>(recCol.OrderBy(item => item.Y));
 
                 return true;
             }
@@ -815,15 +806,14 @@ namespace TorteVo.OcrProcesss
                                 // are generated straight from the raw OCR words instead.
                                 if (CharWordList.Count < 10)//说明不足10分
                                 {
-                                    List<System.Windows.Rect> resultSuppose = SupposeWordList(wordTemp, recWidth, recHeight);
-                                    return resultSuppose;
+                                    return SupposeWordList(wordTemp, recWidth, recHeight);
                                 }
                                 //去除掉重复的字母
                                 List<Character> CharWordListParse = new List<Character>();
                                 CharWordListParse.Add(CharWordList[0]);
                                 for (int j = 1; j < CharWordList.Count; j++)
                                 {
-                                    bool isBrak = false;
+                                    bool isBreak = false;
                                     foreach (Character charWord in CharWordListParse)
                                     {
                                         //除重复
@@ -836,10 +826,10 @@ namespace TorteVo.OcrProcesss
                                             charWord.Right = Math.Max(charWord.Right, CharWordList[j].Right);
                                             charWord.Top = Math.Min(charWord.Top, CharWordList[j].Top);
                                             charWord.Bottom = Math.Max(charWord.Bottom, CharWordList[j].Bottom);
-                                            isBrak = true;
+                                            isBreak = true;
                                         }
                                     }
-                                    if (!isBrak) CharWordListParse.Add(CharWordList[j]);
+                                    if (!isBreak) CharWordListParse.Add(CharWordList[j]);
                                 }
                                 //判断是否可以生成标志
                                 if (CharWordListParse.Count % 30 == 0)
@@ -872,8 +862,7 @@ namespace TorteVo.OcrProcesss
                                 }
                                 else
                                 {
-                                    List<System.Windows.Rect> resultSuppose = SupposeWordList(wordTemp, recWidth, recHeight);
-                                    return resultSuppose;
+                                    return SupposeWordList(wordTemp, recWidth, recHeight);
 
                                 }
                             }
@@ -887,13 +876,11 @@ namespace TorteVo.OcrProcesss
                                 if (Math.Abs((item.Right - item.Left) - recWidth * 2) > 14)
                                 {
                                     //用手动生成一个table
-                                    List<System.Windows.Rect> resultSuppose = SupposeWordList(wordTemp, recWidth, recHeight);
-                                    return resultSuppose;
+                                    return SupposeWordList(wordTemp, recWidth, recHeight);
                                 }
                                 if (Math.Abs((item.Bottom - item.Top) - recHeight * 2) > 14)
                                 {
-                                    List<System.Windows.Rect> resultSuppose = SupposeWordList(wordTemp, recWidth, recHeight);
-                                    return resultSuppose;
+                                    return SupposeWordList(wordTemp, recWidth, recHeight);
                                 }
                             }
 
@@ -912,13 +899,11 @@ namespace TorteVo.OcrProcesss
                                 {
                                     if (Math.Abs(result[i * row + j].Top - topOrigin) > 14)
                                     {
-                                        List<System.Windows.Rect> resultSuppose = SupposeWordList(wordTemp, recWidth, recHeight);
-                                        return resultSuppose;
+                                        return SupposeWordList(wordTemp, recWidth, recHeight);
                                     }
                                     if (Math.Abs(result[i * row + j].Bottom - bottomOrigin) > 14)
                                     {
-                                        List<System.Windows.Rect> resultSuppose = SupposeWordList(wordTemp, recWidth, recHeight);
-                                        return resultSuppose;
+                                        return SupposeWordList(wordTemp, recWidth, recHeight);
                                     }
                                 }
                             }
@@ -932,13 +917,11 @@ namespace TorteVo.OcrProcesss
                                     if (Math.Abs(result[i + j * row].Left - leftOrigin) > 14)
                                     {
                                         //宽未对齐
-                                        List<System.Windows.Rect> resultSuppose = SupposeWordList(wordTemp, recWidth, recHeight);
-                                        return resultSuppose;
+                                        return SupposeWordList(wordTemp, recWidth, recHeight);
                                     }
                                     if (Math.Abs(result[i + j * row].Right - rightOrigin) > 14)
                                     {
-                                        List<System.Windows.Rect> resultSuppose = SupposeWordList(wordTemp, recWidth, recHeight);
-                                        return resultSuppose;
+                                        return SupposeWordList(wordTemp, recWidth, recHeight);
                                     }
                                 }
                             }
@@ -994,16 +977,16 @@ namespace TorteVo.OcrProcesss
                 List<Word> result = new List<Word>();
                 int posXTemp = 0; int posYTemp = 0;
                 // The column count leaves a 50 px margin after the anchor. For example, with
-                // findRight=500 and anchor Right=100, w=(500-100-50)/32=10, so windows start at
-                // x=438 down to x=150. A w of zero or less means nothing is scanned and 1 is
+                // findRight=500 and anchor Right=100, columns=(500-100-50)/32=10, so windows start at
+                // x=438 down to x=150. Zero or fewer columns mean nothing is scanned and 1 is
                 // returned.
-                int w = (findRight - anchorRectangle.Right - 50) / 32;
-                int h = 6;
-                bool isBrak = false;
+                int columns = (findRight - anchorRectangle.Right - 50) / 32;
+                int rows = 6;
+                bool isBreak = false;
 
-                for (int j = w - 1; j >= 0 && !isBrak; j--)
+                for (int j = columns - 1; j >= 0 && !isBreak; j--)
                 {
-                    for (int i = 0; i < h && !isBrak; i++)
+                    for (int i = 0; i < rows && !isBreak; i++)
                     {
                         //设置偏移量
                         posXTemp = j * 32 + anchorRectangle.Right + 50;
@@ -1024,14 +1007,14 @@ namespace TorteVo.OcrProcesss
                                 violationRec.Y = value.Top + posYTemp;
                                 violationRec.Width = value.Right - value.Left;
                                 violationRec.Height = value.Bottom - value.Top;
-                                isBrak = true;
+                                isBreak = true;
                                 break;
                             }
                         }
                     }
                 }
 
-                if (isBrak)
+                if (isBreak)
                 {
                     return 0;
                 }
@@ -1065,12 +1048,12 @@ namespace TorteVo.OcrProcesss
                 List<Word> result = new List<Word>();
                 int posXTemp = 0; int posYTemp = 0;
                 // 120 px before the violation mark is left unscanned. For example, with violation
-                // Left=600 and anchor Right=100, w=(600-100-120)/32=11, so windows start at x=420
+                // Left=600 and anchor Right=100, columns=(600-100-120)/32=11, so windows start at x=420
                 // down to x=100. Unlike the violation search, no margin is added after the anchor.
-                int w = (violationRec.Left - anchorRectangle.Right - 120) / 32;
-                bool isBrak = false;
+                int columns = (violationRec.Left - anchorRectangle.Right - 120) / 32;
+                bool isBreak = false;
 
-                for (int j = w - 1; j >= 0 && !isBrak; j--)
+                for (int j = columns - 1; j >= 0 && !isBreak; j--)
                 {
                     //设置偏移量
                     posXTemp = j * 32 + anchorRectangle.Right;
@@ -1094,14 +1077,14 @@ namespace TorteVo.OcrProcesss
                                 lackTestRec.Y = value.Top + posYTemp;
                                 lackTestRec.Width = value.Right - value.Left;
                                 lackTestRec.Height = value.Bottom - value.Top;
-                                isBrak = true;
+                                isBreak = true;
                                 break;
                             }
                         }
                     }
                 }
 
-                if (isBrak)
+                if (isBreak)
                 {
                     return 0;
                 }
@@ -1130,7 +1113,7 @@ namespace TorteVo.OcrProcesss
             {
                 List<Word> result = new List<Word>();
                 //改成两倍尺寸识别
-                result = ocr.DoOCR(bm2, new Rectangle(objectBlokRec.Left * 2, objectBlokRec.Top * 2, objectBlokRec.Width * 2, objectBlokRec.Height * 2));
+                result = ocr.DoOCR(bmDoubled, new Rectangle(objectBlokRec.Left * 2, objectBlokRec.Top * 2, objectBlokRec.Width * 2, objectBlokRec.Height * 2));
                 //对识别的结果进行归类
                 result = ParseWordList(result);
                 // Generated boxes are a fixed 25×20 page pixels, whatever size OCR measured.
@@ -1254,10 +1237,10 @@ namespace TorteVo.OcrProcesss
                     foreach (var item in result)
                     {
                         System.Windows.Rect Rec = new System.Windows.Rect();
-                        // Casting to int rounds down the halved position; for example, a doubled
+                        // Halving in whole numbers rounds down the position; for example, a doubled
                         // Left of 205 becomes 102.
-                        Rec.X = (int)(item.Left / 2);
-                        Rec.Y = (int)(item.Top / 2);
+                        Rec.X = item.Left / 2;
+                        Rec.Y = item.Top / 2;
                         Rec.Width = (item.Right - item.Left) / 2;
                         Rec.Height = (item.Bottom - item.Top) / 2;
                         recList.Add(Rec);
@@ -1337,19 +1320,19 @@ namespace TorteVo.OcrProcesss
                 wordTemp.Add(wordTempSingle);
                 for (int i = 1; i < result.Count; i++)
                 {
-                    bool isBrak = false;
+                    bool isBreak = false;
                     foreach (var item in wordTemp)
                     {
                         // A word joins the first cluster whose first member is within 8 px of its
                         // width. Each cluster's width is therefore set by its first word.
                         if (Math.Abs(result[i].Right - result[i].Left - (item[0].Right - item[0].Left)) < 8)
                         {
-                            isBrak = true;
+                            isBreak = true;
                             item.Add(result[i]);
                             break;
                         }
                     }
-                    if (!isBrak)
+                    if (!isBreak)
                     {
                         wordTempSingle = new List<Word>();
                         wordTempSingle.Add(result[i]);
@@ -1566,22 +1549,22 @@ namespace TorteVo.OcrProcesss
                         word.CharList = new List<Character>();
                         // Bounds start at extreme values so the first character sets them; each
                         // piece always holds at least one character.
-                        int top1 = int.MaxValue;
-                        int bottom1 = 0;
-                        int left1 = int.MaxValue;
-                        int right1 = 0;
+                        int top = int.MaxValue;
+                        int bottom = 0;
+                        int left = int.MaxValue;
+                        int right = 0;
                         for (int j = 0; j < 3 && j + i * 3 < item.CharList.Count; j++)
                         {
-                            if (item.CharList[j + i * 3].Top < top1) top1 = item.CharList[j + i * 3].Top;
-                            if (item.CharList[j + i * 3].Bottom > bottom1) bottom1 = item.CharList[j + i * 3].Bottom;
-                            if (item.CharList[j + i * 3].Left < left1) left1 = item.CharList[j + i * 3].Left;
-                            if (item.CharList[j + i * 3].Right > right1) right1 = item.CharList[j + i * 3].Right;
+                            if (item.CharList[j + i * 3].Top < top) top = item.CharList[j + i * 3].Top;
+                            if (item.CharList[j + i * 3].Bottom > bottom) bottom = item.CharList[j + i * 3].Bottom;
+                            if (item.CharList[j + i * 3].Left < left) left = item.CharList[j + i * 3].Left;
+                            if (item.CharList[j + i * 3].Right > right) right = item.CharList[j + i * 3].Right;
                             word.CharList.Add(item.CharList[j + i * 3]);
                         }
-                        word.Top = top1;
-                        word.Bottom = bottom1;
-                        word.Left = left1;
-                        word.Right = right1;
+                        word.Top = top;
+                        word.Bottom = bottom;
+                        word.Left = left;
+                        word.Right = right;
                         res.Add(word);
                     }
                 }
