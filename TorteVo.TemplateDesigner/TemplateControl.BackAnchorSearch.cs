@@ -92,10 +92,10 @@ namespace TorteVo.TemplateDesigner
                 startX = 50;
                 startY = 20;
                 roiWidth = minX - startX;
-                roiHeight = (int)currenTemplate.pageImageSource[1].Height - 40;
+                roiHeight = currenTemplate.pageImageSource[1].Height - 40;
                 // Only the strip is cropped. Contour coordinates are therefore relative to
                 // (startX, startY) and must have those offsets added back.
-                System.Drawing.Bitmap stripImage = (System.Drawing.Bitmap)currenTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currenTemplate.pageImageSource[1].PixelFormat);
+                System.Drawing.Bitmap stripImage = currenTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currenTemplate.pageImageSource[1].PixelFormat);
                 Image<Bgr, Byte> imgOffset = new Image<Bgr, byte>(stripImage);
                 Image<Gray, Byte> gray = imgOffset.Convert<Gray, Byte>();
                 // The inverse threshold turns pixels darker than 128 white (255) and everything
@@ -178,9 +178,9 @@ namespace TorteVo.TemplateDesigner
                 startY = 20;
                 // The strip stops 50 px short of the page edge, just as the left strip starts 50
                 // px in.
-                roiWidth = (int)currenTemplate.pageImageSource[1].Width - 50 - maxX;
-                roiHeight = (int)currenTemplate.pageImageSource[1].Height - 40;
-                System.Drawing.Bitmap stripImage = (System.Drawing.Bitmap)currenTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currenTemplate.pageImageSource[1].PixelFormat);
+                roiWidth = currenTemplate.pageImageSource[1].Width - 50 - maxX;
+                roiHeight = currenTemplate.pageImageSource[1].Height - 40;
+                System.Drawing.Bitmap stripImage = currenTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currenTemplate.pageImageSource[1].PixelFormat);
                 Image<Bgr, Byte> imgOffset = new Image<Bgr, byte>(stripImage);
                 Image<Gray, Byte> gray = imgOffset.Convert<Gray, Byte>();
                 Image<Gray, Byte> threshImg = gray.ThresholdBinaryInv(new Gray(128), new Gray(255));
@@ -232,9 +232,9 @@ namespace TorteVo.TemplateDesigner
                 // twice. CheckOverLay is the only step between a found contour and a new label.
                 startX = 50;
                 startY = 20;
-                roiWidth = (int)currenTemplate.pageImageSource[1].Width - 100;
+                roiWidth = currenTemplate.pageImageSource[1].Width - 100;
                 roiHeight = minY - 20;
-                System.Drawing.Bitmap stripImage = (System.Drawing.Bitmap)currenTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currenTemplate.pageImageSource[1].PixelFormat);
+                System.Drawing.Bitmap stripImage = currenTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currenTemplate.pageImageSource[1].PixelFormat);
                 Image<Bgr, Byte> imgOffset = new Image<Bgr, byte>(stripImage);
                 Image<Gray, Byte> gray = imgOffset.Convert<Gray, Byte>();
                 Image<Gray, Byte> threshImg = gray.ThresholdBinaryInv(new Gray(128), new Gray(255));
@@ -284,11 +284,11 @@ namespace TorteVo.TemplateDesigner
             {
                 startX = 50;
                 startY = maxY;
-                roiWidth = (int)currenTemplate.pageImageSource[1].Width - 100;
+                roiWidth = currenTemplate.pageImageSource[1].Width - 100;
                 // For example, a page 3508 high with maxY 3300 gives a strip 188 px high starting
                 // at y 3300.
-                roiHeight = (int)currenTemplate.pageImageSource[1].Height - 20 - maxY;
-                System.Drawing.Bitmap stripImage = (System.Drawing.Bitmap)currenTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currenTemplate.pageImageSource[1].PixelFormat);
+                roiHeight = currenTemplate.pageImageSource[1].Height - 20 - maxY;
+                System.Drawing.Bitmap stripImage = currenTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currenTemplate.pageImageSource[1].PixelFormat);
                 Image<Bgr, Byte> imgOffset = new Image<Bgr, byte>(stripImage);
                 Image<Gray, Byte> gray = imgOffset.Convert<Gray, Byte>();
                 Image<Gray, Byte> threshImg = gray.ThresholdBinaryInv(new Gray(128), new Gray(255));

@@ -135,7 +135,7 @@ namespace TorteVo.TemplateDesigner
                 starty = 20;
                 roiW = specialMasksX - startx;
                 roiH = tcViewModel.pageImageSource[0].Height - 40;
-                Bitmap bitmapInRoi = (Bitmap)tcViewModel.pageImageSource[0].Clone(new System.Drawing.Rectangle(startx, starty, roiW, roiH), tcViewModel.pageImageSource[0].PixelFormat);
+                Bitmap bitmapInRoi = tcViewModel.pageImageSource[0].Clone(new System.Drawing.Rectangle(startx, starty, roiW, roiH), tcViewModel.pageImageSource[0].PixelFormat);
                 Image<Bgr, byte> imageInRoi = new Image<Bgr, byte>(bitmapInRoi);
 
                 Image<Gray, byte> grayImage = imageInRoi.Convert<Gray, byte>();
@@ -211,7 +211,7 @@ namespace TorteVo.TemplateDesigner
                 starty = 20;
                 roiW = tcViewModel.pageImageSource[0].Width - 50 - specialMasksX2;
                 roiH = tcViewModel.pageImageSource[0].Height - 40;
-                Bitmap bitmapInRoi = (Bitmap)tcViewModel.pageImageSource[0].Clone(new System.Drawing.Rectangle(startx, starty, roiW, roiH), tcViewModel.pageImageSource[0].PixelFormat);
+                Bitmap bitmapInRoi = tcViewModel.pageImageSource[0].Clone(new System.Drawing.Rectangle(startx, starty, roiW, roiH), tcViewModel.pageImageSource[0].PixelFormat);
                 Image<Bgr, byte> imageInRoi = new Image<Bgr, byte>(bitmapInRoi);
 
                 Image<Gray, byte> grayImage = imageInRoi.Convert<Gray, byte>();
@@ -274,7 +274,7 @@ namespace TorteVo.TemplateDesigner
                 // page. For example, with specialMasksY 300 and a page height of 1000: min(300 -
                 // 20 + 100, 1000 - 20) = 380 rows.
                 roiH = Math.Min(specialMasksY - starty + 100, tcViewModel.pageImageSource[0].Height - starty);
-                Bitmap bitmapInRoi2 = (Bitmap)tcViewModel.pageImageSource[0].Clone(new System.Drawing.Rectangle(startx, starty, roiW, roiH), tcViewModel.pageImageSource[0].PixelFormat);
+                Bitmap bitmapInRoi2 = tcViewModel.pageImageSource[0].Clone(new System.Drawing.Rectangle(startx, starty, roiW, roiH), tcViewModel.pageImageSource[0].PixelFormat);
                 Image<Bgr, byte> imageInRoi2 = new Image<Bgr, byte>(bitmapInRoi2);
 
                 Image<Gray, byte> grayImage2 = imageInRoi2.Convert<Gray, byte>();
@@ -333,7 +333,7 @@ namespace TorteVo.TemplateDesigner
                 starty = specialMasksY2;
                 roiW = tcViewModel.pageImageSource[0].Width - 100;
                 roiH = tcViewModel.pageImageSource[0].Height - 20 - specialMasksY2;
-                Bitmap bitmapInRoi2 = (Bitmap)tcViewModel.pageImageSource[0].Clone(new System.Drawing.Rectangle(startx, starty, roiW, roiH), tcViewModel.pageImageSource[0].PixelFormat);
+                Bitmap bitmapInRoi2 = tcViewModel.pageImageSource[0].Clone(new System.Drawing.Rectangle(startx, starty, roiW, roiH), tcViewModel.pageImageSource[0].PixelFormat);
                 Image<Bgr, byte> imageInRoi2 = new Image<Bgr, byte>(bitmapInRoi2);
 
                 Image<Gray, byte> grayImage2 = imageInRoi2.Convert<Gray, byte>();

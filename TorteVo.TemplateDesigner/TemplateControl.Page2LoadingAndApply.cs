@@ -57,7 +57,7 @@ namespace TorteVo.TemplateDesigner
                                 label.MouseMove += new System.Windows.Input.MouseEventHandler(NormalLabel_MouseMove);
                                 label.BorderThickness = new Thickness(1.5);
                                 label.BorderBrush = Brushes.Red;
-                                label.DataContext = newItemVM as AnchorViewModel;
+                                label.DataContext = newItemVM;
 
                                 newItemVM.LabelControl = label;
                                 newItemVM.MarkPointName = subItem.GetAttribute("MarkName");
@@ -122,7 +122,7 @@ namespace TorteVo.TemplateDesigner
                             label.MouseMove += new System.Windows.Input.MouseEventHandler(ObjectLabel_MouseMove);
                             label.BorderThickness = new Thickness(1.5);
                             label.BorderBrush = Brushes.Red;
-                            label.DataContext = objVM as ObjectViewModel;
+                            label.DataContext = objVM;
 
                             objVM.LabelControl = label;
                             objVM.MarkPointName = subItem.GetAttribute("MarkName");
@@ -166,7 +166,7 @@ namespace TorteVo.TemplateDesigner
                                 if (itemItem.Name == "ChoiceItem")
                                 {
                                     ObjectItemViewModel objItemVM = new ObjectItemViewModel();
-                                    itemLabel.DataContext = objItemVM as ObjectItemViewModel;
+                                    itemLabel.DataContext = objItemVM;
                                     objItemVM.LabelControl = itemLabel;
                                     objItemVM.MarkPointName = itemItem.GetAttribute("MarkName");
                                     objItemVM.MarkPointX = itemItem.GetAttribute("MarkX");
@@ -200,7 +200,7 @@ namespace TorteVo.TemplateDesigner
                             label.MouseMove += new System.Windows.Input.MouseEventHandler(NormalLabel_MouseMove);
                             label.BorderThickness = new Thickness(1.5);
                             label.BorderBrush = Brushes.Red;
-                            label.DataContext = subjVM as SubjectViewModel;
+                            label.DataContext = subjVM;
 
                             subjVM.LabelControl = label;
                             subjVM.MarkPointName = subItem.GetAttribute("MarkName");
@@ -246,7 +246,7 @@ namespace TorteVo.TemplateDesigner
                                 label.MouseMove += new System.Windows.Input.MouseEventHandler(NormalLabel_MouseMove);
                                 label.BorderThickness = new Thickness(1.5);
                                 label.BorderBrush = Brushes.Red;
-                                label.DataContext = newItemVM as AnchorViewModel;
+                                label.DataContext = newItemVM;
 
                                 newItemVM.LabelControl = label;
                                 newItemVM.MarkPointName = subItem.GetAttribute("MarkName");
@@ -303,7 +303,7 @@ namespace TorteVo.TemplateDesigner
                             label.MouseMove += new System.Windows.Input.MouseEventHandler(ObjectLabel_MouseMove);
                             label.BorderThickness = new Thickness(1.5);
                             label.BorderBrush = Brushes.Red;
-                            label.DataContext = objVM as ObjectViewModel;
+                            label.DataContext = objVM;
 
                             objVM.LabelControl = label;
                             objVM.MarkPointName = subItem.GetAttribute("MarkName");
@@ -341,7 +341,7 @@ namespace TorteVo.TemplateDesigner
                                 if (itemItem.Name == "ChoiceItem")
                                 {
                                     ObjectItemViewModel objItemVM = new ObjectItemViewModel();
-                                    itemLabel.DataContext = objItemVM as ObjectItemViewModel;
+                                    itemLabel.DataContext = objItemVM;
 
                                     objItemVM.LabelControl = itemLabel;
                                     objItemVM.MarkPointName = itemItem.GetAttribute("MarkName");
@@ -367,7 +367,7 @@ namespace TorteVo.TemplateDesigner
                             label.MouseMove += new System.Windows.Input.MouseEventHandler(NormalLabel_MouseMove);
                             label.BorderThickness = new Thickness(1.5);
                             label.BorderBrush = Brushes.Red;
-                            label.DataContext = subjVM as SubjectViewModel;
+                            label.DataContext = subjVM;
 
                             subjVM.LabelControl = label;
                             subjVM.MarkPointName = subItem.GetAttribute("MarkName");

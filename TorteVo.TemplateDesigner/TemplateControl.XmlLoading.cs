@@ -109,7 +109,7 @@ namespace TorteVo.TemplateDesigner
                 // the default branch and are ignored.
                 foreach (XmlElement xmlElement in nodeList)
                 {
-                    switch ((string)xmlElement.Name)
+                    switch (xmlElement.Name)
                     {
                         case "TemplateConfig":
                             this.GetTemplateConfig(xmlElement, vm);
@@ -186,7 +186,7 @@ namespace TorteVo.TemplateDesigner
                 XmlNodeList nodeList = root.ChildNodes;
                 foreach (XmlElement xmlElement in nodeList)
                 {
-                    switch ((string)xmlElement.Name)
+                    switch (xmlElement.Name)
                     {
                         case "TemplateConfig":                          //获取 - 试卷模板字段
                             // GetTemplateFile replaces templateFile with a new instance.
@@ -335,7 +335,7 @@ namespace TorteVo.TemplateDesigner
                 // Every child of ExamPageConfig is cast to XmlElement before its name is checked.
                 // Only ExamPage children build a page model.
                 XmlElement node = (XmlElement)item;
-                switch ((string)node.Name)
+                switch (node.Name)
                 {
                     case "ExamPage":
                         // Each ExamPage element produces its own view model, added to
@@ -381,7 +381,7 @@ namespace TorteVo.TemplateDesigner
                             // Page1 and Page2 inside an ExamPage are read without labels. Any
                             // other child element is ignored.
                             XmlElement node2 = (XmlElement)item2;
-                            switch ((string)node2.Name)
+                            switch (node2.Name)
                             {
                                 case "Page1":
                                     this.GetPage1ConfigNoLabel(node2, vm);
