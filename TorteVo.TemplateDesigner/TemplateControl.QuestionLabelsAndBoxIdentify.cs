@@ -128,7 +128,7 @@ namespace TorteVo.TemplateDesigner
                 if (e.LeftButton == MouseButtonState.Pressed)
                 {
                     //如果处于非初始状态且类型为非选择题,或者选择题子目不为空
-                    if (((modle.CurrentWorkState != default(TemplateControlViewModel.WorkState))
+                    if (((modle.CurrentWorkState != TemplateControlViewModel.WorkState.CreateMarkPoint)
                         && (modle.CurrentMarkPointType != TemplateControlViewModel.MarkPointType.Object))
                         || ((viewModel.ObjectItemList != null)
                         && (viewModel.ObjectItemList.Count != 0)))
@@ -150,7 +150,7 @@ namespace TorteVo.TemplateDesigner
 
                     }
                     // 此种状态为 选择题状态下点击选择题的题目 创建子答案点
-                    else if ((e.LeftButton == MouseButtonState.Pressed) && (modle.CurrentWorkState == default(TemplateControlViewModel.WorkState)) && (modle.CurrentMarkPointType == TemplateControlViewModel.MarkPointType.Object))
+                    else if ((e.LeftButton == MouseButtonState.Pressed) && (modle.CurrentWorkState == TemplateControlViewModel.WorkState.CreateMarkPoint) && (modle.CurrentMarkPointType == TemplateControlViewModel.MarkPointType.Object))
                     {
                         //就算是选择题的题目 鼠标状态还是初始的 此时鼠标按下即创建标注点
                         modle.CurrentWorkState = TemplateControlViewModel.WorkState.CreateItemMarkPoint;
@@ -223,7 +223,7 @@ namespace TorteVo.TemplateDesigner
                     ChangeCursor();
                 }
                 // 选择题状态且选择题子目为空
-                else if ((e.LeftButton != MouseButtonState.Pressed) && (modle.CurrentWorkState == default(TemplateControlViewModel.WorkState)))
+                else if ((e.LeftButton != MouseButtonState.Pressed) && (modle.CurrentWorkState == TemplateControlViewModel.WorkState.CreateMarkPoint))
                 {
                     if (modle.CurrentMarkPointType == TemplateControlViewModel.MarkPointType.Object)
                     {
