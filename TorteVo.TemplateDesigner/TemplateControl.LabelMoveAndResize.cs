@@ -324,20 +324,18 @@ namespace TorteVo.TemplateDesigner
             }
             // Corners are tested before single edges, so a point near two edges gets a diagonal
             // handle instead of a side handle.
-            Thickness margin = useLabel.Margin;
-            if(((((margin.Left + useLabel.Width) - position.X) < 10.0) && ((((margin = useLabel.Margin).Top + useLabel.Height) - position.Y) < 10.0)) && ((position.X > (useLabel.Margin.Left + ((useLabel.Width / 3.0) * 2.0))) && (position.Y > (useLabel.Margin.Top + ((useLabel.Height / 3.0) * 2.0)))))
+            if(((((useLabel.Margin.Left + useLabel.Width) - position.X) < 10.0) && (((useLabel.Margin.Top + useLabel.Height) - position.Y) < 10.0)) && ((position.X > (useLabel.Margin.Left + ((useLabel.Width / 3.0) * 2.0))) && (position.Y > (useLabel.Margin.Top + ((useLabel.Height / 3.0) * 2.0)))))
             {
                 return MouseCursorType.Mouse_RightBottom;
             }
-            margin = useLabel.Margin;
-            if((((margin.Left + useLabel.Width) - position.X) < 10.0) && ((position.Y - useLabel.Margin.Top) < 10.0))
+            if((((useLabel.Margin.Left + useLabel.Width) - position.X) < 10.0) && ((position.Y - useLabel.Margin.Top) < 10.0))
             {
                 if((position.X > (useLabel.Margin.Left + ((useLabel.Width / 3.0) * 2.0))) && ((position.Y - useLabel.Margin.Top) < (useLabel.Height / 3.0)))
                 {
                     return MouseCursorType.Mouse_RightTop;
                 }
             }
-            if(((position.X - useLabel.Margin.Left) < 10.0) && ((((margin = useLabel.Margin).Top + useLabel.Height) - position.Y) < 10.0) && ((position.X - useLabel.Margin.Left) < (useLabel.Width / 3.0)))
+            if(((position.X - useLabel.Margin.Left) < 10.0) && (((useLabel.Margin.Top + useLabel.Height) - position.Y) < 10.0) && ((position.X - useLabel.Margin.Left) < (useLabel.Width / 3.0)))
             {
                 if(position.Y > (useLabel.Margin.Top + ((useLabel.Height / 3.0) * 2.0)))
                 {
@@ -348,8 +346,7 @@ namespace TorteVo.TemplateDesigner
             {
                 return MouseCursorType.Mouse_Left;
             }
-            margin = useLabel.Margin;
-            if((((margin.Left + useLabel.Width) - position.X) < 10.0) && (position.X > (useLabel.Margin.Left + ((useLabel.Width / 3.0) * 2.0))))
+            if((((useLabel.Margin.Left + useLabel.Width) - position.X) < 10.0) && (position.X > (useLabel.Margin.Left + ((useLabel.Width / 3.0) * 2.0))))
             {
                 return MouseCursorType.Mouse_Right;
             }
@@ -357,8 +354,7 @@ namespace TorteVo.TemplateDesigner
             {
                 return MouseCursorType.Mouse_Top;
             }
-            margin = useLabel.Margin;
-            if((((margin.Top + useLabel.Height) - position.Y) < 10.0) && (position.Y > (useLabel.Margin.Top + ((useLabel.Height / 3.0) * 2.0))))
+            if((((useLabel.Margin.Top + useLabel.Height) - position.Y) < 10.0) && (position.Y > (useLabel.Margin.Top + ((useLabel.Height / 3.0) * 2.0))))
             {
                 return MouseCursorType.Mouse_Bottom;
             }
@@ -400,10 +396,9 @@ namespace TorteVo.TemplateDesigner
         /// </summary>
         public void ResizeCurrentLabel()
         {
-            TemplateControlViewModel dataContext = this.DataContext as TemplateControlViewModel;
-            if(dataContext != null)
+            TemplateControlViewModel model = this.DataContext as TemplateControlViewModel;
+            if(model != null)
             {
-                TemplateControlViewModel model = dataContext;
                 MarkPointViewModel viewModel = model.CurrentLabel.DataContext as MarkPointViewModel;
                 Point position = Mouse.GetPosition(model.CurrentGrid);
                 Thickness thickness = new Thickness(0.0, 0.0, 0.0, 0.0);
@@ -430,8 +425,7 @@ namespace TorteVo.TemplateDesigner
                 {
                     // Only the top changes for this corner, so the current left margin is kept and
                     // the rest of the new margin is set explicitly.
-                    Thickness currentMargin = viewModel.LabelControl.Margin;
-                    thickness.Left = currentMargin.Left;
+                    thickness.Left = viewModel.LabelControl.Margin.Left;
                     thickness.Top = Math.Max((model.MarkPointPosition.Y + position.Y) - model.MouseDownPoint.Y, 0.0);
                     viewModel.LabelControl.Margin = thickness;
                     // The width cap reads the margin just assigned above, so the right edge is
@@ -444,8 +438,7 @@ namespace TorteVo.TemplateDesigner
                     // Only the left changes for this corner; the top is copied from the current
                     // margin so the region does not jump vertically.
                     thickness.Left = Math.Max((model.MarkPointPosition.X + position.X) - model.MouseDownPoint.X, 0.0);
-                    Thickness currentMargin = viewModel.LabelControl.Margin;
-                    thickness.Top = currentMargin.Top;
+                    thickness.Top = viewModel.LabelControl.Margin.Top;
                     viewModel.LabelControl.Margin = thickness;
                     viewModel.MarkPointWidth = ((model.MarkPointZize.Width - position.X) + model.MouseDownPoint.X).ToString();
                     viewModel.MarkPointHeight = Math.Min((model.MarkPointZize.Height + position.Y) - model.MouseDownPoint.Y, model.CurrentGrid.ActualHeight - viewModel.LabelControl.Margin.Top).ToString();
@@ -455,8 +448,7 @@ namespace TorteVo.TemplateDesigner
                     // Side handles change only one axis, so the untouched margin is copied before
                     // the new thickness is applied.
                     thickness.Left = Math.Max((model.MarkPointPosition.X + position.X) - model.MouseDownPoint.X, 0.0);
-                    Thickness currentMargin = viewModel.LabelControl.Margin;
-                    thickness.Top = currentMargin.Top;
+                    thickness.Top = viewModel.LabelControl.Margin.Top;
                     viewModel.LabelControl.Margin = thickness;
                     viewModel.MarkPointWidth = ((model.MarkPointZize.Width - position.X) + model.MouseDownPoint.X).ToString();
                 }
@@ -466,8 +458,7 @@ namespace TorteVo.TemplateDesigner
                 }
                 else if(this.CurrentMouseCursorType == MouseCursorType.Mouse_Top)
                 {
-                    Thickness currentMargin = viewModel.LabelControl.Margin;
-                    thickness.Left = currentMargin.Left;
+                    thickness.Left = viewModel.LabelControl.Margin.Left;
                     thickness.Top = Math.Max((model.MarkPointPosition.Y + position.Y) - model.MouseDownPoint.Y, 0.0);
                     viewModel.LabelControl.Margin = thickness;
                     viewModel.MarkPointHeight = ((model.MarkPointZize.Height - position.Y) + model.MouseDownPoint.Y).ToString();
