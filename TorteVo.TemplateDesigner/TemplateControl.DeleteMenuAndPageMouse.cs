@@ -443,9 +443,7 @@ namespace TorteVo.TemplateDesigner
             // is being made (CreateMarkPoint) is left to gridImagePage_MouseMove.
             TemplateControlViewModel _tc = this.DataContext as TemplateControlViewModel;
 
-            bool _flag = e.LeftButton == MouseButtonState.Pressed;
-
-            if ( _flag && _tc != null && e.RightButton!=MouseButtonState.Pressed)
+            if (e.LeftButton == MouseButtonState.Pressed && _tc != null && e.RightButton!=MouseButtonState.Pressed)
             {
                 if (_tc.CurrentLabel != null && _tc.CurrentWorkState == TemplateControlViewModel.WorkState.CreateMarkPoint)
                 {

@@ -519,8 +519,7 @@ namespace TorteVo.TemplateDesigner
 
                 // Only when CurrentExamPageCount is 0 does the method go on to the violation,
                 // absent and objective marks; a later sheet reports the admission step's result.
-                int i = CurrentExamPageCount;
-                if (i != 0)
+                if (CurrentExamPageCount != 0)
                 {
                     tipStr += isSusscess ? "成功" : "失败";
                     return;

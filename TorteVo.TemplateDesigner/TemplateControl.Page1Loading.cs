@@ -28,9 +28,8 @@ namespace TorteVo.TemplateDesigner
             // nested loop below.
             foreach (XmlElement node2 in nodelist)
             {
-                string Attribute1 = node2.Name;
                 XmlNodeList nodelist2 = node2.ChildNodes;
-                switch (Attribute1)
+                switch (node2.Name)
                 {
                     case "AnchorPointConfig":
 
