@@ -740,12 +740,12 @@ namespace TorteVo.TemplateDesigner
 
         /// <summary>
         /// The other half of ColumnBuildContext: what CreateObjectLabels builds one objective block's
-        /// labels from. Context holds the page's view model and the recognised option boxes, Owner
-        /// the control whose handlers the labels get, Block the block's rectangle on the page.
+        /// labels from. ViewModel holds the page's view model, result the recognised option boxes,
+        /// Control the control whose handlers the labels get, objectBlokRec the block's rectangle
+        /// on the page.
         /// </summary>
         private sealed partial class ColumnBuildContext
         {
-            public ColumnBuildContext Context, Owner, Block;
             public TemplateControlViewModel ViewModel;
             public List<Rect> result;
             public TemplateControl Control;
@@ -754,7 +754,6 @@ namespace TorteVo.TemplateDesigner
 
             public ColumnBuildContext(TemplateControl control, TemplateControlViewModel viewModel, List<Rect> result, Rectangle objectBlokRec, int columCount)
             {
-                Context = Owner = Block = this;
                 Control = control;
                 ViewModel = viewModel;
                 this.result = result;

@@ -21,8 +21,8 @@ namespace TorteVo.TemplateDesigner
             {
                 // The block label is built first so that each box label below can be attached to
                 // it; the mark type must be Object before the factory call.
-                Context.ViewModel.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.Object;
-                Label objLabel = LabelFactory.CreatLabel(Context.ViewModel, Owner.Control.TemplateControlVMList);
+                ViewModel.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.Object;
+                Label objLabel = LabelFactory.CreatLabel(ViewModel, Control.TemplateControlVMList);
                 ObjectViewModel objVM = objLabel.DataContext as ObjectViewModel;
                 objVM.IsClearButtonVisible = Visibility.Visible;
                 objVM.ColumnCount = this.columCount;
@@ -30,23 +30,23 @@ namespace TorteVo.TemplateDesigner
                 // Box rectangles in result are relative to the block, so adding the block's left
                 // and top gives image coordinates, e.g. block Left 100 and box X 5 gives 105
                 // before scaling.
-                int posOffsetX = Block.objectBlokRec.Left;
-                int posOffsetY = Block.objectBlokRec.Top;
+                int posOffsetX = objectBlokRec.Left;
+                int posOffsetY = objectBlokRec.Top;
                 // The block frame is widened by 2 on each side, so X and Y move back 2 and width
                 // and height grow by 4, e.g. X 50 and width 30 become 48 and 34 before scaling.
-                objVM.MarkPointX = ((Block.objectBlokRec.X - 2) * MarkPointViewModel.scale).ToString();
-                objVM.MarkPointY = ((Block.objectBlokRec.Y - 2) * MarkPointViewModel.scale).ToString();
-                objVM.MarkPointWidth = ((Block.objectBlokRec.Width + 4) * MarkPointViewModel.scale).ToString();
-                objVM.MarkPointHeight = ((Block.objectBlokRec.Height + 4) * MarkPointViewModel.scale).ToString();
+                objVM.MarkPointX = ((objectBlokRec.X - 2) * MarkPointViewModel.scale).ToString();
+                objVM.MarkPointY = ((objectBlokRec.Y - 2) * MarkPointViewModel.scale).ToString();
+                objVM.MarkPointWidth = ((objectBlokRec.Width + 4) * MarkPointViewModel.scale).ToString();
+                objVM.MarkPointHeight = ((objectBlokRec.Height + 4) * MarkPointViewModel.scale).ToString();
 
-                objLabel.MouseDown += Owner.Control.ObjectLabel_MouseDown;
-                objLabel.MouseMove += Owner.Control.ObjectLabel_MouseMove;
+                objLabel.MouseDown += Control.ObjectLabel_MouseDown;
+                objLabel.MouseMove += Control.ObjectLabel_MouseMove;
 
                 // An empty result still adds the block label, just with no boxes inside it.
-                foreach (Rect rect in Context.result)
+                foreach (Rect rect in result)
                 {
                     //生成矩形,将MarkPoint对象添加到集合vol中
-                    Label itemLabel = LabelFactory.CreatLabel(objLabel, Context.ViewModel);
+                    Label itemLabel = LabelFactory.CreatLabel(objLabel, ViewModel);
                     ObjectItemViewModel itemVM = itemLabel.DataContext as ObjectItemViewModel;
                     itemVM.MarkPointX = ((rect.X + posOffsetX) * MarkPointViewModel.scale).ToString();
                     itemVM.MarkPointY = ((rect.Y + posOffsetY) * MarkPointViewModel.scale).ToString();
@@ -54,10 +54,10 @@ namespace TorteVo.TemplateDesigner
                     itemVM.MarkPointHeight = ((rect.Height) * MarkPointViewModel.scale).ToString();
                     // Box labels go into the grid before the block label, so the block label is
                     // added last.
-                    Context.ViewModel.CurrentGrid.Children.Add(itemLabel);
+                    ViewModel.CurrentGrid.Children.Add(itemLabel);
                 }
                 objVM.IsCloneButtonVisible = Visibility.Visible;
-                Context.ViewModel.CurrentGrid.Children.Add(objLabel);
+                ViewModel.CurrentGrid.Children.Add(objLabel);
             }
         }
 
