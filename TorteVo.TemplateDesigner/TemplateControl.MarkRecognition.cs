@@ -65,18 +65,18 @@ namespace TorteVo.TemplateDesigner
                     return false;
                 }
 
-                List<List<Rect>> templist = new List<List<Rect>>();
-                List<List<Rect>> templist1 = new List<List<Rect>>();
+                List<List<Rect>> rowGroups = new List<List<Rect>>();
+                List<List<Rect>> columnGroups = new List<List<Rect>>();
                 // Copies are needed because both grouping methods remove boxes from the list they
                 // are given.
-                List<Rect> oldsource = new List<Rect>(source);
-                List<Rect> oldsource1 = new List<Rect>(source);
+                List<Rect> rowSource = new List<Rect>(source);
+                List<Rect> columnSource = new List<Rect>(source);
 
-                GetNewList1(oldsource, templist);
-                GetNewList2(oldsource1, templist1);
+                GroupIntoRows(rowSource, rowGroups);
+                GroupIntoColumns(columnSource, columnGroups);
 
-                int row = templist.Count;
-                int col = templist1.Count;
+                int row = rowGroups.Count;
+                int col = columnGroups.Count;
                 if (row < 1 || col < 1)
                 {
                     return false;
@@ -90,26 +90,26 @@ namespace TorteVo.TemplateDesigner
                     {
                         double sumLeft = 0, sumWidth = 0, sumTop = 0, sumHeight = 0;
 
-                        foreach (Rect item in templist1[j])
+                        foreach (Rect item in columnGroups[j])
                         {
                             sumLeft += item.X;
                             sumWidth += item.Width;
                         }
 
-                        foreach (Rect item in templist[i])
+                        foreach (Rect item in rowGroups[i])
                         {
                             sumTop += item.Y;
                             sumHeight += item.Height;
                         }
 
                         Rect r = new Rect();
-                        r.X = sumLeft / templist1[j].Count;
+                        r.X = sumLeft / columnGroups[j].Count;
                         // The mean size is shrunk by 4 in width and 3 in height. Example: column
                         // lefts 100 and 102 with widths 20 and 22 give X = 101 and Width = 17. Row
                         // tops 50 and 52 with heights 10 and 12 give Y = 51 and Height = 8.
-                        r.Width = sumWidth / templist1[j].Count - 4;
-                        r.Y = sumTop / templist[i].Count;
-                        r.Height = sumHeight / templist[i].Count - 3;
+                        r.Width = sumWidth / columnGroups[j].Count - 4;
+                        r.Y = sumTop / rowGroups[i].Count;
+                        r.Height = sumHeight / rowGroups[i].Count - 3;
                         result.Add(r);
                     }
                 }
@@ -128,7 +128,7 @@ namespace TorteVo.TemplateDesigner
         /// <summary>
         /// 以行为主求出新的数组
         /// </summary>
-        private void GetNewList1(List<Rect> source, List<List<Rect>> newList)
+        private void GroupIntoRows(List<Rect> source, List<List<Rect>> newList)
         {
             if (source == null || source.Count == 0)
             {
@@ -138,31 +138,31 @@ namespace TorteVo.TemplateDesigner
             var list = source.OrderBy(item => item.Top);
             Rect r = list.ElementAt(0);
 
-            var tmep = list.Where(item => item.Top < r.Bottom && item.Bottom > r.Top);
+            var band = list.Where(item => item.Top < r.Bottom && item.Bottom > r.Top);
 
-            if (tmep == null || tmep.Count() == 0)
+            if (band == null || band.Count() == 0)
             {
                 return;
             }
 
-            var temp2 = tmep.OrderBy(item => item.Left);
-            List<Rect> tempnewlist = new List<Rect>(temp2);
-            newList.Add(tempnewlist);
+            var sortedBand = band.OrderBy(item => item.Left);
+            List<Rect> bandBoxes = new List<Rect>(sortedBand);
+            newList.Add(bandBoxes);
 
-            foreach (var item in tempnewlist)
+            foreach (var item in bandBoxes)
             {
                 // Rect compares by value. Two identical boxes both join the band, and each Remove
                 // takes out one equal entry.
                 source.Remove(item);
             }
 
-            GetNewList1(source, newList);
+            GroupIntoRows(source, newList);
         }
 
         /// <summary>
         /// 以列为主求出新的数组
         /// </summary>
-        private void GetNewList2(List<Rect> source, List<List<Rect>> newList)
+        private void GroupIntoColumns(List<Rect> source, List<List<Rect>> newList)
         {
             if (source == null || source.Count == 0)
             {
@@ -172,23 +172,23 @@ namespace TorteVo.TemplateDesigner
             var list = source.OrderBy(item => item.Left);
             Rect r = list.ElementAt(0);
 
-            var tmep = list.Where(item => item.Left < r.Right && item.Right > r.Left);
+            var band = list.Where(item => item.Left < r.Right && item.Right > r.Left);
 
-            if (tmep == null || tmep.Count() == 0)
+            if (band == null || band.Count() == 0)
             {
                 return;
             }
 
-            var temp2 = tmep.OrderBy(item => item.Top);
-            List<Rect> tempnewlist = new List<Rect>(temp2);
-            newList.Add(tempnewlist);
+            var sortedBand = band.OrderBy(item => item.Top);
+            List<Rect> bandBoxes = new List<Rect>(sortedBand);
+            newList.Add(bandBoxes);
 
-            foreach (var item in tempnewlist)
+            foreach (var item in bandBoxes)
             {
                 source.Remove(item);
             }
 
-            GetNewList2(source, newList);
+            GroupIntoColumns(source, newList);
         }
 
         /// <summary>
@@ -424,7 +424,7 @@ namespace TorteVo.TemplateDesigner
                 Rectangle[] anchorRectangles = null;
                 List<Rectangle> objectBlokRecList = null;
                 int result = 0;
-                bool isSusscess = true;
+                bool isSuccess = true;
                 TemplateControlViewModel vm = null;
 
                 // DataContext belongs to the UI thread, so it is read with a blocking Invoke.
@@ -474,41 +474,41 @@ namespace TorteVo.TemplateDesigner
 
 
                 //识别准考证号
-                List<Rect> result2 = new List<Rect>();
+                List<Rect> boxes = new List<Rect>();
                 // The admission search uses the third anchor as its reference.
-                result = imageOcrHelper.GetAdmissionRecList(anchorRectangles[2], out result2);
+                result = imageOcrHelper.GetAdmissionRecList(anchorRectangles[2], out boxes);
                 if (result != 0)
                 {
-                    isSusscess = false;
+                    isSuccess = false;
                     tipStr += "【准考证号】";
                 }
                 else
                 {
                     int columCount;
-                    List<Rect> oldresult = new List<Rect>(result2);
-                    if (CreateNewArray(oldresult, out columCount, out result2))
+                    List<Rect> oldresult = new List<Rect>(boxes);
+                    if (CreateNewArray(oldresult, out columCount, out boxes))
                     {
                         // The grid is accepted only when it has exactly 10 rows, one per digit.
                         // Example: 80 boxes in 8 columns gives 10 rows; 72 boxes fails.
-                        if (result2 != null && result2.Count != 0 && result2.Count % 10 == 0 && result2.Count / columCount == 10)
+                        if (boxes != null && boxes.Count != 0 && boxes.Count % 10 == 0 && boxes.Count / columCount == 10)
                         {
-                            result2 = Sort(result2, result2.Count / columCount, columCount);
-                            // A blocking Invoke is used so that result2 is still this grid when
+                            boxes = Sort(boxes, boxes.Count / columCount, columCount);
+                            // A blocking Invoke is used so that boxes is still this grid when
                             // the UI thread reads it.
                             this.Dispatcher.Invoke(new Action(delegate
                             {
-                                AddMarkPoints(TemplateControlViewModel.MarkPointType.Admission, result2);
+                                AddMarkPoints(TemplateControlViewModel.MarkPointType.Admission, boxes);
                             }));
                         }
                         else
                         {
-                            isSusscess = false;
+                            isSuccess = false;
                             tipStr += "【准考证号】";
                         }
                     }
                     else
                     {
-                        isSusscess = false;
+                        isSuccess = false;
                         tipStr += "【准考证号】";
                     }
                 }
@@ -521,24 +521,24 @@ namespace TorteVo.TemplateDesigner
                 // absent and objective marks; a later sheet reports the admission step's result.
                 if (CurrentExamPageCount != 0)
                 {
-                    tipStr += isSusscess ? "成功" : "失败";
+                    tipStr += isSuccess ? "成功" : "失败";
                     return;
                 }
                 //识别违纪记点
                 int findTop = 0;
-                int finRight = 0;
+                int findRight = 0;
                 rec = new Rectangle();
                 this.Dispatcher.Invoke(new Action(delegate
                 {
                     // The search runs from the top-left anchor's row rightwards up to the
                     // bottom-right anchor's column.
                     findTop = anchorRectangles[2].Y;
-                    finRight = anchorRectangles[1].X;
+                    findRight = anchorRectangles[1].X;
                 }));
-                result = imageOcrHelper.GetViolationRec(anchorRectangles[2], findTop, finRight, out rec);
+                result = imageOcrHelper.GetViolationRec(anchorRectangles[2], findTop, findRight, out rec);
                 if (result != 0)
                 {
-                    isSusscess = false;
+                    isSuccess = false;
                     tipStr += "【违纪标记】";
                 }
                 else
@@ -574,7 +574,7 @@ namespace TorteVo.TemplateDesigner
                     result = imageOcrHelper.GetLackTestRec(anchorRectangles[2], rec, out lackTestRec);
                     if (result != 0)
                     {
-                        isSusscess = false;
+                        isSuccess = false;
                         tipStr += "【缺考标记】";
                     }
                     else
@@ -597,7 +597,7 @@ namespace TorteVo.TemplateDesigner
                 //客观快识别
                 try
                 {
-                    result2 = new List<Rect>();
+                    boxes = new List<Rect>();
                     // Each objective block found with the anchors is gridded on its own. Blocks
                     // that cannot be gridded are skipped without being marked as a failure.
                     using (List<Rectangle>.Enumerator enumerator = objectBlokRecList.GetEnumerator())
@@ -605,20 +605,20 @@ namespace TorteVo.TemplateDesigner
                         while (enumerator.MoveNext())
                         {
                             Rectangle objectBlokRec = enumerator.Current;
-                            result2 = imageOcrHelper.GetObjectItemRecList(objectBlokRec);
+                            boxes = imageOcrHelper.GetObjectItemRecList(objectBlokRec);
                             int columCount = 0;
-                            List<Rect> oldresult = new List<Rect>(result2);
-                            if (CreateNewArray(oldresult, out columCount, out result2))
+                            List<Rect> oldresult = new List<Rect>(boxes);
+                            if (CreateNewArray(oldresult, out columCount, out boxes))
                             {
-                                result2 = Sort(result2, result2.Count / columCount, columCount);
-                                // A blocking Invoke is needed because result2 is reassigned on the
+                                boxes = Sort(boxes, boxes.Count / columCount, columCount);
+                                // A blocking Invoke is needed because boxes is reassigned on the
                                 // next pass.
                                 this.Dispatcher.Invoke(new Action(delegate
                                 {
-                                    AddMarkPoints(TemplateControlViewModel.MarkPointType.ObjectItem, result2, objectBlokRec, columCount);
+                                    AddMarkPoints(TemplateControlViewModel.MarkPointType.ObjectItem, boxes, objectBlokRec, columCount);
                                 }));
                             }
-                            result2 = null;
+                            boxes = null;
                         }
                     }
                 }
@@ -626,7 +626,7 @@ namespace TorteVo.TemplateDesigner
                 {
                     Log.WriteLog("Template_Log", "模板功能出错, 原因如下：" + e.ToString());
                     MessageBox.Show(e.ToString());
-                    isSusscess = false;
+                    isSuccess = false;
                     tipStr += "【客观题标记】";
                 }
                 this.Dispatcher.BeginInvoke(new Action(delegate
@@ -635,7 +635,7 @@ namespace TorteVo.TemplateDesigner
                     marked = BitmapHelper.AddArrowOnImage(marked, anchorRectangles[2], new System.Drawing.Point(10, 10));
                 }));
                 //5.判断是否识别成功
-                if (isSusscess)
+                if (isSuccess)
                 {
                     tipStr += "成功";
                 }
