@@ -63,58 +63,58 @@ namespace TorteVo.TemplateDesigner
                 // Template-wide settings are always taken from the first page's view model. The
                 // flags of the other pages are not written here, so they are expected to match the
                 // first page.
-                XmlElement TemplateConfig = xmlDoc.CreateElement("TemplateConfig");
+                XmlElement templateConfig = xmlDoc.CreateElement("TemplateConfig");
                 #region 模板名称
-                XmlElement child1TemplateConfig = xmlDoc.CreateElement("TemplateName");
-                child1TemplateConfig.InnerText = exTemplateName;
-                TemplateConfig.AppendChild(child1TemplateConfig);
+                XmlElement templateNameElement = xmlDoc.CreateElement("TemplateName");
+                templateNameElement.InnerText = exTemplateName;
+                templateConfig.AppendChild(templateNameElement);
                 #endregion
                 #region 模板路径
-                XmlElement child2TemplateConfig = xmlDoc.CreateElement("TemplatePath");
-                child2TemplateConfig.InnerText = exTemplatePath;
-                TemplateConfig.AppendChild(child2TemplateConfig);
+                XmlElement templatePathElement = xmlDoc.CreateElement("TemplatePath");
+                templatePathElement.InnerText = exTemplatePath;
+                templateConfig.AppendChild(templatePathElement);
                 #endregion
                 #region 是否启动自动定位点
-                XmlElement child3TemplateConfig = xmlDoc.CreateElement("IsAutoAnchor");
+                XmlElement isAutoAnchorElement = xmlDoc.CreateElement("IsAutoAnchor");
                 // Booleans are written with bool.ToString, which gives "True" or "False", and
                 // readers must accept that casing.
-                child3TemplateConfig.InnerText = TemplateControlVMList[0].TemplateFile.IsAutoAnchor.ToString();
-                TemplateConfig.AppendChild(child3TemplateConfig);
+                isAutoAnchorElement.InnerText = TemplateControlVMList[0].TemplateFile.IsAutoAnchor.ToString();
+                templateConfig.AppendChild(isAutoAnchorElement);
                 #endregion
                 #region 扫描试卷是否来源于交互式阅卷
-                XmlElement child4TemplateConfig = xmlDoc.CreateElement("IsFromCompositionExam");
-                child4TemplateConfig.InnerText = TemplateControlVMList[0].TemplateFile.IsFromCompositionExam.ToString();
-                TemplateConfig.AppendChild(child4TemplateConfig);
+                XmlElement isFromCompositionExamElement = xmlDoc.CreateElement("IsFromCompositionExam");
+                isFromCompositionExamElement.InnerText = TemplateControlVMList[0].TemplateFile.IsFromCompositionExam.ToString();
+                templateConfig.AppendChild(isFromCompositionExamElement);
                 #endregion
                 #region 无条码
-                XmlElement child5TemplateConfig = xmlDoc.CreateElement("IsNotBarCode");
-                child5TemplateConfig.InnerText = TemplateControlVMList[0].TemplateFile.IsNotBarCode.ToString();
-                TemplateConfig.AppendChild(child5TemplateConfig);
+                XmlElement isNotBarCodeElement = xmlDoc.CreateElement("IsNotBarCode");
+                isNotBarCodeElement.InnerText = TemplateControlVMList[0].TemplateFile.IsNotBarCode.ToString();
+                templateConfig.AppendChild(isNotBarCodeElement);
                 #endregion
                 #region 扫描试卷是否变成自动横列
-                XmlElement child6TemplateConfig = xmlDoc.CreateElement("IsExamPageHorizontal");
-                child6TemplateConfig.InnerText = TemplateControlVMList[0].TemplateFile.IsExamPageHorizontal.ToString();
-                TemplateConfig.AppendChild(child6TemplateConfig);
+                XmlElement isExamPageHorizontalElement = xmlDoc.CreateElement("IsExamPageHorizontal");
+                isExamPageHorizontalElement.InnerText = TemplateControlVMList[0].TemplateFile.IsExamPageHorizontal.ToString();
+                templateConfig.AppendChild(isExamPageHorizontalElement);
                 #endregion
                 #region 考号规则
-                XmlElement child7TemplateConfig = xmlDoc.CreateElement("AdmissionCount");
+                XmlElement admissionCountElement = xmlDoc.CreateElement("AdmissionCount");
                 // AdmissionNumCount, ExamPageCount and ItemDirect are already strings and are
                 // stored exactly as entered.
-                child7TemplateConfig.InnerText = TemplateControlVMList[0].TemplateFile.AdmissionNumCount;
-                TemplateConfig.AppendChild(child7TemplateConfig);
+                admissionCountElement.InnerText = TemplateControlVMList[0].TemplateFile.AdmissionNumCount;
+                templateConfig.AppendChild(admissionCountElement);
                 #endregion
                 #region 试卷页数
-                XmlElement child8TemplateConfig = xmlDoc.CreateElement("ExamPageCount");
-                child8TemplateConfig.InnerText = TemplateControlVMList[0].TemplateFile.ExamPageCount;
-                TemplateConfig.AppendChild(child8TemplateConfig);
+                XmlElement examPageCountElement = xmlDoc.CreateElement("ExamPageCount");
+                examPageCountElement.InnerText = TemplateControlVMList[0].TemplateFile.ExamPageCount;
+                templateConfig.AppendChild(examPageCountElement);
                 #endregion
                 #region 题号方向
-                XmlElement child9TemplateConfig = xmlDoc.CreateElement("ItemDirect");
-                child9TemplateConfig.InnerText = TemplateControlVMList[0].TemplateFile.ItemDirect;
-                TemplateConfig.AppendChild(child9TemplateConfig);
+                XmlElement itemDirectElement = xmlDoc.CreateElement("ItemDirect");
+                itemDirectElement.InnerText = TemplateControlVMList[0].TemplateFile.ItemDirect;
+                templateConfig.AppendChild(itemDirectElement);
                 #endregion
 
-                root.AppendChild(TemplateConfig);
+                root.AppendChild(templateConfig);
 
                 XmlElement examPageConfig = xmlDoc.CreateElement("ExamPageConfig");
                 // ExamPageCount must be a whole number. Otherwise int.Parse throws and the save
