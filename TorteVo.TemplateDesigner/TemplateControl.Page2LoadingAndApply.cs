@@ -99,14 +99,14 @@ namespace TorteVo.TemplateDesigner
                                 // MemStorage. The points are pushed to the back of the contour, so
                                 // their order in the file is kept.
                                 Emgu.CV.MemStorage ms = new MemStorage();
-                                Contour<Point> countour = new Contour<Point>(ms);
+                                Contour<Point> contour = new Contour<Point>(ms);
                                 Point[] p = new Point[ListPoint.Count];
                                 for (int i = 0; i < p.Length; i++)
                                 {
                                     p[i] = ListPoint[i];
                                 }
-                                countour.PushMulti(p, Emgu.CV.CvEnum.BACK_OR_FRONT.BACK);
-                                vm.ContourList[1].Add(countour);
+                                contour.PushMulti(p, Emgu.CV.CvEnum.BACK_OR_FRONT.BACK);
+                                vm.ContourList[1].Add(contour);
                             }
                         }
                         break;
@@ -280,14 +280,14 @@ namespace TorteVo.TemplateDesigner
                                     }
                                 }
                                 Emgu.CV.MemStorage ms = new MemStorage();
-                                Contour<Point> countour = new Contour<Point>(ms);
+                                Contour<Point> contour = new Contour<Point>(ms);
                                 Point[] p = new Point[ListPoint.Count];
                                 for (int i = 0; i < p.Length; i++)
                                 {
                                     p[i] = ListPoint[i];
                                 }
-                                countour.PushMulti(p, Emgu.CV.CvEnum.BACK_OR_FRONT.BACK);
-                                vm.ContourList[1].Add(countour);
+                                contour.PushMulti(p, Emgu.CV.CvEnum.BACK_OR_FRONT.BACK);
+                                vm.ContourList[1].Add(contour);
                             }
                         }
                         break;
@@ -394,10 +394,10 @@ namespace TorteVo.TemplateDesigner
             // at image size rather than at the current zoom. The old value is restored in the
             // finally block on every exit path, including the early return from the catch.
             MarkPointViewModel.scale = 1;
-            TemplateControlViewModel control1VM = TemplateControlVMList[0];
+            TemplateControlViewModel firstPageVM = TemplateControlVMList[0];
             // The virtual anchor flag is always cleared on the first page before saving, even when
             // the checks below fail.
-            control1VM.TemplateFile.IsVirtualAnchor = false;
+            firstPageVM.TemplateFile.IsVirtualAnchor = false;
 
             //一定要放在try里面，因为中间有退出的return
             try
@@ -411,14 +411,14 @@ namespace TorteVo.TemplateDesigner
                     //客观题题号检查正确
                     if (CheckObjectNumMatch(objectQuestionViewModelList))
                     {
-                        int pageCount = int.Parse(control1VM.TemplateFile.ExamPageCount);
+                        int pageCount = int.Parse(firstPageVM.TemplateFile.ExamPageCount);
                         // The template is written to the cache folder as
                         // <exam>\<paper>\<discipline>.xml, and its page images are saved next to
                         // it in the same folder.
-                        control1VM.TemplateFile.TemplatePath = ApplicationDataCacheDir.AppDataCacheDir + "\\" + MainWindowViewModel.ExamID + "\\" + control1VM.mainVM.SelectGrade.SelectDiscipline.PaperID + "\\" + control1VM.mainVM.SelectGrade.SelectDiscipline.Discipline + ".xml";
-                        control1VM.TemplateFile.TemplateName = control1VM.mainVM.SelectGrade.SelectDiscipline.Discipline + ".xml";
+                        firstPageVM.TemplateFile.TemplatePath = ApplicationDataCacheDir.AppDataCacheDir + "\\" + MainWindowViewModel.ExamID + "\\" + firstPageVM.mainVM.SelectGrade.SelectDiscipline.PaperID + "\\" + firstPageVM.mainVM.SelectGrade.SelectDiscipline.Discipline + ".xml";
+                        firstPageVM.TemplateFile.TemplateName = firstPageVM.mainVM.SelectGrade.SelectDiscipline.Discipline + ".xml";
 
-                        if (SaveAllXmlDocument(control1VM.TemplateFile.TemplateName, control1VM.TemplateFile.TemplatePath))
+                        if (SaveAllXmlDocument(firstPageVM.TemplateFile.TemplateName, firstPageVM.TemplateFile.TemplatePath))
                         {
                             try//放到一个try里比较好，因为验证的时候不会报错
                             {
@@ -434,7 +434,7 @@ namespace TorteVo.TemplateDesigner
                                         // ".xml", then the 1-based page number and the side. For
                                         // example, ...\Math.xml becomes ...\Math_1_Image1.jpg for
                                         // side one of page 1.
-                                        TemplateControlVMList[page].pageImageSource[0].Save(control1VM.TemplateFile.TemplatePath.Remove(control1VM.TemplateFile.TemplatePath.LastIndexOf(".xml")) + "_" + (page + 1) + "_Image1" + ".jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
+                                        TemplateControlVMList[page].pageImageSource[0].Save(firstPageVM.TemplateFile.TemplatePath.Remove(firstPageVM.TemplateFile.TemplatePath.LastIndexOf(".xml")) + "_" + (page + 1) + "_Image1" + ".jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
 
                                     }
                                     // The second side's image is saved only when this page is
@@ -443,23 +443,23 @@ namespace TorteVo.TemplateDesigner
                                     {
                                         if (TemplateControlVMList[page].pageImageSource[1] != null)
                                         {
-                                            TemplateControlVMList[page].pageImageSource[1].Save(control1VM.TemplateFile.TemplatePath.Remove(control1VM.TemplateFile.TemplatePath.LastIndexOf(".xml")) + "_" + (page + 1) + "_Image2" + ".jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
+                                            TemplateControlVMList[page].pageImageSource[1].Save(firstPageVM.TemplateFile.TemplatePath.Remove(firstPageVM.TemplateFile.TemplatePath.LastIndexOf(".xml")) + "_" + (page + 1) + "_Image2" + ".jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
 
                                         }
                                     }
                                     // Every page takes the path, name and shared exam settings of
                                     // the first page, so all pages point at the same template
                                     // file. Each page is then marked as no longer changed.
-                                    TemplateControlVMList[page].TemplateFile.TemplatePath = control1VM.TemplateFile.TemplatePath;
-                                    TemplateControlVMList[page].TemplateFile.TemplateName = control1VM.TemplateFile.TemplateName;
-                                    TemplateControlVMList[page].TemplateFile.AdmissionNumCount = control1VM.TemplateFile.AdmissionNumCount;
-                                    TemplateControlVMList[page].TemplateFile.ExamPageCount = control1VM.TemplateFile.ExamPageCount;
-                                    TemplateControlVMList[page].TemplateFile.IsAutoAnchor = control1VM.TemplateFile.IsAutoAnchor;
-                                    TemplateControlVMList[page].TemplateFile.IsVerticalBarCode = control1VM.TemplateFile.IsVerticalBarCode;
-                                    TemplateControlVMList[page].TemplateFile.IsFromCompositionExam = control1VM.TemplateFile.IsFromCompositionExam;
-                                    TemplateControlVMList[page].TemplateFile.IsNotBarCode = control1VM.TemplateFile.IsNotBarCode;
-                                    TemplateControlVMList[page].TemplateFile.IsExamPageHorizontal = control1VM.TemplateFile.IsExamPageHorizontal;
-                                    TemplateControlVMList[page].TemplateFile.ItemDirect = control1VM.TemplateFile.ItemDirect;
+                                    TemplateControlVMList[page].TemplateFile.TemplatePath = firstPageVM.TemplateFile.TemplatePath;
+                                    TemplateControlVMList[page].TemplateFile.TemplateName = firstPageVM.TemplateFile.TemplateName;
+                                    TemplateControlVMList[page].TemplateFile.AdmissionNumCount = firstPageVM.TemplateFile.AdmissionNumCount;
+                                    TemplateControlVMList[page].TemplateFile.ExamPageCount = firstPageVM.TemplateFile.ExamPageCount;
+                                    TemplateControlVMList[page].TemplateFile.IsAutoAnchor = firstPageVM.TemplateFile.IsAutoAnchor;
+                                    TemplateControlVMList[page].TemplateFile.IsVerticalBarCode = firstPageVM.TemplateFile.IsVerticalBarCode;
+                                    TemplateControlVMList[page].TemplateFile.IsFromCompositionExam = firstPageVM.TemplateFile.IsFromCompositionExam;
+                                    TemplateControlVMList[page].TemplateFile.IsNotBarCode = firstPageVM.TemplateFile.IsNotBarCode;
+                                    TemplateControlVMList[page].TemplateFile.IsExamPageHorizontal = firstPageVM.TemplateFile.IsExamPageHorizontal;
+                                    TemplateControlVMList[page].TemplateFile.ItemDirect = firstPageVM.TemplateFile.ItemDirect;
                                     TemplateControlVMList[page].IsDirty = false;
 
                                 }
@@ -473,8 +473,8 @@ namespace TorteVo.TemplateDesigner
                             }
                             // The subject keeps a reference to the first page's template file.
                             // This is reached only when every image saved without an exception.
-                            control1VM.mainVM.SelectGrade.SelectDiscipline.TemplateFile = control1VM.TemplateFile;
-                            control1VM.IsDirty = false;
+                            firstPageVM.mainVM.SelectGrade.SelectDiscipline.TemplateFile = firstPageVM.TemplateFile;
+                            firstPageVM.IsDirty = false;
                             MessageBox.Show("应用成功");
                         }
                         else
@@ -497,7 +497,7 @@ namespace TorteVo.TemplateDesigner
                 // again here, so a non-numeric value throws from inside the finally block.
                 if (TemplateControlVMList[0].TemplateFile.IsAutoAnchor)
                 {
-                    for (int page = 0; page < int.Parse(control1VM.TemplateFile.ExamPageCount); page++)
+                    for (int page = 0; page < int.Parse(firstPageVM.TemplateFile.ExamPageCount); page++)
                     {
                         TemplateControlVMList[page].AnchorSignList[0].Clear();
                         TemplateControlVMList[page].AnchorSignList[1].Clear();
