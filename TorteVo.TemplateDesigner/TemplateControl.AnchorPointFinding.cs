@@ -25,7 +25,7 @@ namespace TorteVo.TemplateDesigner
         /// <param name="side">上下左右中的某一个角</param>
         /// <param name="rec">返回找到的角点区域</param>
         /// <param name="findCorners">返回的角点集合（用于校正图片）</param>
-        private bool FindAnchorPoint(Bitmap bm, int xOffsete, int yOffsete,int width,int height,string side, out Rectangle rec, out List<IntPoint> findCorners)
+        private bool FindAnchorPoint(Bitmap bm, int xOffset, int yOffset,int width,int height,string side, out Rectangle rec, out List<IntPoint> findCorners)
         {
             bool found = false;
             rec = new Rectangle();
@@ -54,7 +54,7 @@ namespace TorteVo.TemplateDesigner
             }
 
            //裁切传入的图片块，只查找需要的边沿
-            System.Drawing.Bitmap curBitmap = bm.Clone(new System.Drawing.Rectangle(xOffsete,yOffsete,width,height), bm.PixelFormat);
+            System.Drawing.Bitmap curBitmap = bm.Clone(new System.Drawing.Rectangle(xOffset,yOffset,width,height), bm.PixelFormat);
             BlobCounter blobCounter = new BlobCounter();
             //定位点的尺寸范围是自定义的
             blobCounter.FilterBlobs = true;
@@ -165,7 +165,7 @@ namespace TorteVo.TemplateDesigner
                 //返回的坐标点集合
                 findCorners = new List<IntPoint>(sortCorners);
                 // The rectangle and the corners are relative to the cropped strip, not to the
-                // whole sheet. A caller has to add xOffsete and yOffsete to place them on the full
+                // whole sheet. A caller has to add xOffset and yOffset to place them on the full
                 // image.
                 rec.X = bestBlob.Rectangle.X;
                 rec.Y = bestBlob.Rectangle.Y;
