@@ -326,10 +326,10 @@ namespace TorteVo.TemplateDesigner
         /// <summary>
         /// 根据模板文件 - 获取试卷页字段
         /// </summary>
-        /// <param name="Parentnode"></param>
-        public void GetExamPageConfig(XmlElement Parentnode, IdentifyTemplate templateFile, MainWindowViewModel mainVM)
+        /// <param name="parentNode"></param>
+        public void GetExamPageConfig(XmlElement parentNode, IdentifyTemplate templateFile, MainWindowViewModel mainVM)
         {
-            XmlNodeList nodeList = Parentnode.ChildNodes;
+            XmlNodeList nodeList = parentNode.ChildNodes;
             foreach (var item in nodeList)
             {
                 // Every child of ExamPageConfig is cast to XmlElement before its name is checked.
@@ -376,18 +376,18 @@ namespace TorteVo.TemplateDesigner
                                 vm.TemplateFile.IsVerticalBarCode = myvalue;
                         }
                         
-                        foreach (var item2 in node.ChildNodes)
+                        foreach (var pageItem in node.ChildNodes)
                         {
                             // Page1 and Page2 inside an ExamPage are read without labels. Any
                             // other child element is ignored.
-                            XmlElement node2 = (XmlElement)item2;
-                            switch (node2.Name)
+                            XmlElement pageNode = (XmlElement)pageItem;
+                            switch (pageNode.Name)
                             {
                                 case "Page1":
-                                    this.GetPage1ConfigNoLabel(node2, vm);
+                                    this.GetPage1ConfigNoLabel(pageNode, vm);
                                     break;
                                 case "Page2":
-                                    this.GetPage2ConfigNoLabel(node2, vm);
+                                    this.GetPage2ConfigNoLabel(pageNode, vm);
                                     break;
                                 default:
                                     break;
