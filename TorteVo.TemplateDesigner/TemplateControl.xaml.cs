@@ -74,7 +74,7 @@ namespace TorteVo.TemplateDesigner
           // The zoom is saved here and the shared scale forced to 1 while pages load. With the
           // scale at 1 the new mark points and images are built at their natural size. The saved
           // zoom is put back at the end of this method.
-          double mark=MarkPointViewModel.scale;
+          double savedScale=MarkPointViewModel.scale;
           MarkPointViewModel.scale=1;
 
             
@@ -326,7 +326,7 @@ namespace TorteVo.TemplateDesigner
             ShowExamPage(0, 0);
             // Restores the zoom saved at the start. Images and mark points were built at scale 1,
             // so this zoom is applied to them afresh.
-            imagezoomctrl.SetValue(mark);
+            imagezoomctrl.SetValue(savedScale);
         }
 
         /// <summary>
