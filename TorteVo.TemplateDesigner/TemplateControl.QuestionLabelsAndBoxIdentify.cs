@@ -51,9 +51,9 @@ namespace TorteVo.TemplateDesigner
                 return;
             }
             //将其他标签变背景透明
-            List<Label> hiddenLables = modle.CurrentGrid.Children.OfType<Label>().Where(m => m != modle.CurrentLabel).ToList();
+            List<Label> otherLabels = modle.CurrentGrid.Children.OfType<Label>().Where(m => m != modle.CurrentLabel).ToList();
             //正常的foreach方法中，循环入口的collection是不允许一变更的，遍历图层
-            foreach (Label l in hiddenLables)
+            foreach (Label l in otherLabels)
             {
                 l.Background = Brushes.Transparent;
             }
@@ -105,9 +105,9 @@ namespace TorteVo.TemplateDesigner
             if (modle.CurrentLabel != null)
             {
                 //将其他标签变背景透明
-                List<Label> hiddenLables = modle.CurrentGrid.Children.OfType<Label>().Where(m => m != modle.CurrentLabel).ToList();
+                List<Label> otherLabels = modle.CurrentGrid.Children.OfType<Label>().Where(m => m != modle.CurrentLabel).ToList();
                 //正常的foreach方法中，循环入口的collection是不允许一变更的，遍历图层
-                foreach (Label l in hiddenLables)
+                foreach (Label l in otherLabels)
                 {
                     l.Background = Brushes.Transparent;
                 }
@@ -426,24 +426,24 @@ namespace TorteVo.TemplateDesigner
                     allSelectBox = Sort(allSelectBox, allSelectBox.Count / col_length, col_length);
 
                     modle.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.Object;
-                    ObjectViewModel viewModel2 = modle.CurrentLabel.DataContext as ObjectViewModel;
-                    viewModel2.IsClearButtonVisible = Visibility.Visible;
+                    ObjectViewModel objectViewModel = modle.CurrentLabel.DataContext as ObjectViewModel;
+                    objectViewModel.IsClearButtonVisible = Visibility.Visible;
 
                     //列数
-                    viewModel2.ColumnCount = col_length;
+                    objectViewModel.ColumnCount = col_length;
                     //初始值
-                    int oldX = int.Parse(viewModel2.OriginalMarkPointX);
-                    int oldY = int.Parse(viewModel2.OriginalMarkPointY);
+                    int oldX = int.Parse(objectViewModel.OriginalMarkPointX);
+                    int oldY = int.Parse(objectViewModel.OriginalMarkPointY);
                     //识别后调整父标注点的位置和大小 #D初始大小#D移动#MarkPintX AllSelectbox[0].Left:首个小矩形左边的离界的距离
-                    viewModel2.MarkPointX = (((((int.Parse(viewModel2.OriginalMarkPointX) + allSelectBox[0].Left) - 10) * (MarkPointViewModel.scale))).ToString());
-                    viewModel2.MarkPointY = ((((int.Parse(viewModel2.OriginalMarkPointY) + allSelectBox[0].Top) - 10) * (MarkPointViewModel.scale)).ToString());
+                    objectViewModel.MarkPointX = (((((int.Parse(objectViewModel.OriginalMarkPointX) + allSelectBox[0].Left) - 10) * (MarkPointViewModel.scale))).ToString());
+                    objectViewModel.MarkPointY = ((((int.Parse(objectViewModel.OriginalMarkPointY) + allSelectBox[0].Top) - 10) * (MarkPointViewModel.scale)).ToString());
                     // The width runs from the first box's left edge to the last box's right edge.
                     // This only wraps the whole grid if Sort leaves the top-left box first and the
                     // bottom-right box last. Adding 2 * 10 restores the margin on both sides.
-                    viewModel2.MarkPointWidth = (((allSelectBox[allSelectBox.Count - 1].Right - allSelectBox[0].Left + 2 * 10) * (MarkPointViewModel.scale)).ToString());
-                    viewModel2.MarkPointHeight = (((allSelectBox[allSelectBox.Count - 1].Bottom - allSelectBox[0].Top + 2 * 10) * (MarkPointViewModel.scale)).ToString());
+                    objectViewModel.MarkPointWidth = (((allSelectBox[allSelectBox.Count - 1].Right - allSelectBox[0].Left + 2 * 10) * (MarkPointViewModel.scale)).ToString());
+                    objectViewModel.MarkPointHeight = (((allSelectBox[allSelectBox.Count - 1].Bottom - allSelectBox[0].Top + 2 * 10) * (MarkPointViewModel.scale)).ToString());
                     //去掉当前图层
-                    modle.CurrentGrid.Children.Remove(viewModel2.LabelControl);
+                    modle.CurrentGrid.Children.Remove(objectViewModel.LabelControl);
                     foreach (System.Windows.Rect box in allSelectBox)//forech小box
                     {
                         //template => 控件Label
@@ -458,8 +458,8 @@ namespace TorteVo.TemplateDesigner
                         modle.CurrentGrid.Children.Add(boxItemLabel);
                     }
                     //最后是之前去掉的图层
-                    modle.CurrentGrid.Children.Add(viewModel2.LabelControl);
-                    viewModel2.IsCloneButtonVisible = Visibility.Visible;
+                    modle.CurrentGrid.Children.Add(objectViewModel.LabelControl);
+                    objectViewModel.IsCloneButtonVisible = Visibility.Visible;
                     System.Windows.MessageBox.Show("识别成功");
                 }
             }
