@@ -47,10 +47,10 @@ namespace TorteVo.TemplateDesigner
 
             if (_tc.CurrentLabel.DataContext is AnchorViewModel)
             {
-                AnchorViewModel _av = _tc.CurrentLabel.DataContext as AnchorViewModel;
-                if (_av != null)
+                AnchorViewModel anchorVM = _tc.CurrentLabel.DataContext as AnchorViewModel;
+                if (anchorVM != null)
                 {
-                    _tc.CurrentAnchorSignList.Remove(_av);
+                    _tc.CurrentAnchorSignList.Remove(anchorVM);
                     _tc.AnchorListVisibility = Visibility.Visible;
                     // Setting ItemsSource to null and then back to the list makes the ListBox
                     // rebuild from the changed collection.
@@ -78,8 +78,8 @@ namespace TorteVo.TemplateDesigner
             else if (_tc.CurrentLabel.DataContext is SignAreaViewModel)
             {
 
-                SignAreaViewModel _signAreaVM = _tc.CurrentLabel.DataContext as SignAreaViewModel;
-                if (_signAreaVM != null)
+                SignAreaViewModel signAreaVM = _tc.CurrentLabel.DataContext as SignAreaViewModel;
+                if (signAreaVM != null)
                 {
                     // Sign-area, absence and violation marks are held as a single value, not a
                     // list, so deleting one clears that value.
