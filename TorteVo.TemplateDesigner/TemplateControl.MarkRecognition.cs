@@ -306,12 +306,12 @@ namespace TorteVo.TemplateDesigner
                 return;
             }
 
-            AdmissionViewModel vmLable = objectLabel.DataContext as AdmissionViewModel;
+            AdmissionViewModel admissionVM = objectLabel.DataContext as AdmissionViewModel;
 
             //更改鼠标指针
             if (e.LeftButton == MouseButtonState.Released &&
                 (vm.CurrentWorkState == TemplateControlViewModel.WorkState.Default ||
-                (vmLable.AdmissionItemList != null && vmLable.AdmissionItemList.Count != 0)))
+                (admissionVM.AdmissionItemList != null && admissionVM.AdmissionItemList.Count != 0)))
             {
                 CurrentMouseCursorType = GetMouseType(objectLabel);
                 ChangeCursor();
@@ -395,14 +395,14 @@ namespace TorteVo.TemplateDesigner
             processBar.BusyContent = "正在识别，请稍候...";
             this.IsEnabled = false;
 
-            Thread m_thread = new Thread(new ThreadStart(() =>
+            Thread thread = new Thread(new ThreadStart(() =>
             {
                 // Recognition runs off the UI thread, so every view-model or image change below
                 // goes through the Dispatcher.
-                voidDelegate m_delegate = new voidDelegate(IdentifyMarkPoint);
-                m_delegate.BeginInvoke(null, null);
+                voidDelegate identifyDelegate = new voidDelegate(IdentifyMarkPoint);
+                identifyDelegate.BeginInvoke(null, null);
             }));
-            m_thread.Start();
+            thread.Start();
         }
 
         /// <summary>
