@@ -144,14 +144,14 @@ namespace TorteVo.TemplateDesigner
                                 // PushMulti takes an array, so the list is copied to one. A group
                                 // with no points still yields an empty contour that is added to
                                 // the list.
-                                Point[] ga = new Point[tempList.Count];//将list转成point[]类型
-                                for (int i = 0; i < ga.Length; i++)
+                                Point[] pointArray = new Point[tempList.Count];//将list转成point[]类型
+                                for (int i = 0; i < pointArray.Length; i++)
                                 {
-                                    ga[i] = tempList[i];
+                                    pointArray[i] = tempList[i];
                                 }
                                 // BACK appends the points in order, so the contour keeps the
                                 // file's point sequence.
-                                gcontour.PushMulti(ga, Emgu.CV.CvEnum.BACK_OR_FRONT.BACK);
+                                gcontour.PushMulti(pointArray, Emgu.CV.CvEnum.BACK_OR_FRONT.BACK);
                                 vm.ContourList[0].Add(gcontour);
                             }
                         }
