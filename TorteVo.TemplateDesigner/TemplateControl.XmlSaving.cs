@@ -24,7 +24,7 @@ using TorteVo.Core.ViewModel;
 namespace TorteVo.TemplateDesigner
 {
     /// <summary>
-    /// TemplatePage.xaml 的交互逻辑
+    /// TemplateControl.xaml 的交互逻辑
     /// </summary>
     public partial class TemplateControl : UserControl
     {
