@@ -152,15 +152,15 @@ namespace TorteVo.TemplateDesigner
                     // arithmetic relies on this.
                     bmp.SetResolution(96, 96);
 
-                    System.Drawing.Bitmap bmp2 = new System.Drawing.Bitmap(bmp);
+                    System.Drawing.Bitmap frontBitmap = new System.Drawing.Bitmap(bmp);
                     // Produces a 24-bit RGB copy of the page. This copy is kept in pageImageSource
                     // for processing, apart from the displayed BitmapImage.
-                    bmp2 = bmp2.Clone(new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height),System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+                    frontBitmap = frontBitmap.Clone(new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height),System.Drawing.Imaging.PixelFormat.Format24bppRgb);
                     bmp.Dispose();
 
                     var msBmp = new MemoryStream();
 
-                    bmp2.Save(msBmp, ImageFormat.Bmp);
+                    frontBitmap.Save(msBmp, ImageFormat.Bmp);
 
                     BitmapImage bitmapImage = new BitmapImage();
 
@@ -177,7 +177,7 @@ namespace TorteVo.TemplateDesigner
                     fs.Close();
                     templatevm.pageImage[0] = bitmapImage;
 
-                    templatevm.pageImageSource[0] = bmp2;
+                    templatevm.pageImageSource[0] = frontBitmap;
                     // Only the first sheet is put on screen. The other sheets keep their images in
                     // their own view models.
                     if (i == 0)
@@ -220,13 +220,13 @@ namespace TorteVo.TemplateDesigner
 
                     bmp1.SetResolution(96, 96);
 
-                    System.Drawing.Bitmap bmp3 = new System.Drawing.Bitmap(bmp1);
-                    bmp3 = bmp3.Clone(new System.Drawing.Rectangle(0, 0, bmp1.Width, bmp1.Height), System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+                    System.Drawing.Bitmap backBitmap = new System.Drawing.Bitmap(bmp1);
+                    backBitmap = backBitmap.Clone(new System.Drawing.Rectangle(0, 0, bmp1.Width, bmp1.Height), System.Drawing.Imaging.PixelFormat.Format24bppRgb);
                     bmp1.Dispose();
 
                     var msBmp1 = new MemoryStream(); 
 
-                    bmp3.Save(msBmp1, ImageFormat.Bmp);
+                    backBitmap.Save(msBmp1, ImageFormat.Bmp);
 
                     BitmapImage bitmapImage1 = new BitmapImage();
 
@@ -241,7 +241,7 @@ namespace TorteVo.TemplateDesigner
                     fs1.Close();
                     templatevm.pageImage[1] = bitmapImage1;
 
-                    templatevm.pageImageSource[1] = bmp3;
+                    templatevm.pageImageSource[1] = backBitmap;
                       if (i == 0)
                      {
                       imgPage2.Source = bitmapImage1;
