@@ -87,22 +87,22 @@ namespace TorteVo.TemplateDesigner
                             byte[] imgByte = new byte[filestream.Length];
                             filestream.Read(imgByte, 0, (int)filestream.Length);
 
-                            Bitmap bt = new System.Drawing.Bitmap(new MemoryStream(imgByte));
+                            Bitmap fileBitmap = new System.Drawing.Bitmap(new MemoryStream(imgByte));
                             // Setting 96 DPI makes WPF's BitmapImage.Width and Height, which are
                             // measured in device-independent units, equal the pixel size; the
                             // scaled sizes below rely on that. For example, a 2480-pixel-wide scan
                             // at 300 DPI would otherwise report about 794 units.
-                            bt.SetResolution(96f, 96f);
+                            fileBitmap.SetResolution(96f, 96f);
     
-                            Bitmap bitmap = new System.Drawing.Bitmap(bt);
+                            Bitmap bitmap = new System.Drawing.Bitmap(fileBitmap);
                             // Every page is normalised to 24bpp RGB whatever format the scanner or
                             // file produced, so later image work always gets the same pixel
                             // layout.
-                            bitmap = bitmap.Clone(new System.Drawing.Rectangle(0, 0, bt.Width, bt.Height), System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-                            // bt can be disposed here because the GDI+ copy and clone no longer
-                            // depend on it, while the file stream stays open until the BMP round
-                            // trip has finished.
-                            bt.Dispose();
+                            bitmap = bitmap.Clone(new System.Drawing.Rectangle(0, 0, fileBitmap.Width, fileBitmap.Height), System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+                            // fileBitmap can be disposed here because the GDI+ copy and clone no
+                            // longer depend on it, while the file stream stays open until the BMP
+                            // round trip has finished.
+                            fileBitmap.Dispose();
                             MemoryStream bitmapStream = new MemoryStream();
                             bitmap.Save(bitmapStream, System.Drawing.Imaging.ImageFormat.Bmp);
 
@@ -132,12 +132,12 @@ namespace TorteVo.TemplateDesigner
                             imgByte = new byte[filestream.Length];
                             filestream.Read(imgByte, 0, (int)filestream.Length);
 
-                            bt = new System.Drawing.Bitmap(new MemoryStream(imgByte));
-                            bt.SetResolution(96f, 96f);
+                            fileBitmap = new System.Drawing.Bitmap(new MemoryStream(imgByte));
+                            fileBitmap.SetResolution(96f, 96f);
 
-                            bitmap = new System.Drawing.Bitmap(bt);
-                            bitmap = bitmap.Clone(new System.Drawing.Rectangle(0, 0, bt.Width, bt.Height), System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-                            bt.Dispose();
+                            bitmap = new System.Drawing.Bitmap(fileBitmap);
+                            bitmap = bitmap.Clone(new System.Drawing.Rectangle(0, 0, fileBitmap.Width, fileBitmap.Height), System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+                            fileBitmap.Dispose();
                             bitmapStream = new MemoryStream();
                             bitmap.Save(bitmapStream, System.Drawing.Imaging.ImageFormat.Bmp);
 
@@ -250,13 +250,13 @@ namespace TorteVo.TemplateDesigner
                     byte[] imgByte = new byte[filestream.Length];
                     filestream.Read(imgByte, 0, (int)filestream.Length);
 
-                    Bitmap bt = new System.Drawing.Bitmap(new MemoryStream(imgByte));
-                    bt.SetResolution(96f, 96f);
+                    Bitmap fileBitmap = new System.Drawing.Bitmap(new MemoryStream(imgByte));
+                    fileBitmap.SetResolution(96f, 96f);
                     // Same normalisation as the scan path: 96 DPI, then 24bpp RGB, then a BMP copy
                     // for WPF.
-                    Bitmap bitmap = new System.Drawing.Bitmap(bt);
-                    bitmap = bitmap.Clone(new System.Drawing.Rectangle(0, 0, bt.Width, bt.Height), System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-                    bt.Dispose();
+                    Bitmap bitmap = new System.Drawing.Bitmap(fileBitmap);
+                    bitmap = bitmap.Clone(new System.Drawing.Rectangle(0, 0, fileBitmap.Width, fileBitmap.Height), System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+                    fileBitmap.Dispose();
 
                     MemoryStream bitmapStream = new MemoryStream();
                     bitmap.Save(bitmapStream, System.Drawing.Imaging.ImageFormat.Bmp);
