@@ -346,15 +346,15 @@ namespace TorteVo.TemplateDesigner
                                 };
                                 if (node4.Name == "AdminItem")
                                 {
-                                    var aminItem = new AdmissionItemViewModel();
-                                    label2.DataContext = aminItem;
-                                    aminItem.LabelControl = label2;
-                                    aminItem.MarkPointName = node4.GetAttribute("MarkName");
-                                    aminItem.MarkPointX = node4.GetAttribute("MarkX");
-                                    aminItem.MarkPointY = node4.GetAttribute("MarkY");
-                                    aminItem.MarkPointWidth = node4.GetAttribute("MarkWidth");
-                                    aminItem.MarkPointHeight = node4.GetAttribute("MarkHeight");
-                                    ap.AdmissionItemList.Add(aminItem);
+                                    var itemVM = new AdmissionItemViewModel();
+                                    label2.DataContext = itemVM;
+                                    itemVM.LabelControl = label2;
+                                    itemVM.MarkPointName = node4.GetAttribute("MarkName");
+                                    itemVM.MarkPointX = node4.GetAttribute("MarkX");
+                                    itemVM.MarkPointY = node4.GetAttribute("MarkY");
+                                    itemVM.MarkPointWidth = node4.GetAttribute("MarkWidth");
+                                    itemVM.MarkPointHeight = node4.GetAttribute("MarkHeight");
+                                    ap.AdmissionItemList.Add(itemVM);
                                     // Item labels enter the grid before their parent label, so the
                                     // parent sits later in the child order and is drawn above its
                                     // items.
@@ -420,15 +420,15 @@ namespace TorteVo.TemplateDesigner
                                 // other child elements produce an unused label.
                                 if (node4.Name == "ChoiceItem")
                                 {
-                                    var aminItem = new ObjectItemViewModel();
-                                    label2.DataContext = aminItem;
-                                    aminItem.LabelControl = label2;
-                                    aminItem.MarkPointName = node4.GetAttribute("MarkName");
-                                    aminItem.MarkPointX = node4.GetAttribute("MarkX");
-                                    aminItem.MarkPointY = node4.GetAttribute("MarkY");
-                                    aminItem.MarkPointWidth = node4.GetAttribute("MarkWidth");
-                                    aminItem.MarkPointHeight = node4.GetAttribute("MarkHeight");
-                                    ap.ObjectItemList.Add(aminItem);
+                                    var itemVM = new ObjectItemViewModel();
+                                    label2.DataContext = itemVM;
+                                    itemVM.LabelControl = label2;
+                                    itemVM.MarkPointName = node4.GetAttribute("MarkName");
+                                    itemVM.MarkPointX = node4.GetAttribute("MarkX");
+                                    itemVM.MarkPointY = node4.GetAttribute("MarkY");
+                                    itemVM.MarkPointWidth = node4.GetAttribute("MarkWidth");
+                                    itemVM.MarkPointHeight = node4.GetAttribute("MarkHeight");
+                                    ap.ObjectItemList.Add(itemVM);
                                     vm.PageGrid[0].Children.Add(label2);
                                 }
                             }
