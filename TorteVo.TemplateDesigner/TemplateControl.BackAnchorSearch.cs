@@ -17,8 +17,8 @@ namespace TorteVo.TemplateDesigner
         {
             // Index examPage must exist in TemplateControlVMList; only a null entry is reported
             // here, and the method then returns false.
-            TemplateControlViewModel currenTemplate = TemplateControlVMList[examPage];
-            if (currenTemplate == null)
+            TemplateControlViewModel currentTemplate = TemplateControlVMList[examPage];
+            if (currentTemplate == null)
             {
                 MessageBox.Show("第" + (examPage + 1) + "张试卷的数据初始化失败");
                 return false;
@@ -32,7 +32,7 @@ namespace TorteVo.TemplateDesigner
             maxX = Int32.MinValue;
             minY = Int32.MaxValue;
             maxY = Int32.MinValue;
-            foreach (var item in currenTemplate.ObjectSignList[1])
+            foreach (var item in currentTemplate.ObjectSignList[1])
             {
                 // The mark coordinates are strings. Each must parse as an int, or Int32.Parse
                 // throws and the whole search stops.
@@ -52,7 +52,7 @@ namespace TorteVo.TemplateDesigner
                     maxY = markY + markHeight;
             }
             // Subject marks widen the same box, so the margins must clear both kinds of region.
-            foreach (var item in currenTemplate.SubjectSignList[1])
+            foreach (var item in currentTemplate.SubjectSignList[1])
             {
                 markX = Int32.Parse(item.OriginalMarkPointX);
                 markWidth = Int32.Parse(item.OriginalMarkPointWidth);
@@ -78,11 +78,11 @@ namespace TorteVo.TemplateDesigner
             List<Contour<System.Drawing.Point>> anchorContourList = new List<Contour<System.Drawing.Point>>();
             // Earlier anchors on the back page are cleared before detection. Later code reads this
             // list, including each CheckOverLay call.
-            currenTemplate.AnchorSignList[1].Clear();
+            currentTemplate.AnchorSignList[1].Clear();
             int startX = 0, startY = 0, roiWidth = 1, roiHeight = 1;
             // The back page is made current before any label is created, so new anchor labels go
             // to page 1.
-            currenTemplate.CurrentPage = 1;
+            currentTemplate.CurrentPage = 1;
             // The left strip runs from x 50 up to the left edge of the marked area, and from y 20
             // to 20 px above the bottom. It is searched only when there is room left of x 50. For
             // example, with minX 300 on a 3500 px high page, the strip is 250 × 3460 starting at
@@ -92,10 +92,10 @@ namespace TorteVo.TemplateDesigner
                 startX = 50;
                 startY = 20;
                 roiWidth = minX - startX;
-                roiHeight = currenTemplate.pageImageSource[1].Height - 40;
+                roiHeight = currentTemplate.pageImageSource[1].Height - 40;
                 // Only the strip is cropped. Contour coordinates are therefore relative to
                 // (startX, startY) and must have those offsets added back.
-                System.Drawing.Bitmap stripImage = currenTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currenTemplate.pageImageSource[1].PixelFormat);
+                System.Drawing.Bitmap stripImage = currentTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currentTemplate.pageImageSource[1].PixelFormat);
                 Image<Bgr, Byte> imgOffset = new Image<Bgr, byte>(stripImage);
                 Image<Gray, Byte> gray = imgOffset.Convert<Gray, Byte>();
                 // The inverse threshold turns pixels darker than 128 white (255) and everything
@@ -119,7 +119,7 @@ namespace TorteVo.TemplateDesigner
                     {
                         if (contoursWithoutHole.BoundingRectangle.Height > 15)
                         {
-                            if (CheckOverLay(currenTemplate.AnchorSignList[1], contoursWithoutHole, startX, startY))
+                            if (CheckOverLay(currentTemplate.AnchorSignList[1], contoursWithoutHole, startX, startY))
                             {
                                 if (contoursWithoutHole.Area > 20)
                                 {
@@ -128,8 +128,8 @@ namespace TorteVo.TemplateDesigner
                                     // DataContext is then read as an AnchorViewModel. anchorPoint
                                     // is used without a null check, so the factory must return
                                     // that view model for this type.
-                                    currenTemplate.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.AnchorPoint;
-                                    Label lbl = LabelFactory.CreatLabel(currenTemplate, TemplateControlVMList, new System.Windows.Point());
+                                    currentTemplate.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.AnchorPoint;
+                                    Label lbl = LabelFactory.CreatLabel(currentTemplate, TemplateControlVMList, new System.Windows.Point());
                                     AnchorViewModel anchorPoint = lbl.DataContext as AnchorViewModel;
                                     // The offset converts strip coordinates back to page
                                     // coordinates. For example, a contour at x 12 in the left
@@ -151,13 +151,13 @@ namespace TorteVo.TemplateDesigner
                         {
                             if (contoursWithoutHole.BoundingRectangle.Height > 15)
                             {
-                                if (CheckOverLay(currenTemplate.AnchorSignList[1], contoursWithoutHole, startX, startY))
+                                if (CheckOverLay(currentTemplate.AnchorSignList[1], contoursWithoutHole, startX, startY))
                                 {
                                     if (contoursWithoutHole.Area > 20)
                                     {
                                         anchorContourList.Add(contoursWithoutHole);
-                                        currenTemplate.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.AnchorPoint;
-                                        Label lbl = LabelFactory.CreatLabel(currenTemplate, TemplateControlVMList, new System.Windows.Point());
+                                        currentTemplate.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.AnchorPoint;
+                                        Label lbl = LabelFactory.CreatLabel(currentTemplate, TemplateControlVMList, new System.Windows.Point());
                                         AnchorViewModel anchorPoint = lbl.DataContext as AnchorViewModel;
                                         anchorPoint.MarkPointX = (contoursWithoutHole.BoundingRectangle.X + startX).ToString();
                                         anchorPoint.MarkPointY = (contoursWithoutHole.BoundingRectangle.Y + startY).ToString();
@@ -172,15 +172,15 @@ namespace TorteVo.TemplateDesigner
             }
 
             //右边是否存在定点
-            if (maxX < currenTemplate.pageImageSource[1].Width - 50)
+            if (maxX < currentTemplate.pageImageSource[1].Width - 50)
             {
                 startX = maxX;
                 startY = 20;
                 // The strip stops 50 px short of the page edge, just as the left strip starts 50
                 // px in.
-                roiWidth = currenTemplate.pageImageSource[1].Width - 50 - maxX;
-                roiHeight = currenTemplate.pageImageSource[1].Height - 40;
-                System.Drawing.Bitmap stripImage = currenTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currenTemplate.pageImageSource[1].PixelFormat);
+                roiWidth = currentTemplate.pageImageSource[1].Width - 50 - maxX;
+                roiHeight = currentTemplate.pageImageSource[1].Height - 40;
+                System.Drawing.Bitmap stripImage = currentTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currentTemplate.pageImageSource[1].PixelFormat);
                 Image<Bgr, Byte> imgOffset = new Image<Bgr, byte>(stripImage);
                 Image<Gray, Byte> gray = imgOffset.Convert<Gray, Byte>();
                 Image<Gray, Byte> threshImg = gray.ThresholdBinaryInv(new Gray(128), new Gray(255));
@@ -193,12 +193,12 @@ namespace TorteVo.TemplateDesigner
                 {
                     if (contoursWithoutHole.BoundingRectangle.Width > 25)
                         if (contoursWithoutHole.BoundingRectangle.Height > 15)
-                            if (CheckOverLay(currenTemplate.AnchorSignList[1], contoursWithoutHole, startX, startY))
+                            if (CheckOverLay(currentTemplate.AnchorSignList[1], contoursWithoutHole, startX, startY))
                                 if (contoursWithoutHole.Area > 20)
                                 {
                                     anchorContourList.Add(contoursWithoutHole);
-                                    currenTemplate.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.AnchorPoint;
-                                    Label lbl = LabelFactory.CreatLabel(currenTemplate, TemplateControlVMList, new System.Windows.Point());
+                                    currentTemplate.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.AnchorPoint;
+                                    Label lbl = LabelFactory.CreatLabel(currentTemplate, TemplateControlVMList, new System.Windows.Point());
                                     AnchorViewModel anchorPoint = lbl.DataContext as AnchorViewModel;
                                     anchorPoint.MarkPointX = (contoursWithoutHole.BoundingRectangle.X + startX).ToString();
                                     anchorPoint.MarkPointY = (contoursWithoutHole.BoundingRectangle.Y + startY).ToString();
@@ -210,12 +210,12 @@ namespace TorteVo.TemplateDesigner
                         contoursWithoutHole = contoursWithoutHole.HNext;
                         if (contoursWithoutHole.BoundingRectangle.Width > 25)
                             if (contoursWithoutHole.BoundingRectangle.Height > 15)
-                                if (CheckOverLay(currenTemplate.AnchorSignList[1], contoursWithoutHole, startX, startY))
+                                if (CheckOverLay(currentTemplate.AnchorSignList[1], contoursWithoutHole, startX, startY))
                                     if (contoursWithoutHole.Area > 20)
                                     {
                                         anchorContourList.Add(contoursWithoutHole);
-                                        currenTemplate.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.AnchorPoint;
-                                        Label lbl = LabelFactory.CreatLabel(currenTemplate, TemplateControlVMList, new System.Windows.Point());
+                                        currentTemplate.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.AnchorPoint;
+                                        Label lbl = LabelFactory.CreatLabel(currentTemplate, TemplateControlVMList, new System.Windows.Point());
                                         AnchorViewModel anchorPoint = lbl.DataContext as AnchorViewModel;
                                         anchorPoint.MarkPointX = (contoursWithoutHole.BoundingRectangle.X + startX).ToString();
                                         anchorPoint.MarkPointY = (contoursWithoutHole.BoundingRectangle.Y + startY).ToString();
@@ -232,9 +232,9 @@ namespace TorteVo.TemplateDesigner
                 // twice. CheckOverLay is the only step between a found contour and a new label.
                 startX = 50;
                 startY = 20;
-                roiWidth = currenTemplate.pageImageSource[1].Width - 100;
+                roiWidth = currentTemplate.pageImageSource[1].Width - 100;
                 roiHeight = minY - 20;
-                System.Drawing.Bitmap stripImage = currenTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currenTemplate.pageImageSource[1].PixelFormat);
+                System.Drawing.Bitmap stripImage = currentTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currentTemplate.pageImageSource[1].PixelFormat);
                 Image<Bgr, Byte> imgOffset = new Image<Bgr, byte>(stripImage);
                 Image<Gray, Byte> gray = imgOffset.Convert<Gray, Byte>();
                 Image<Gray, Byte> threshImg = gray.ThresholdBinaryInv(new Gray(128), new Gray(255));
@@ -247,12 +247,12 @@ namespace TorteVo.TemplateDesigner
                 {
                     if (contoursWithoutHole.BoundingRectangle.Width > 25)
                         if (contoursWithoutHole.BoundingRectangle.Height > 15)
-                            if (CheckOverLay(currenTemplate.AnchorSignList[1], contoursWithoutHole, startX, startY))
+                            if (CheckOverLay(currentTemplate.AnchorSignList[1], contoursWithoutHole, startX, startY))
                                 if (contoursWithoutHole.Area > 20)
                                 {
                                     anchorContourList.Add(contoursWithoutHole);
-                                    currenTemplate.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.AnchorPoint;
-                                    Label lbl = LabelFactory.CreatLabel(currenTemplate, TemplateControlVMList, new System.Windows.Point());
+                                    currentTemplate.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.AnchorPoint;
+                                    Label lbl = LabelFactory.CreatLabel(currentTemplate, TemplateControlVMList, new System.Windows.Point());
                                     AnchorViewModel anchorPoint = lbl.DataContext as AnchorViewModel;
                                     anchorPoint.MarkPointX = (contoursWithoutHole.BoundingRectangle.X + startX).ToString();
                                     anchorPoint.MarkPointY = (contoursWithoutHole.BoundingRectangle.Y + startY).ToString();
@@ -264,12 +264,12 @@ namespace TorteVo.TemplateDesigner
                         contoursWithoutHole = contoursWithoutHole.HNext;
                         if (contoursWithoutHole.BoundingRectangle.Width > 25)
                             if (contoursWithoutHole.BoundingRectangle.Height > 15)
-                                if (CheckOverLay(currenTemplate.AnchorSignList[1], contoursWithoutHole, startX, startY))
+                                if (CheckOverLay(currentTemplate.AnchorSignList[1], contoursWithoutHole, startX, startY))
                                     if (contoursWithoutHole.Area > 20)
                                     {
                                         anchorContourList.Add(contoursWithoutHole);
-                                        currenTemplate.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.AnchorPoint;
-                                        Label lbl = LabelFactory.CreatLabel(currenTemplate, TemplateControlVMList, new System.Windows.Point());
+                                        currentTemplate.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.AnchorPoint;
+                                        Label lbl = LabelFactory.CreatLabel(currentTemplate, TemplateControlVMList, new System.Windows.Point());
                                         AnchorViewModel anchorPoint = lbl.DataContext as AnchorViewModel;
                                         anchorPoint.MarkPointX = (contoursWithoutHole.BoundingRectangle.X + startX).ToString();
                                         anchorPoint.MarkPointY = (contoursWithoutHole.BoundingRectangle.Y + startY).ToString();
@@ -280,15 +280,15 @@ namespace TorteVo.TemplateDesigner
                 }
             }
             //下面是否存在定点
-            if (maxY < currenTemplate.pageImageSource[1].Height - 20)
+            if (maxY < currentTemplate.pageImageSource[1].Height - 20)
             {
                 startX = 50;
                 startY = maxY;
-                roiWidth = currenTemplate.pageImageSource[1].Width - 100;
+                roiWidth = currentTemplate.pageImageSource[1].Width - 100;
                 // For example, a page 3508 high with maxY 3300 gives a strip 188 px high starting
                 // at y 3300.
-                roiHeight = currenTemplate.pageImageSource[1].Height - 20 - maxY;
-                System.Drawing.Bitmap stripImage = currenTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currenTemplate.pageImageSource[1].PixelFormat);
+                roiHeight = currentTemplate.pageImageSource[1].Height - 20 - maxY;
+                System.Drawing.Bitmap stripImage = currentTemplate.pageImageSource[1].Clone(new System.Drawing.Rectangle(startX, startY, roiWidth, roiHeight), currentTemplate.pageImageSource[1].PixelFormat);
                 Image<Bgr, Byte> imgOffset = new Image<Bgr, byte>(stripImage);
                 Image<Gray, Byte> gray = imgOffset.Convert<Gray, Byte>();
                 Image<Gray, Byte> threshImg = gray.ThresholdBinaryInv(new Gray(128), new Gray(255));
@@ -301,12 +301,12 @@ namespace TorteVo.TemplateDesigner
                 {
                     if (contoursWithoutHole.BoundingRectangle.Width > 25)
                         if (contoursWithoutHole.BoundingRectangle.Height > 15)
-                            if (CheckOverLay(currenTemplate.AnchorSignList[1], contoursWithoutHole, startX, startY))
+                            if (CheckOverLay(currentTemplate.AnchorSignList[1], contoursWithoutHole, startX, startY))
                                 if (contoursWithoutHole.Area > 20)
                                 {
                                     anchorContourList.Add(contoursWithoutHole);
-                                    currenTemplate.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.AnchorPoint;
-                                    Label lbl = LabelFactory.CreatLabel(currenTemplate, TemplateControlVMList, new System.Windows.Point());
+                                    currentTemplate.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.AnchorPoint;
+                                    Label lbl = LabelFactory.CreatLabel(currentTemplate, TemplateControlVMList, new System.Windows.Point());
                                     AnchorViewModel anchorPoint = lbl.DataContext as AnchorViewModel;
                                     anchorPoint.MarkPointX = (contoursWithoutHole.BoundingRectangle.X + startX).ToString();
                                     anchorPoint.MarkPointY = (contoursWithoutHole.BoundingRectangle.Y + startY).ToString();
@@ -318,12 +318,12 @@ namespace TorteVo.TemplateDesigner
                         contoursWithoutHole = contoursWithoutHole.HNext;
                         if (contoursWithoutHole.BoundingRectangle.Width > 25)
                             if (contoursWithoutHole.BoundingRectangle.Height > 15)
-                                if (CheckOverLay(currenTemplate.AnchorSignList[1], contoursWithoutHole, startX, startY))
+                                if (CheckOverLay(currentTemplate.AnchorSignList[1], contoursWithoutHole, startX, startY))
                                     if (contoursWithoutHole.Area > 20)
                                     {
                                         anchorContourList.Add(contoursWithoutHole);
-                                        currenTemplate.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.AnchorPoint;
-                                        Label lbl = LabelFactory.CreatLabel(currenTemplate, TemplateControlVMList, new System.Windows.Point());
+                                        currentTemplate.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.AnchorPoint;
+                                        Label lbl = LabelFactory.CreatLabel(currentTemplate, TemplateControlVMList, new System.Windows.Point());
                                         AnchorViewModel anchorPoint = lbl.DataContext as AnchorViewModel;
                                         anchorPoint.MarkPointX = (contoursWithoutHole.BoundingRectangle.X + startX).ToString();
                                         anchorPoint.MarkPointY = (contoursWithoutHole.BoundingRectangle.Y + startY).ToString();
@@ -335,7 +335,7 @@ namespace TorteVo.TemplateDesigner
             }
             // The flag is reset first, so a page that now finds enough anchors is no longer marked
             // virtual.
-            currenTemplate.TemplateFile.IsVirtualAnchor = false;
+            currentTemplate.TemplateFile.IsVirtualAnchor = false;
             // At least two anchors are needed to position the back page. With fewer, the page
             // falls back to virtual positioning.
             if (anchorContourList.Count < 2)
@@ -353,14 +353,14 @@ namespace TorteVo.TemplateDesigner
                 }
                 // This page also switches to virtual positioning, and the method still returns
                 // true.
-                currenTemplate.TemplateFile.IsVirtualAnchor = true;
+                currentTemplate.TemplateFile.IsVirtualAnchor = true;
                 return true;
             }
             else
             {
                 // The contours are stored as the back page's anchors only when two or more were
                 // found. Otherwise ContourList[1] keeps whatever it held before.
-                currenTemplate.ContourList[1] = anchorContourList;
+                currentTemplate.ContourList[1] = anchorContourList;
                 return true;
             }
         }
