@@ -109,7 +109,7 @@ namespace TorteVo.TemplateDesigner
                 // the default branch and are ignored.
                 foreach (XmlElement xmlElement in nodeList)
                 {
-                    switch ((string)xmlElement.Name)
+                    switch (xmlElement.Name)
                     {
                         case "TemplateConfig":
                             this.GetTemplateConfig(xmlElement, vm);
@@ -186,7 +186,7 @@ namespace TorteVo.TemplateDesigner
                 XmlNodeList nodeList = root.ChildNodes;
                 foreach (XmlElement xmlElement in nodeList)
                 {
-                    switch ((string)xmlElement.Name)
+                    switch (xmlElement.Name)
                     {
                         case "TemplateConfig":                          //获取 - 试卷模板字段
                             // GetTemplateFile replaces templateFile with a new instance.
@@ -326,16 +326,16 @@ namespace TorteVo.TemplateDesigner
         /// <summary>
         /// 根据模板文件 - 获取试卷页字段
         /// </summary>
-        /// <param name="Parentnode"></param>
-        public void GetExamPageConfig(XmlElement Parentnode, IdentifyTemplate templateFile, MainWindowViewModel mainVM)
+        /// <param name="parentNode"></param>
+        public void GetExamPageConfig(XmlElement parentNode, IdentifyTemplate templateFile, MainWindowViewModel mainVM)
         {
-            XmlNodeList nodeList = Parentnode.ChildNodes;
+            XmlNodeList nodeList = parentNode.ChildNodes;
             foreach (var item in nodeList)
             {
                 // Every child of ExamPageConfig is cast to XmlElement before its name is checked.
                 // Only ExamPage children build a page model.
                 XmlElement node = (XmlElement)item;
-                switch ((string)node.Name)
+                switch (node.Name)
                 {
                     case "ExamPage":
                         // Each ExamPage element produces its own view model, added to
@@ -376,18 +376,18 @@ namespace TorteVo.TemplateDesigner
                                 vm.TemplateFile.IsVerticalBarCode = myvalue;
                         }
                         
-                        foreach (var item2 in node.ChildNodes)
+                        foreach (var pageItem in node.ChildNodes)
                         {
                             // Page1 and Page2 inside an ExamPage are read without labels. Any
                             // other child element is ignored.
-                            XmlElement node2 = (XmlElement)item2;
-                            switch ((string)node2.Name)
+                            XmlElement pageNode = (XmlElement)pageItem;
+                            switch (pageNode.Name)
                             {
                                 case "Page1":
-                                    this.GetPage1ConfigNoLabel(node2, vm);
+                                    this.GetPage1ConfigNoLabel(pageNode, vm);
                                     break;
                                 case "Page2":
-                                    this.GetPage2ConfigNoLabel(node2, vm);
+                                    this.GetPage2ConfigNoLabel(pageNode, vm);
                                     break;
                                 default:
                                     break;
