@@ -44,21 +44,21 @@ namespace TorteVo.TemplateDesigner
         /// <param name="e"></param>
         public void SubjectLabel_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            TemplateControlViewModel modle = this.DataContext as TemplateControlViewModel;
-            modle.CurrentLabel = sender as Label;
-            if (modle.CurrentLabel == null)
+            TemplateControlViewModel model = this.DataContext as TemplateControlViewModel;
+            model.CurrentLabel = sender as Label;
+            if (model.CurrentLabel == null)
             {
                 return;
             }
             //将其他标签变背景透明
-            List<Label> otherLabels = modle.CurrentGrid.Children.OfType<Label>().Where(m => m != modle.CurrentLabel).ToList();
+            List<Label> otherLabels = model.CurrentGrid.Children.OfType<Label>().Where(m => m != model.CurrentLabel).ToList();
             //正常的foreach方法中，循环入口的collection是不允许一变更的，遍历图层
             foreach (Label l in otherLabels)
             {
                 l.Background = Brushes.Transparent;
             }
             //获取当前标注点的ViewModle
-            MarkPointViewModel viewModel = modle.CurrentLabel.DataContext as MarkPointViewModel;
+            MarkPointViewModel viewModel = model.CurrentLabel.DataContext as MarkPointViewModel;
             //隐藏图片删除按钮
             viewModel.IsClearButtonVisible = Visibility.Collapsed;
             // The side panel binds to the pressed mark, so edits in the panel change that mark.
@@ -67,22 +67,22 @@ namespace TorteVo.TemplateDesigner
             if (e.LeftButton == MouseButtonState.Pressed)
             {
                 //设置当前鼠标按下点位移量
-                modle.MouseDownPoint = Mouse.GetPosition(modle.CurrentGrid);
+                model.MouseDownPoint = Mouse.GetPosition(model.CurrentGrid);
                 //获取按下点当前X的位置
-                modle.MarkPointPosition = new Point(modle.CurrentLabel.Margin.Left, modle.CurrentLabel.Margin.Top);
+                model.MarkPointPosition = new Point(model.CurrentLabel.Margin.Left, model.CurrentLabel.Margin.Top);
                 //获取当前标注点的上次按下时的大小
-                modle.MarkPointZize = new Size(modle.CurrentLabel.Width, modle.CurrentLabel.Height);
+                model.MarkPointZize = new Size(model.CurrentLabel.Width, model.CurrentLabel.Height);
                 //判断当前是移动还是拉伸， 还是拖拉，双击创建，新建标注点
                 if (this.Cursor == Cursors.Hand)
                 {
                     // The cursor set during the last MouseMove decides the drag mode. Hand means
                     // move, any other non-arrow cursor means resize, and Arrow leaves the work
                     // state unchanged.
-                    modle.CurrentWorkState = TemplateControlViewModel.WorkState.MoveMarkPoint;
+                    model.CurrentWorkState = TemplateControlViewModel.WorkState.MoveMarkPoint;
                 }
                 else if (this.Cursor != Cursors.Arrow)
                 {
-                    modle.CurrentWorkState = TemplateControlViewModel.WorkState.ResizeMarkPoint;
+                    model.CurrentWorkState = TemplateControlViewModel.WorkState.ResizeMarkPoint;
                 }
             }
             //显示Grid
@@ -100,19 +100,19 @@ namespace TorteVo.TemplateDesigner
         /// <param name="e"></param>
         public void ObjectLabel_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            TemplateControlViewModel modle = this.DataContext as TemplateControlViewModel;
-            modle.CurrentLabel = sender as Label;
-            if (modle.CurrentLabel != null)
+            TemplateControlViewModel model = this.DataContext as TemplateControlViewModel;
+            model.CurrentLabel = sender as Label;
+            if (model.CurrentLabel != null)
             {
                 //将其他标签变背景透明
-                List<Label> otherLabels = modle.CurrentGrid.Children.OfType<Label>().Where(m => m != modle.CurrentLabel).ToList();
+                List<Label> otherLabels = model.CurrentGrid.Children.OfType<Label>().Where(m => m != model.CurrentLabel).ToList();
                 //正常的foreach方法中，循环入口的collection是不允许一变更的，遍历图层
                 foreach (Label l in otherLabels)
                 {
                     l.Background = Brushes.Transparent;
                 }
                 //获取当前标注点的ViewModle
-                ObjectViewModel viewModel = modle.CurrentLabel.DataContext as ObjectViewModel;
+                ObjectViewModel viewModel = model.CurrentLabel.DataContext as ObjectViewModel;
                 this.gridObjectSign.DataContext = viewModel;
                 // Combo index 0 means the question has no sub-questions, and index 1 means it has
                 // them.
@@ -128,45 +128,45 @@ namespace TorteVo.TemplateDesigner
                 if (e.LeftButton == MouseButtonState.Pressed)
                 {
                     //如果处于非初始状态且类型为非选择题,或者选择题子目不为空
-                    if (((modle.CurrentWorkState != TemplateControlViewModel.WorkState.CreateMarkPoint)
-                        && (modle.CurrentMarkPointType != TemplateControlViewModel.MarkPointType.Object))
+                    if (((model.CurrentWorkState != TemplateControlViewModel.WorkState.CreateMarkPoint)
+                        && (model.CurrentMarkPointType != TemplateControlViewModel.MarkPointType.Object))
                         || ((viewModel.ObjectItemList != null)
                         && (viewModel.ObjectItemList.Count != 0)))
                     {
                         //记录当前鼠标点位置
-                        modle.MouseDownPoint = Mouse.GetPosition(modle.CurrentGrid);
+                        model.MouseDownPoint = Mouse.GetPosition(model.CurrentGrid);
                         //记录当前标注点X
-                        modle.MarkPointPosition = new Point(modle.CurrentLabel.Margin.Left, modle.CurrentLabel.Margin.Top);
-                        modle.MarkPointZize = new Size(modle.CurrentLabel.Width, modle.CurrentLabel.Height);
+                        model.MarkPointPosition = new Point(model.CurrentLabel.Margin.Left, model.CurrentLabel.Margin.Top);
+                        model.MarkPointZize = new Size(model.CurrentLabel.Width, model.CurrentLabel.Height);
                         //同主观题判断
                         if (this.Cursor == Cursors.Hand)
                         {
-                            modle.CurrentWorkState = TemplateControlViewModel.WorkState.MoveMarkPoint;
+                            model.CurrentWorkState = TemplateControlViewModel.WorkState.MoveMarkPoint;
                         }
                         else if (this.Cursor != Cursors.Arrow)
                         {
-                            modle.CurrentWorkState = TemplateControlViewModel.WorkState.ResizeMarkPoint;
+                            model.CurrentWorkState = TemplateControlViewModel.WorkState.ResizeMarkPoint;
                         }
 
                     }
                     // 此种状态为 选择题状态下点击选择题的题目 创建子答案点
-                    else if ((e.LeftButton == MouseButtonState.Pressed) && (modle.CurrentWorkState == TemplateControlViewModel.WorkState.CreateMarkPoint) && (modle.CurrentMarkPointType == TemplateControlViewModel.MarkPointType.Object))
+                    else if ((e.LeftButton == MouseButtonState.Pressed) && (model.CurrentWorkState == TemplateControlViewModel.WorkState.CreateMarkPoint) && (model.CurrentMarkPointType == TemplateControlViewModel.MarkPointType.Object))
                     {
                         //就算是选择题的题目 鼠标状态还是初始的 此时鼠标按下即创建标注点
-                        modle.CurrentWorkState = TemplateControlViewModel.WorkState.CreateItemMarkPoint;
+                        model.CurrentWorkState = TemplateControlViewModel.WorkState.CreateItemMarkPoint;
                         //类型是选择题的子目
-                        modle.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.ObjectItem;
-                        modle.MouseDownPoint = Mouse.GetPosition(modle.CurrentGrid);
-                        modle.MarkPointPosition = new Point(modle.CurrentLabel.Margin.Left, modle.CurrentLabel.Margin.Top);
-                        modle.MarkPointZize = new Size(modle.CurrentLabel.Width, modle.CurrentLabel.Height);
+                        model.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.ObjectItem;
+                        model.MouseDownPoint = Mouse.GetPosition(model.CurrentGrid);
+                        model.MarkPointPosition = new Point(model.CurrentLabel.Margin.Left, model.CurrentLabel.Margin.Top);
+                        model.MarkPointZize = new Size(model.CurrentLabel.Width, model.CurrentLabel.Height);
                         //创建
-                        modle.CurrentItemLabel = LabelFactory.CreatLabel(modle.CurrentLabel, modle, modle.MouseDownPoint);
+                        model.CurrentItemLabel = LabelFactory.CreatLabel(model.CurrentLabel, model, model.MouseDownPoint);
                         // While drawing, the pointer is over the new item label rather than the
                         // question label. The new label therefore needs its own MouseMove handler
                         // to keep growing.
-                        modle.CurrentItemLabel.MouseMove += new MouseEventHandler(CurrentItemLabel_MouseMove);
+                        model.CurrentItemLabel.MouseMove += new MouseEventHandler(CurrentItemLabel_MouseMove);
                         //添加进图层
-                        modle.CurrentGrid.Children.Add(modle.CurrentItemLabel);
+                        model.CurrentGrid.Children.Add(model.CurrentItemLabel);
                     }
                 }
             }
@@ -196,10 +196,10 @@ namespace TorteVo.TemplateDesigner
         /// <param name="e"></param>
         public void ObjectLabel_MouseMove(object sender, MouseEventArgs e)
         {
-            TemplateControlViewModel modle = this.DataContext as TemplateControlViewModel;
+            TemplateControlViewModel model = this.DataContext as TemplateControlViewModel;
             //这样的做法的原因是  只作为拖动标记点的判断
             //按住左键拖动时 如果不是当前标注点 则不处理
-            if ((sender as Label) != modle.CurrentLabel && e.LeftButton == MouseButtonState.Pressed && modle.CurrentLabel != null)
+            if ((sender as Label) != model.CurrentLabel && e.LeftButton == MouseButtonState.Pressed && model.CurrentLabel != null)
             {
                 return;
             }
@@ -215,7 +215,7 @@ namespace TorteVo.TemplateDesigner
             if (e.LeftButton != MouseButtonState.Pressed)
             {
                 //如果当前是选择和选择题目状态或者子答题目不为空
-                if ((modle.CurrentWorkState == TemplateControlViewModel.WorkState.Default) || (viewModel.ObjectItemList != null) && (viewModel.ObjectItemList.Count != 0))
+                if ((model.CurrentWorkState == TemplateControlViewModel.WorkState.Default) || (viewModel.ObjectItemList != null) && (viewModel.ObjectItemList.Count != 0))
                 {
                     //获取当前鼠标类型
                     CurrentMouseCursorType = GetMouseType(myLabel);
@@ -223,9 +223,9 @@ namespace TorteVo.TemplateDesigner
                     ChangeCursor();
                 }
                 // 选择题状态且选择题子目为空
-                else if ((e.LeftButton != MouseButtonState.Pressed) && (modle.CurrentWorkState == TemplateControlViewModel.WorkState.CreateMarkPoint))
+                else if ((e.LeftButton != MouseButtonState.Pressed) && (model.CurrentWorkState == TemplateControlViewModel.WorkState.CreateMarkPoint))
                 {
-                    if (modle.CurrentMarkPointType == TemplateControlViewModel.MarkPointType.Object)
+                    if (model.CurrentMarkPointType == TemplateControlViewModel.MarkPointType.Object)
                     {
                         this.Cursor = Cursors.Cross;
                     }
@@ -239,22 +239,22 @@ namespace TorteVo.TemplateDesigner
             else
             {
                 //获取当前鼠标点的横纵坐标
-                Point pos = Mouse.GetPosition(modle.CurrentGrid);
+                Point pos = Mouse.GetPosition(model.CurrentGrid);
                 MarkPointViewModel markPointViewModel = myLabel.DataContext as MarkPointViewModel;
                 //判断当前是否为移动标注点状态
-                if (modle.CurrentWorkState == TemplateControlViewModel.WorkState.MoveMarkPoint)
+                if (model.CurrentWorkState == TemplateControlViewModel.WorkState.MoveMarkPoint)
                 {
                     //选鼠标移动范围小于模板范围
                     //X坐标直接通过属性改变标注点坐标 ;   O - D =这一坐标方向鼠标移动范围
-                    markPointViewModel.MarkPointX = Math.Min((modle.MarkPointPosition.X + (pos.X - modle.MouseDownPoint.X)), (modle.CurrentGrid.ActualWidth - markPointViewModel.LabelControl.ActualWidth)).ToString();
+                    markPointViewModel.MarkPointX = Math.Min((model.MarkPointPosition.X + (pos.X - model.MouseDownPoint.X)), (model.CurrentGrid.ActualWidth - markPointViewModel.LabelControl.ActualWidth)).ToString();
                     //Y坐标
-                    markPointViewModel.MarkPointY = Math.Min((modle.MarkPointPosition.Y + (pos.Y - modle.MouseDownPoint.Y)), (modle.CurrentGrid.ActualHeight - markPointViewModel.LabelControl.ActualHeight)).ToString();
+                    markPointViewModel.MarkPointY = Math.Min((model.MarkPointPosition.Y + (pos.Y - model.MouseDownPoint.Y)), (model.CurrentGrid.ActualHeight - markPointViewModel.LabelControl.ActualHeight)).ToString();
                 }
-                else if (modle.CurrentWorkState == TemplateControlViewModel.WorkState.ResizeMarkPoint)
+                else if (model.CurrentWorkState == TemplateControlViewModel.WorkState.ResizeMarkPoint)
                 {
                     ResizeCurrentLabel();
                 }
-                else if (modle.CurrentWorkState == TemplateControlViewModel.WorkState.CreateItemMarkPoint && modle.CurrentItemLabel != null)
+                else if (model.CurrentWorkState == TemplateControlViewModel.WorkState.CreateItemMarkPoint && model.CurrentItemLabel != null)
                 {
                     Thickness th = new Thickness();
                     double itemWidth = 0;
@@ -263,31 +263,31 @@ namespace TorteVo.TemplateDesigner
                     // The mouse-down point is the fixed corner. Dragging left or up moves the left
                     // or top edge to the pointer, so width and height are never negative. Example:
                     // down at X 200, pointer at 150 gives Left 150, width 50.
-                    if (pos.X > modle.MouseDownPoint.X)
+                    if (pos.X > model.MouseDownPoint.X)
                     {
-                        th.Left = modle.MouseDownPoint.X;
-                        itemWidth = pos.X - modle.MouseDownPoint.X;
+                        th.Left = model.MouseDownPoint.X;
+                        itemWidth = pos.X - model.MouseDownPoint.X;
                     }
                     else
                     {
                         th.Left = pos.X;
-                        itemWidth = modle.MouseDownPoint.X - pos.X;
+                        itemWidth = model.MouseDownPoint.X - pos.X;
                     }
 
-                    if (pos.Y > modle.MouseDownPoint.Y)
+                    if (pos.Y > model.MouseDownPoint.Y)
                     {
-                        th.Top = modle.MouseDownPoint.Y;
-                        itemHeight = pos.Y - modle.MouseDownPoint.Y;
+                        th.Top = model.MouseDownPoint.Y;
+                        itemHeight = pos.Y - model.MouseDownPoint.Y;
                     }
                     else
                     {
                         th.Top = pos.Y;
-                        itemHeight = modle.MouseDownPoint.Y - pos.Y;
+                        itemHeight = model.MouseDownPoint.Y - pos.Y;
                     }
 
-                    modle.CurrentItemLabel.Margin = th;
-                    modle.CurrentItemLabel.Width = itemWidth;
-                    modle.CurrentItemLabel.Height = itemHeight;
+                    model.CurrentItemLabel.Margin = th;
+                    model.CurrentItemLabel.Width = itemWidth;
+                    model.CurrentItemLabel.Height = itemHeight;
                 }
             }
             //鼠标移动不为左键时
@@ -304,15 +304,15 @@ namespace TorteVo.TemplateDesigner
         /// <param name="e"></param>
         public void CurrentItemLabel_MouseMove(object sender, MouseEventArgs e)
         {
-            TemplateControlViewModel modle = this.DataContext as TemplateControlViewModel;
+            TemplateControlViewModel model = this.DataContext as TemplateControlViewModel;
             //左键按下时
             if (e.LeftButton == MouseButtonState.Pressed)
             {
                 //获取鼠标当前位置
-                Point pos = Mouse.GetPosition(modle.CurrentGrid);
+                Point pos = Mouse.GetPosition(model.CurrentGrid);
                 //重点在在创建标注点了
                 //判断当前是否为创建子题标注点状态，标注点是否为空
-                if (modle.CurrentWorkState == TemplateControlViewModel.WorkState.CreateItemMarkPoint && modle.CurrentItemLabel != null)
+                if (model.CurrentWorkState == TemplateControlViewModel.WorkState.CreateItemMarkPoint && model.CurrentItemLabel != null)
                 {
                     Thickness th = new Thickness();
                     //初始化创建标注点参数
@@ -321,32 +321,32 @@ namespace TorteVo.TemplateDesigner
 
                     // This is the same fixed-corner rule as in ObjectLabel_MouseMove. Keep both in
                     // step so drawing behaves the same whichever label receives the event.
-                    if (pos.X > modle.MouseDownPoint.X)
+                    if (pos.X > model.MouseDownPoint.X)
                     {
-                        th.Left = modle.MouseDownPoint.X;
-                        itemWidth = pos.X - modle.MouseDownPoint.X;
+                        th.Left = model.MouseDownPoint.X;
+                        itemWidth = pos.X - model.MouseDownPoint.X;
                     }
                     else
                     {
                         th.Left = pos.X;
-                        itemWidth = modle.MouseDownPoint.X - pos.X;
+                        itemWidth = model.MouseDownPoint.X - pos.X;
                     }
 
-                    if (pos.Y > modle.MouseDownPoint.Y)
+                    if (pos.Y > model.MouseDownPoint.Y)
                     {
-                        th.Top = modle.MouseDownPoint.Y;
-                        itemHeight = pos.Y - modle.MouseDownPoint.Y;
+                        th.Top = model.MouseDownPoint.Y;
+                        itemHeight = pos.Y - model.MouseDownPoint.Y;
                     }
                     else
                     {
                         th.Top = pos.Y;
-                        itemHeight = modle.MouseDownPoint.Y - pos.Y;
+                        itemHeight = model.MouseDownPoint.Y - pos.Y;
                     }
 
                     //修正标注点的参数
-                    modle.CurrentItemLabel.Margin = th;
-                    modle.CurrentItemLabel.Width = itemWidth;
-                    modle.CurrentItemLabel.Height = itemHeight;
+                    model.CurrentItemLabel.Margin = th;
+                    model.CurrentItemLabel.Width = itemWidth;
+                    model.CurrentItemLabel.Height = itemHeight;
                 }
             }
         }
@@ -360,10 +360,10 @@ namespace TorteVo.TemplateDesigner
         private void BoxCHooseIdentify()
         {
             //获取数据源
-            TemplateControlViewModel modle = this.DataContext as TemplateControlViewModel;
+            TemplateControlViewModel model = this.DataContext as TemplateControlViewModel;
             // CurrentItemLabel must already be set by the drawing step, and the method stops if
             // that label is not an option item.
-            ObjectItemViewModel viewModel = modle.CurrentItemLabel.DataContext as ObjectItemViewModel;
+            ObjectItemViewModel viewModel = model.CurrentItemLabel.DataContext as ObjectItemViewModel;
             if (viewModel == null)
             {
                 return;
@@ -391,7 +391,7 @@ namespace TorteVo.TemplateDesigner
                 oripointArea.Height = int.Parse(viewModel.Parent.OriginalMarkPointHeight);
                 // Clone throws if the rectangle falls outside the page image. The 24bpp copy is
                 // written as JPEG into the stream that ImageOcrHelper reads.
-                System.Drawing.Bitmap img_origin = modle.PageImageSource.Clone(oripointArea, PixelFormat.Format24bppRgb);
+                System.Drawing.Bitmap img_origin = model.PageImageSource.Clone(oripointArea, PixelFormat.Format24bppRgb);
                 img_origin.Save(ms, ImageFormat.Jpeg);
                 // 实例化图像配置管理helper
                 helper = new ImageOcrHelper(ms);
@@ -407,7 +407,7 @@ namespace TorteVo.TemplateDesigner
                 allSelectBox = helper.BoxCHooseIdentify(markArea);
                 // The temporary item label drawn by the user is discarded whether or not detection
                 // found anything.
-                modle.CancelCreat(); //取消创建的标注点
+                model.CancelCreat(); //取消创建的标注点
                 if (allSelectBox == null)//识别后
                 {
                     return;
@@ -425,8 +425,8 @@ namespace TorteVo.TemplateDesigner
                     // col_length is non-zero and divides the count.
                     allSelectBox = Sort(allSelectBox, allSelectBox.Count / col_length, col_length);
 
-                    modle.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.Object;
-                    ObjectViewModel objectViewModel = modle.CurrentLabel.DataContext as ObjectViewModel;
+                    model.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.Object;
+                    ObjectViewModel objectViewModel = model.CurrentLabel.DataContext as ObjectViewModel;
                     objectViewModel.IsClearButtonVisible = Visibility.Visible;
 
                     //列数
@@ -443,11 +443,11 @@ namespace TorteVo.TemplateDesigner
                     objectViewModel.MarkPointWidth = (((allSelectBox[allSelectBox.Count - 1].Right - allSelectBox[0].Left + 2 * 10) * (MarkPointViewModel.scale)).ToString());
                     objectViewModel.MarkPointHeight = (((allSelectBox[allSelectBox.Count - 1].Bottom - allSelectBox[0].Top + 2 * 10) * (MarkPointViewModel.scale)).ToString());
                     //去掉当前图层
-                    modle.CurrentGrid.Children.Remove(objectViewModel.LabelControl);
+                    model.CurrentGrid.Children.Remove(objectViewModel.LabelControl);
                     foreach (System.Windows.Rect box in allSelectBox)//forech小box
                     {
                         //template => 控件Label
-                        Label boxItemLabel = LabelFactory.CreatLabel(modle.CurrentLabel, modle, new Point());
+                        Label boxItemLabel = LabelFactory.CreatLabel(model.CurrentLabel, model, new Point());
                         //Label => 动态字段
                         ObjectItemViewModel itemTemplate = boxItemLabel.DataContext as ObjectItemViewModel;
                         //设定字段参数
@@ -455,10 +455,10 @@ namespace TorteVo.TemplateDesigner
                         itemTemplate.MarkPointY = (((oldY + box.Top) - 1) * (MarkPointViewModel.scale)).ToString();
                         itemTemplate.MarkPointWidth = (((box.Right - box.Left) + 2) * (MarkPointViewModel.scale)).ToString();
                         itemTemplate.MarkPointHeight = (((box.Bottom - box.Top) + 2) * (MarkPointViewModel.scale)).ToString();
-                        modle.CurrentGrid.Children.Add(boxItemLabel);
+                        model.CurrentGrid.Children.Add(boxItemLabel);
                     }
                     //最后是之前去掉的图层
-                    modle.CurrentGrid.Children.Add(objectViewModel.LabelControl);
+                    model.CurrentGrid.Children.Add(objectViewModel.LabelControl);
                     objectViewModel.IsCloneButtonVisible = Visibility.Visible;
                     System.Windows.MessageBox.Show("识别成功");
                 }
@@ -469,7 +469,7 @@ namespace TorteVo.TemplateDesigner
                 Log.WriteLog("Template_Log", "模板功能出错, 原因如下：" + ex.ToString());
                 // Any exception discards the temporary item label, logs the full exception and
                 // shows a failure message.
-                modle.CancelCreat();
+                model.CancelCreat();
                 System.Windows.MessageBox.Show("识别失败");
             }
             finally
@@ -496,10 +496,10 @@ namespace TorteVo.TemplateDesigner
         private void BoxAdminIdentify()
         {
             //获取数据源
-            TemplateControlViewModel modle = this.DataContext as TemplateControlViewModel;
+            TemplateControlViewModel model = this.DataContext as TemplateControlViewModel;
             // The steps mirror BoxCHooseIdentify, but for the admission-number grid and using
             // GetManualAdmissionRecList.
-            AdmissionItemViewModel viewModel = modle.CurrentItemLabel.DataContext as AdmissionItemViewModel;
+            AdmissionItemViewModel viewModel = model.CurrentItemLabel.DataContext as AdmissionItemViewModel;
             if (viewModel == null)
             {
                 return;
@@ -523,7 +523,7 @@ namespace TorteVo.TemplateDesigner
                 oripointArea.Width = int.Parse(viewModel.Parent.OriginalMarkPointWidth);
                 oripointArea.Height = int.Parse(viewModel.Parent.OriginalMarkPointHeight);
                 //图片备份
-                System.Drawing.Bitmap oriImg = modle.PageImageSource.Clone(oripointArea, PixelFormat.Format24bppRgb);
+                System.Drawing.Bitmap oriImg = model.PageImageSource.Clone(oripointArea, PixelFormat.Format24bppRgb);
                 oriImg.Save(ms, ImageFormat.Jpeg);
                 // 实例化图像配置管理helper
                 helper = new ImageOcrHelper(ms);
@@ -534,12 +534,12 @@ namespace TorteVo.TemplateDesigner
                 }
                 List<System.Windows.Rect> allSelectBox = new List<System.Windows.Rect>();
                 allSelectBox = helper.GetManualAdmissionRecList(markArea);
-                modle.CancelCreat(); //取消创建的标注点
+                model.CancelCreat(); //取消创建的标注点
                 //识别后 
-                modle.CurrentWorkState = TemplateControlViewModel.WorkState.CreateMarkPoint;
-                modle.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.Admission;
+                model.CurrentWorkState = TemplateControlViewModel.WorkState.CreateMarkPoint;
+                model.CurrentMarkPointType = TemplateControlViewModel.MarkPointType.Admission;
 
-                modle.CancelCreat(); //取消创建的标注点
+                model.CancelCreat(); //取消创建的标注点
 
                 if (allSelectBox == null)
                 {
@@ -577,7 +577,7 @@ namespace TorteVo.TemplateDesigner
                     tmpPoint.X = (allSelectBox[i].Left - 3 + oripointArea.X) * MarkPointViewModel.scale;
                     tmpPoint.Y = (allSelectBox[i].Top - 3 + oripointArea.Y) * MarkPointViewModel.scale;
                     //模板
-                    Label AdmissionLabel = LabelFactory.CreatLabel(modle, TemplateControlVMList, tmpPoint);
+                    Label AdmissionLabel = LabelFactory.CreatLabel(model, TemplateControlVMList, tmpPoint);
                     //动态
                     AdmissionViewModel itemViewModel = AdmissionLabel.DataContext as AdmissionViewModel;
                     itemViewModel.IsClearButtonVisible = Visibility.Visible;
@@ -601,7 +601,7 @@ namespace TorteVo.TemplateDesigner
                         // right, j * Count is computed before dividing.
                         childTmpPoint.X = (allSelectBox[i + (j * allSelectBox.Count / 10)].Left - 1 + oripointArea.X) * MarkPointViewModel.scale;
                         childTmpPoint.Y = (allSelectBox[i + (j * allSelectBox.Count / 10)].Top - 1 + oripointArea.Y) * MarkPointViewModel.scale;
-                        Label admissionitemLabel = LabelFactory.CreatLabel(AdmissionLabel, modle, childTmpPoint);
+                        Label admissionitemLabel = LabelFactory.CreatLabel(AdmissionLabel, model, childTmpPoint);
 
                         AdmissionItemViewModel admissionitemViewModel = admissionitemLabel.DataContext as AdmissionItemViewModel;
                         admissionitemViewModel.MarkPointX = (admissionitemViewModel.MarkPointX);
@@ -612,9 +612,9 @@ namespace TorteVo.TemplateDesigner
                         admissionitemViewModel.MarkPointHeight = (((allSelectBox[i + (j * allSelectBox.Count / 10)].Bottom - allSelectBox[i + (j * allSelectBox.Count / 10)].Top + 3) * MarkPointViewModel.scale).ToString());
                         // Digit cells are added before their column label, so the column label
                         // ends up above them in the grid.
-                        modle.CurrentGrid.Children.Add(admissionitemLabel);
+                        model.CurrentGrid.Children.Add(admissionitemLabel);
                     }
-                    modle.CurrentGrid.Children.Add(AdmissionLabel);
+                    model.CurrentGrid.Children.Add(AdmissionLabel);
                     itemViewModel.IsCloneButtonVisible = Visibility.Visible;
 
                 }
@@ -624,7 +624,7 @@ namespace TorteVo.TemplateDesigner
             {
                 //写日志
                 Log.WriteLog("Template_Log", "模板功能出错, 原因如下：" + ex.ToString());
-                modle.CancelCreat();
+                model.CancelCreat();
                 System.Windows.MessageBox.Show("识别失败");
             }
             finally
