@@ -151,8 +151,8 @@ namespace TorteVo.PaperScanner
         private void ConfigDevice_Click(object sender, RoutedEventArgs e)
         {
             // The hook must be installed before Acquire, so the driver messages sent during
-            // configuration reach WndPrc. Each exit path in WndPrc removes it again.
-            HwndSource.FromHwnd(hwnd).AddHook(WndPrc);
+            // configuration reach WndProc. Each exit path in WndProc removes it again.
+            HwndSource.FromHwnd(hwnd).AddHook(WndProc);
             PaperScanViewModel vm = this.DataContext as PaperScanViewModel;
 
             if (vm != null)
@@ -170,7 +170,7 @@ namespace TorteVo.PaperScanner
         /// <param name="lParam"></param>
         /// <param name="handled"></param>
         /// <returns></returns>
-        IntPtr WndPrc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
             System.Windows.Forms.Message message = new System.Windows.Forms.Message();
             message.HWnd = hwnd;
@@ -188,13 +188,13 @@ namespace TorteVo.PaperScanner
             {
                 case TwainLib.TwainCommand.CloseRequest:
                     {
-                        HwndSource.FromHwnd(hwnd).RemoveHook(WndPrc); 
+                        HwndSource.FromHwnd(hwnd).RemoveHook(WndProc); 
                         tw.CloseSrc();
                     }
                     break;
                 case TwainLib.TwainCommand.CloseOk:
                     { 
-                        HwndSource.FromHwnd(hwnd).RemoveHook(WndPrc); 
+                        HwndSource.FromHwnd(hwnd).RemoveHook(WndProc); 
                         tw.CloseSrc(); 
                     }
                     break;
@@ -203,7 +203,7 @@ namespace TorteVo.PaperScanner
                         // Images are transferred before the hook is removed and the source closed,
                         // because the transfer needs the source still open.
                         tw.TransferPictures();
-                        HwndSource.FromHwnd(hwnd).RemoveHook(WndPrc);
+                        HwndSource.FromHwnd(hwnd).RemoveHook(WndProc);
                         tw.CloseSrc();
                     }
                     break;

@@ -28,7 +28,7 @@ namespace TorteVo.TemplateDesigner
         /// removes this hook before closing the source, so later window messages are no longer
         /// routed to the scanner.
         /// </summary>
-        private IntPtr WndPrc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
             var model = this.DataContext as TemplateControlViewModel;
             if (model == null)
@@ -53,14 +53,14 @@ namespace TorteVo.TemplateDesigner
                 case TwainCommand.CloseRequest:
                     {
                         HwndSource source = HwndSource.FromHwnd(hwnd);
-                        source.RemoveHook(WndPrc);
+                        source.RemoveHook(WndProc);
                         scanner.CloseSrc();
                         break;
                     }
                 case TwainCommand.CloseOk:
                     {
                         HwndSource source = HwndSource.FromHwnd(hwnd);
-                        source.RemoveHook(WndPrc);
+                        source.RemoveHook(WndProc);
                         scanner.CloseSrc();
                         break;
                     }
@@ -76,7 +76,7 @@ namespace TorteVo.TemplateDesigner
                         // The hook is removed and the source closed before the files are read, so
                         // the session ends even when decoding a page throws.
                         HwndSource source = HwndSource.FromHwnd(hwnd);
-                        source.RemoveHook(WndPrc);
+                        source.RemoveHook(WndProc);
                         scanner.CloseSrc();
 
                         // On a failed transfer no image or flag is touched, and only Finish runs.
@@ -192,7 +192,7 @@ namespace TorteVo.TemplateDesigner
                 case TwainCommand.Null:
                     {
                         HwndSource source = HwndSource.FromHwnd(hwnd);
-                        source.RemoveHook(WndPrc);
+                        source.RemoveHook(WndProc);
                         scanner.CloseSrc();
                         break;
                     }

@@ -471,8 +471,8 @@ namespace TorteVo.TemplateDesigner
                     if (scanner.CheckConnect())
                     {
                         // The window hook is added before Acquire so the scanner's window messages
-                        // reach WndPrc.
-                        HwndSource.FromHwnd(MainWindowViewModel.hwnd).AddHook(WndPrc);
+                        // reach WndProc.
+                        HwndSource.FromHwnd(MainWindowViewModel.hwnd).AddHook(WndProc);
                         scanner.Acquire(1, 2);
                     }
                     else

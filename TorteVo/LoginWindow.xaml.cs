@@ -185,7 +185,7 @@ namespace TorteVo
             // is added here and not in the constructor.
             IntPtr hwnd = new System.Windows.Interop.WindowInteropHelper(this).Handle;
 
-            System.Windows.Interop.HwndSource.FromHwnd(hwnd).AddHook(WndPrc);
+            System.Windows.Interop.HwndSource.FromHwnd(hwnd).AddHook(WndProc);
 
             LoginWindowViewModel vm = this.DataContext as LoginWindowViewModel;
             // InitData can start an automatic sign-in straight away. The password box is filled
@@ -281,7 +281,7 @@ namespace TorteVo
         /// application. handled is never set, so the message still reaches the default window
         /// procedure.
         /// </summary>
-        private IntPtr WndPrc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
             const int WM_CLOSE = 0x0800;
             switch (msg)
