@@ -262,7 +262,7 @@ namespace TorteVo.Core
 
         private static Boolean checkDate()
         {
-            long epoch = (DateTime.Now.Subtract(new DateTime(1970, 1, 1)).Ticks / TimeSpan.TicksPerMillisecond);
+            long epoch = (DateTime.Now.Subtract(new DateTime(1970, 1, 1)).Ticks / (10000));
             if ((epoch - systemTime) <= 10 * 60 * 1000.0f)
             {
                 return false;
